@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Net.Http;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace MyResident.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class Festival_Pending : ContentPage
+    {
+        ObservableCollection<ClsEventsCollectionList> ListViewData;
+        bool isRowEven;
+        string _alias;
+        public Festival_Pending(string alias)
+        {
+            InitializeComponent();
+            this.BindingContext = this;
+            _alias = alias;
+            this.Appearing += _Appring;
+
+            LoadData();
+        }
+
+        void _Appring(object sender, EventArgs e)
+        {
+            Title = "Pending for " + _alias;
+        }
+
+        private void ListDetail_Refreshing(object sender, EventArgs e)
+        {
+            this.IsBusy = true;
+            LoadData();
+            this.IsBusy = false;
+        }
+
+        protected async void LoadData()
+        {
+            overlay.IsVisible = true;
+
+            try
+            {
+                string _sqlstr = string.Format("select * from vw_membermst where active=1 and memberid not in (select memberid from vw_function_receipt where funcname like '{0}%')", (_alias ?? "").Replace("'", "''"));
+
+
+                var formContent = new FormUrlEncodedContent(new[]
+                {
+                 new KeyValuePair<string, string>("sql", _sqlstr),
+                });
+
+                HttpClient client = new HttpClient();
+                var response = await client.PostAsync(InitData.URL + "sql", formContent);
+                string allresults = await response.Content.ReadAsStringAsync();
+                var data = Newtonsoft.Json.JsonConvert.DeserializeObject<List<ClsEventsCollectionList>>(allresults);
+
+                ListViewData = new ObservableCollection<ClsEventsCollectionList>(data);
+                ListDetail.ItemsSource = ListViewData;
+                RecordCount.Text = String.Format("Record(s) {0}", ListViewData.Count());
+            }
+            catch (Exception)
+            {
+
+            }
+
+            isRowEven = false;
+            overlay.IsVisible = false;
+        }
+
+        private void Cell_Appearing(object sender, EventArgs e)
+        {
+            ViewCell vc = (ViewCell)sender;
+
+            if (vc.View != null)
+                if (vc.View.BackgroundColor == Xamarin.Forms.Color.Default)
+                {
+                    if (isRowEven)
+                        vc.View.BackgroundColor = Xamarin.Forms.Color.LightGray;
+                    else
+                        vc.View.BackgroundColor = Xamarin.Forms.Color.White;
+
+                    isRowEven = !isRowEven;
+                }
+        }
+    }
+}
