@@ -115,10 +115,6 @@ namespace MyResident
         public int UpdateBy { get; set; }
         public DateTime UpdateOn { get; set; }
     }
-    class ClsVehicleType
-    {
-        public string VehicleType { get; set; }
-    }
     class ClsVehicleCompany
     {
         public string Company { get; set; }

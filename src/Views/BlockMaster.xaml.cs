@@ -54,7 +54,7 @@ namespace MyResident.Views
                 _BlockMaster item = (_BlockMaster)e.SelectedItem;
                 ListDetail.SelectedItem = null;
 
-                Navigation.PushAsync(new BlockOwner(item.BlockID));
+                Navigation.PushAsync(new BlockOwner((int)item.BlockID));
             }
         }
         void ListDetail_Refreshing(object sender, EventArgs e)
@@ -122,7 +122,7 @@ namespace MyResident.Views
         {
             _BlockMaster item = (_BlockMaster)((MenuItem)sender).CommandParameter;
 
-            mBlockID = item.BlockID;
+            mBlockID = (int)item.BlockID;
 
             EditFirstName.Text = item.FirstName;
             EditSecondName.Text = item.SecondName;

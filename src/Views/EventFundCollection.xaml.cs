@@ -1,5 +1,4 @@
-using MyResident.Classes;
-using MyResident.Model;
+using MyResident.AppControls;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

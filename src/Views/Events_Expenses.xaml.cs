@@ -1,5 +1,4 @@
-using MyResident.Controls;
-using MyResident.Service;
+using MyResident.AppControls;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

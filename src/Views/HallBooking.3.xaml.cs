@@ -1,6 +1,3 @@
-using MyResident.Helpers;
-using MyResident.Models;
-using MyResident.ViewModels;
 using Plugin.FirebasePushNotification;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -8,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace MyResident.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HallBooking : ContentPage
     {
         private DataTemplate CreateBookingItemTemplate()

@@ -1,17 +1,11 @@
-using MyResident.Model;
-using MyResident.SQLite;
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using Xamarin.Forms;
 
 namespace MyResident.Views
 {
     public partial class HallBooking : ContentPage
     {
-        SQLiteCommand sql_cmd;
-        SQLite.SQLiteFunctions Functions = new SQLite.SQLiteFunctions();
-
         ListView ListDetail;
         StackLayout FloatingActionButton;
         ContentView overlay;
@@ -37,12 +31,6 @@ namespace MyResident.Views
         Label ViewConfirmDate;
         Button BtnViewClose;
 
-        public HallBooking()
-        {
-            InitializeComponent();
-
-        }
-
         private void InitializeComponent()
         {
             Title = "Hall Booking";
@@ -58,6 +46,7 @@ namespace MyResident.Views
             ListDetail.SetBinding(ListView.IsRefreshingProperty, "IsBusy", BindingMode.OneWay);
             ListDetail.ItemSelected += ListDetail_ItemSelected;
             ListDetail.Refreshing += ListDetail_Refreshing;
+            ListDetail.ItemTemplate = CreateBookingTemplate();
 
             var bookingHeader = new Grid();
             bookingHeader.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
@@ -198,6 +187,7 @@ namespace MyResident.Views
             };
             ListMemberMST.SetBinding(ListView.IsRefreshingProperty, "IsBusy", BindingMode.OneWay);
             ListMemberMST.ItemSelected += ListMemberMST_ItemSelected;
+            ListMemberMST.ItemTemplate = CreateBookingItemTemplate();
 
             var memberHeader = new Grid();
             memberHeader.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
@@ -331,296 +321,6 @@ namespace MyResident.Views
             AbsoluteLayout.SetLayoutBounds(popup, new Rectangle(0, 0, 1, 1));
             AbsoluteLayout.SetLayoutFlags(popup, AbsoluteLayoutFlags.All);
             return popup;
-        }
-
-        public void viewHallBooking()
-        {
-            // Only bookings with Status 1 are listed.
-            string SQL1 = "Select * from Hall_Booking WHERE Status = 1";
-            SQLiteDataReader reader1 = Functions.DBQuery(SQL1);
-
-            List<HallBook> memberlist = new List<HallBook>();
-
-            while (reader1.Read())
-            {
-                HallBook user = new HallBook();
-
-                // Convert.ToInt32 throws if an ID does not parse as an integer.
-                user._id = Convert.ToInt32(reader1["ID"].ToString());
-                user._BookName = reader1["Name"].ToString();
-                user._Datefrom = reader1["BookDateFrom"].ToString();
-                user._BlockNo = reader1["BlockNo"].ToString();
-                user._Contact = reader1["ContactNo"].ToString();
-                user._Event = reader1["Event"].ToString();
-                // _Datefrom gets the same value that was assigned above.
-                user._Datefrom = reader1["BookDateFrom"].ToString();
-                user._BookDateTo = reader1["BookDateTo"].ToString();
-                user._Name = reader1["Name"].ToString();
-                user._selectmemblockNo = reader1["BlockNo"].ToString();
-                user._selectmemberFullname = reader1["Name"].ToString();
-
-
-                memberlist.Add(user);
-
-            }
-
-            ListDetail.ItemsSource = memberlist;
-
-        }
-        public void LoadMemberList()
-        {
-            Model.Members.lstmemberMST = new List<Members>();
-            string filterText = SearchMembers.Text;
-
-            string SQL1;
-            // An empty or null search lists every member.
-            if (string.IsNullOrEmpty(filterText))
-                SQL1 = "Select * from Members";
-            else
-                SQL1 = "Select * from Members WHERE BlockNo like '%" + filterText.Replace("'", "''") + "%'";
-           
-            SQLiteDataReader reader = Functions.DBQuery(SQL1);
-
-            Model.Members.lstmemberMST = new List<Members>();
-
-            while (reader.Read())
-            {
-                Members user = new Members();
-                user.blockno = reader["BlockNo"].ToString().Trim();
-                user.nricdigit = reader["NRICDigit"].ToString().Trim();
-                user.fullname = reader["FullName"].ToString().Trim();
-
-               
-                Model.Members.lstmemberMST.Add(user);
-
-            }
-
-            ListMemberMST.ItemsSource = Model.Members.lstmemberMST;
-
-        }
-        protected void loadAddEventTypes()
-        {
-
-            ClsEvents _cls = new ClsEvents();
-            _cls._eventlist = new List<string>();
-
-            string SQL1 = "Select * from Events";
-            SQLiteDataReader reader = Functions.DBQuery(SQL1);
-
-            while (reader.Read())
-            {
-
-                _cls._eventlist.Add(reader["EventType"].ToString());
-
-            }
-
-
-            picEvents.ItemsSource = _cls._eventlist;
-        }
-
-        Color _textcolor = Color.Black;
-        private void getEvents(string propertyname)
-        {
-            if (propertyname == "Events")
-            {
-                picEvents.Title = "";
-                picEvents.TextColor = _textcolor;
-                // The handler is attached again on each "Events" change, so repeated changes can
-                // stack subscriptions until Save removes one.
-                PropertyChanged += HallBooking_PropertyChanged;
-                SW_Agree.IsToggled = true;
-            }
-             ClsEvents.ClsRefreshPage(); ;
-        }     
-        private void HallBooking_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
-        {
-            getEvents(e.PropertyName);
-        }
-    
-     
-        /// <summary>
-        /// Runs each time the page appears, so bookings and event types are re-read from the
-        /// database.
-        /// </summary>
-        protected override void OnAppearing()
-        {
-           
-            viewHallBooking();
-            loadAddEventTypes();
-        }
-        private async void ListDetail_Refreshing(object sender, EventArgs e)
-        {
-            // The one-second pause keeps the pull-to-refresh spinner visible before the reload.
-            await System.Threading.Tasks.Task.Delay(1000);
-
-            viewHallBooking();
-            ListDetail.IsRefreshing = false;
-        }
-        private async void ListMemberMST_ItemSelected(object sender, SelectedItemChangedEventArgs e)
-        {
-            // Setting SelectedItem to null re-enters this handler with null, which returns here.
-            if (e.SelectedItem == null)
-                return;
-            var selectedUser = (Members)e.SelectedItem;
-
-            MembersSelection.IsVisible = false;
-            string selectedMemberFullname = selectedUser.fullname;
-            // Clearing the search text raises TextChanged, which reloads the member list. The list
-            // is emptied afterwards, so it is left blank.
-            SearchMembers.Text = "";
-            ListMemberMST.ItemsSource = null;
-            lblMemberName.Text = selectedMemberFullname;
-            ((ListView)sender).SelectedItem = null;
-        }
-        private async void ListDetail_ItemSelected(object sender, SelectedItemChangedEventArgs e)
-        {
-            if (e.SelectedItem == null)
-                return;
-            var selectedUser = (HallBook)e.SelectedItem;
-
-            View_Data.IsVisible = true;
-            string selectblockNo = selectedUser._BlockNo;
-            string selectedname = selectedUser._Name;
-            string selectedEvent = selectedUser._Event;
-            string selectedDateFrom = selectedUser._Datefrom;
-            string selectedDateTo = selectedUser._BookDateTo;
-            ViewMemberName.Text = selectedname;
-            ViewBlockNo.Text = selectblockNo;
-            ViewEvents.Text = selectedEvent;
-            ViewpicFrom.Text = selectedDateFrom;
-            ViewpicTO.Text = selectedDateTo;
-            ViewContactNo.Text = "";
-
-
-            ViewConfirmBy.Text = "";
-            ViewConfirmDate.Text = "";
-
-            ((ListView)sender).SelectedItem = null;
-        }
-
-        protected void FloatingActionButton_Clicked(object sender, EventArgs e)
-        {
-            AddEdit_Data.IsVisible = true;
-            // Today is the earliest date either picker offers. The 30-day lead time is only
-            // enforced when Save is pressed.
-            picFrom.MinimumDate = DateTime.Now;
-            picTO.MinimumDate = DateTime.Now;
-            picFrom.Date = DateTime.Now;
-            picTO.Date = DateTime.Now;
-
-        }
-
-        private async void BtnSave_Clicked(object sender, EventArgs e)
-        {
-            // The busy overlay shows for one second before any validation, and it is hidden again
-            // before the checks run.
-            overlay.IsVisible = true;
-            await System.Threading.Tasks.Task.Delay(1000);
-            overlay.IsVisible = false;
-
-            if (string.IsNullOrEmpty(lblMemberName.Text))
-            {
-                overlay.IsVisible = false;
-                DisplayAlert("Hall Booking", "Please Select Block No" + "\n" + " & Name", "OK");
-                return;
-            }
-            if (SW_Agree.IsToggled == false)
-            {
-                overlay.IsVisible = false;
-                DisplayAlert("Hall Booking", "Please Agree all terms and condition", "OK");
-                return;
-            }
-
-            // A clash is any existing booking where the new From or To falls inside it, or its own
-            // From or To falls inside the new range. Together the four tests catch partial
-            // overlaps and full containment either way. Each date is passed through yyyy-MM-dd and
-            // parsed back, so the text placed in the SQL is that DateTime's default ToString
-            // output.
-            string SQL2 = string.Format("Select * from Hall_Booking where (('" + DateTime.Parse(picFrom.Date.ToString("yyyy-MM-dd")) + "' BETWEEN BookDateFrom and BookDateTo) Or " +
-                      "('" + DateTime.Parse(picTO.Date.ToString("yyyy-MM-dd")) + "' BETWEEN BookDateFrom and BookDateTo) Or" +
-                       " (BookDateFrom BETWEEN '" + DateTime.Parse(picFrom.Date.ToString("yyyy-MM-dd")) + "' and '" + DateTime.Parse(picTO.Date.ToString("yyyy-MM-dd")) + "') OR" +
-                            "(BookDateTo BETWEEN '" + DateTime.Parse(picFrom.Date.ToString("yyyy-MM-dd")) + "' and '" + DateTime.Parse(picTO.Date.ToString("yyyy-MM-dd")) + "')) AND DateTime='Y'");
-
-
-
-            SQLiteDataReader reader1 = Functions.DBQuery(SQL2);
-
-            var i = 0;
-            while (reader1.Read())
-            {
-                // i ends up holding column 0 of the last matching row, or 0 when nothing matches.
-                // A positive value there is treated as a clash below.
-                i = reader1.GetInt32(0);
-            }
-
-
-            // This order check runs after the clash query, so the query also runs for a reversed
-            // range.
-            if (picFrom.Date > picTO.Date)
-            {
-                DisplayAlert("Hall Booking", "From Date cannot be greater than To Date.", "OK");
-                return;
-            }
-
-            if (i > 0)
-            {
-                overlay.IsVisible = false;
-                DisplayAlert("", "Hall Booking Type has already been booked!", "OK"); return;
-            }
-
-            // Whole-day span between the pickers, e.g. From the 10th and To the 13th gives 3,
-            // which is allowed. That booking covers four calendar days.
-            var dateDifference = (DateTime.Parse(picTO.Date.ToString("yyyy-MM-dd")).Date - DateTime.Parse(picFrom.Date.ToString("yyyy-MM-dd")).Date).TotalDays;
-            // Days from today to From. The test below rejects anything under 29, e.g. today the
-            // 1st and From the 30th gives 29, which passes.
-            var AvailableDays = (DateTime.Parse(picFrom.Date.ToString("yyyy-MM-dd")).Date - DateTime.Now.Date).TotalDays;
-
-            if (dateDifference > 3)
-            {
-                overlay.IsVisible = false;
-                DisplayAlert("Hall Booking", "Event Days cannot be more than 3 days!", "OK");
-                return;
-            }
-
-            if (AvailableDays < 29)
-            {
-                overlay.IsVisible = false;
-                DisplayAlert("Hall Booking", "This booking is not longer available due to event date is less than 30 days!", "OK");
-                return;
-            }
-
-
-            // Detaches the handler that getEvents attaches, so page property changes stop
-            // re-running getEvents.
-            PropertyChanged -= HallBooking_PropertyChanged;
-            var _id = Functions.GetID();
-            ListDetail.IsRefreshing = true;
-            await System.Threading.Tasks.Task.Delay(1000);
-            ListDetail.IsRefreshing = false;
-        }
-
-        private void BtnClose_Clicked(object sender, EventArgs e)
-        {
-            AddEdit_Data.IsVisible = false;
-        }
-        protected void clearvalues()
-        {
-            lblMemberName.Text = "";
-            picEvents.SelectedIndex = -1;
-
-        }
-      
-    
-
-        protected void SearchMembers_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            LoadMemberList();
-        }
-
-    
-        private void BtnViewClose_Clicked(object sender, EventArgs e)
-        {
-            View_Data.IsVisible = false;
         }
     }
 }

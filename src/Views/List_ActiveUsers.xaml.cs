@@ -37,7 +37,7 @@ namespace MyResident.Views
 				if (displaydata.usertype != 0)
 				{
 					mID = (int)displaydata.memberid;
-					picType.SelectedIndex = displaydata.usertype - 1;
+					picType.SelectedIndex = (int)displaydata.usertype - 1;
 
 					AddEdit_Data.IsVisible = true;
 				}
@@ -146,7 +146,7 @@ namespace MyResident.Views
         {
             try
             {
-                int usertype =  PickerUserType.Where(x => x.mField.Equals  (picType.Items[picType.SelectedIndex])).FirstOrDefault().ID;
+                int usertype = (int)PickerUserType.Where(x => x.mField.Equals  (picType.Items[picType.SelectedIndex])).FirstOrDefault().ID;
                 
 				overlay.IsVisible = true;
                 var values = new List<KeyValuePair<string, string>>

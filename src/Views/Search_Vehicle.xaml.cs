@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using MyResident.Views;
-using MyResident.StoreData;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System.Linq;

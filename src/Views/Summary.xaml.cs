@@ -5,7 +5,6 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using MyResident.Views;
-using MyResident.StoreData;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Plugin.FirebasePushNotification;

@@ -1,4 +1,3 @@
-using MyResident.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

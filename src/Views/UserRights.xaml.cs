@@ -1,4 +1,3 @@
-using MyResident.Model;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
