@@ -51,6 +51,7 @@ namespace MyResident.Views
                 Amount.Text = item.amount.ToString();
                 txtPayTo.Text = item.payto.ToString();
                 txtRemarks.Text = item.remarks.ToString();
+                picExpDate.Date = item.expdate;
                 BtnDelete.IsVisible = true;
                 AddEdit_Data.IsVisible = true;
             }
