@@ -67,6 +67,7 @@ namespace MyResident.Views
                 mID = (int)rs.memberid;
                 if (rs.memberid != 0)
                 {
+                    this.txtRecdFrom.Text = "";
                     this.txtMobile.Text = rs.contactno;
                     _contactno = this.txtMobile.Text;
                     this.Amount.Text = rs.amount.ToString();
@@ -413,6 +414,7 @@ namespace MyResident.Views
 
         private void Btn_Others_Clicked(object sender, EventArgs e)
         {
+            AddEdit_Data.IsVisible = false;
             AddEdit_Data3.IsVisible = true;
         }
     }
