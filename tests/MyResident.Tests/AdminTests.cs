@@ -1,0 +1,199 @@
+using System;
+using System.Text.RegularExpressions;
+using MyResident.Views;
+using Xunit;
+
+namespace MyResident.Tests
+{
+    public class AdminTests : AppTest
+    {
+        /// <summary>The tap on a page's image-only "+" button, by the number the phone prints beside it.</summary>
+        static string TapAdd(string screen) => "tap " + Regex.Match(screen, @"#(\d+) Button \[icon_add\.png\]").Groups[1].Value;
+
+        long Long(string sql) => Convert.ToInt64(Scalar(sql));
+
+        [Fact]   // job 20
+        public void AdminManagesAFlatsMembersFromBlockMaster()
+        {
+            Start(1);
+            string add = TapAdd(Do("menu Block Master", "row A-103"));
+            Do(add, "type MemberName Pooja Sharma", "type ContactNo 9000000020", "pick picMemberType Tenant", "tap Save");
+            Assert.Equal("Information: Member added", Phone.Alert);
+            Assert.Contains("Tenant | Pooja Sharma | Ph : 9000000020", Do("alert"));
+            Assert.Equal(1L, Long("select count(*) from membermst where blockid = 3 and membername = 'Pooja Sharma' and membertype = 'Tenant' and active = 1"));
+
+            Assert.Contains("Pooja Sharma Rao", Do("action Pooja Edit", "type MemberName Pooja Sharma Rao", "tap Save", "alert"));
+            Do("action Pooja Edit", "tap Delete");
+            Assert.Equal(0L, Long("select count(*) from membermst where membername like 'Pooja%'"));
+
+            Do("tap BtnClose", "action Neha Add in Committee", "type Description Treasurer", "tap BtnCommittee_Save");
+            Assert.Equal(1L, Long("select count(*) from Committee where memberid = 3 and description = 'Treasurer'"));
+
+            string home = Do("row Neha");
+            Assert.IsType<DashBoardDetail>(Phone.Page);
+            Assert.Contains("LoginAs: Neha Joshi", home);
+        }
+
+        [Fact]   // job 20: a name under 10 characters is refused
+        public void AShortMemberNameIsNotSaved()
+        {
+            Start(1);
+            string screen = Do(TapAdd(Do("menu Block Master", "row A-103")), "type MemberName Jane Doe", "tap Save");
+            Assert.Null(Phone.Alert);
+            Assert.Contains("Entry MemberName: \"Jane Doe\"", screen);
+            Assert.Equal(2L, Long("select count(*) from membermst where blockid = 3"));
+        }
+
+        [Fact]   // job 20: only admin, treasurer and secretary may change members or open their dashboards
+        public void APlainMemberOnlyViewsAFlatsMembers()
+        {
+            Start(2);
+            string screen = Do("menu Block Master", "row A-103");
+            Assert.Contains("Owner | Vikram Shah", screen);
+            Assert.DoesNotContain("icon_add.png", screen);
+            Assert.DoesNotContain("{Edit", screen);
+            Do("row Neha");
+            Assert.IsType<BlockOwner>(Phone.Page);
+        }
+
+        [Fact]   // job 31
+        public void SearchPersonFindsByNameOrBlock()
+        {
+            Start(1);
+            Assert.Contains("ListDetail: 0 rows", Do("menu Search Person"));
+            Assert.Contains("0: A-103 | Vikram Shah", Do("type SearchinListView shah"));
+            string block = Do("type SearchinListView b-202");
+            Assert.Contains("ListDetail: 2 rows", block);
+            Assert.Contains("Nita Patel", block);
+            Assert.Contains("ListDetail: 0 rows", Do("type SearchinListView"));
+        }
+
+        [Fact]   // job 32
+        public void AdminAddsEditsAndDeletesANotice()
+        {
+            Start(1);
+            Do(TapAdd(Do("menu Notice Board")), "type onboard Water supply off on Sunday morning", "date startdate 2020-03-10", "tap Save");
+            Assert.Equal("Information: Notice added", Phone.Alert);
+            Assert.Contains("10-Mar-2020 | to 11-Mar-2020 | Water supply off on Sunday morning", Do("alert"));
+
+            Do("row Water", "type onboard Water supply off on Sunday evening instead", "tap Save", "alert");
+            Assert.Equal("Water supply off on Sunday evening instead", Scalar("select onboard from noticeboard where noticedate = '2020-03-10 00:00:00'"));
+
+            Do("row Water", "tap Delete");
+            Assert.Equal(0L, Long("select count(*) from noticeboard"));
+        }
+
+        [Fact]   // job 32: a notice of 25 characters or fewer is refused; the end date cannot precede the start
+        public void NoticeRules()
+        {
+            Start(1);
+            string screen = Do(TapAdd(Do("menu Notice Board")), "date startdate 2020-03-10", "date enddate 2020-03-01", "type onboard Lift closed today", "tap Save");
+            Assert.Contains("Date enddate: 11-Mar-2020", screen);
+            Assert.Null(Phone.Alert);
+            Assert.Equal(0L, Long("select count(*) from noticeboard"));
+
+            Do("type onboard Lift closed today for its yearly service", "tap Save");
+            Assert.Equal("2020-03-11 00:00:00", Scalar("select enddate from noticeboard"));
+        }
+
+        [Fact]   // job 33
+        public void ElectionDeskSetsASerialNumberAndRecordsAVote()
+        {
+            Start(1);
+            string found = Do("menu Voter List", "type 1 ZZA0000011");
+            Assert.Contains("RecordCount: Record(s) 1", found);
+            Assert.Contains("0: A-103 | Vikram Shah | ZZA0000011 | 0", found);
+
+            Assert.Contains("A-103 | Vikram Shah | ZZA0000011 | 17", Do("row Vikram", "type VoterSrNo 17", "tap Save"));
+            Assert.Equal(17L, Long("select votersrno from submember where voterid = 'ZZA0000011'"));
+
+            Assert.Contains("lblVotingVoterSrNo: Sr. No. : 17", Do("row Vikram"));
+            Do("toggle sw_voting", "tap Save");
+            Assert.Equal(1L, Long("select count(*) from votingdata v join submember s on s.subid = v.subid where s.voterid = 'ZZA0000011' and v.votersrno = 17 and v.generateby = 1"));
+        }
+
+        [Fact]   // job 33: the serial must be a number, a vote needs the switch, "Voter Info" is the admin's
+        public void VoterListRules()
+        {
+            Start(9);
+            string list = Do("menu Voter List");
+            Assert.DoesNotContain("{Voter Info}", list);
+
+            Assert.Contains("Entry VoterSrNo: \"abc\"", Do("row Asha", "type VoterSrNo abc", "tap Save"));
+            Assert.Equal(0L, Long("select votersrno from submember where voterid = 'ZZA0000001'"));
+
+            Do("type VoterSrNo 5", "tap Save", "row Asha", "tap Save");
+            Assert.Equal(5L, Long("select votersrno from submember where voterid = 'ZZA0000001'"));
+            Assert.Equal(0L, Long("select count(*) from votingdata"));
+        }
+
+        [Fact]   // job 34
+        public void AdminGrantsAndChangesAMembersRights()
+        {
+            Start(1);
+            string add = TapAdd(Do("menu User Rights"));
+            Assert.Contains("0: A-102 | Kiran Rao", Do(add, "type SearchinMemberMst kiran"));
+            Assert.Contains("Picker picType: Member", Do("row ListDetail_MemberMst Kiran"));
+            Do("pick picType Treasurer", "tap BtnSave");
+            Assert.Equal("Title: Save Success ... !", Phone.Alert);
+            Assert.Contains("A-102 | Kiran Rao | Treasurer", Do("alert"));
+            Assert.Equal(4L, Long("select usertype from membermst where memberid = 2"));
+
+            Assert.Contains("Picker picType: Treasurer", Do("row ListDetail Kiran"));
+            Do("pick picType Secretary", "tap BtnSave", "alert");
+            Assert.Equal(8L, Long("select usertype from membermst where memberid = 2"));
+        }
+
+        [Fact]   // job 34: no one edits their own rights; only a plain member can be granted from the "+" list
+        public void UserRightsRules()
+        {
+            Start(5);
+            string add = TapAdd(Do("menu User Rights"));
+            Assert.DoesNotContain("picType", Do("row ListDetail Sanjay"));
+            string screen = Do(add, "row ListDetail_MemberMst Meera");
+            Assert.DoesNotContain("picType", screen);
+            Assert.Contains("ListDetail_MemberMst", screen);
+        }
+
+        [Fact]   // job 35
+        public void AdminSeesSignedInDevicesAndChangesAType()
+        {
+            Start(2);
+            Do("quit");
+            Start(1);
+            string list = Do("menu Active Users");
+            Assert.Contains("RowCounts: Record(s) 2", list);
+            Assert.Contains($"A-102 | Kiran Rao | {Environment.MachineName} ", list);
+            Assert.Contains("(1.0) | ", list);
+
+            Assert.Contains("Picker picType: Member", Do("row Kiran"));
+            Do("pick picType Hall Manager", "tap BtnSave");
+            Assert.Equal("Title: Save Success ... !", Phone.Alert);
+            Assert.Equal(3L, Long("select usertype from membermst where memberid = 2"));
+        }
+
+        [Fact]   // job 35: the admin's own type is not offered; the picker opens on the member's type
+        public void ActiveUsersRules()
+        {
+            Start(4);
+            Do("quit");
+            Start(1);
+            Do("menu Active Users");
+            Assert.DoesNotContain("picType", Do("row Asha"));
+            Assert.Contains("Picker picType: Treasurer", Do("row Meera"));
+        }
+
+        [Fact]   // job 36
+        public void SummaryShowsTheSocietysFigures()
+        {
+            Start(1);
+            string screen = Do("menu Summary");
+            Assert.IsType<Summary>(Phone.Page);
+            Assert.Contains("0: Flats | 8", screen);
+            Assert.Contains("Members | 9", screen);
+            Assert.Contains("Tenants | 1", screen);
+            Assert.Contains("Pending maintenance | 96000", screen);
+            Assert.Contains("Mobile users | 1", screen);
+        }
+    }
+}
