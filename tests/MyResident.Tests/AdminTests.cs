@@ -8,7 +8,6 @@ namespace MyResident.Tests
     public class AdminTests : AppTest
     {
         /// <summary>The tap on a page's image-only "+" button, by the number the phone prints beside it.</summary>
-        static string TapAdd(string screen) => "tap " + Regex.Match(screen, @"#(\d+) Button \[icon_add\.png\]").Groups[1].Value;
 
         long Long(string sql) => Convert.ToInt64(Scalar(sql));
 
@@ -16,8 +15,9 @@ namespace MyResident.Tests
         public void AdminManagesAFlatsMembersFromBlockMaster()
         {
             Start(1);
-            string add = TapAdd(Do("menu Block Master", "row A-103"));
-            Do(add, "type MemberName Pooja Sharma", "type ContactNo 9000000020", "pick picMemberType Tenant", "tap Save");
+            Do("menu Block Master", "row A-103");
+            TapAdd();
+            Do("type MemberName Pooja Sharma", "type ContactNo 9000000020", "pick picMemberType Tenant", "tap Save");
             Assert.Equal("Information: Member added", Phone.Alert);
             Assert.Contains("Tenant | Pooja Sharma | Ph : 9000000020", Do("alert"));
             Assert.Equal(1L, Long("select count(*) from membermst where blockid = 3 and membername = 'Pooja Sharma' and membertype = 'Tenant' and active = 1"));
@@ -38,7 +38,9 @@ namespace MyResident.Tests
         public void AShortMemberNameIsNotSaved()
         {
             Start(1);
-            string screen = Do(TapAdd(Do("menu Block Master", "row A-103")), "type MemberName Jane Doe", "tap Save");
+            Do("menu Block Master", "row A-103");
+            TapAdd();
+            string screen = Do("type MemberName Jane Doe", "tap Save");
             Assert.Null(Phone.Alert);
             Assert.Contains("Entry MemberName: \"Jane Doe\"", screen);
             Assert.Equal(2L, Long("select count(*) from membermst where blockid = 3"));
@@ -72,7 +74,9 @@ namespace MyResident.Tests
         public void AdminAddsEditsAndDeletesANotice()
         {
             Start(1);
-            Do(TapAdd(Do("menu Notice Board")), "type onboard Water supply off on Sunday morning", "date startdate 2020-03-10", "tap Save");
+            Do("menu Notice Board");
+            TapAdd();
+            Do("type onboard Water supply off on Sunday morning", "date startdate 2020-03-10", "tap Save");
             Assert.Equal("Information: Notice added", Phone.Alert);
             Assert.Contains("10-Mar-2020 | to 11-Mar-2020 | Water supply off on Sunday morning", Do("alert"));
 
@@ -87,7 +91,9 @@ namespace MyResident.Tests
         public void NoticeRules()
         {
             Start(1);
-            string screen = Do(TapAdd(Do("menu Notice Board")), "date startdate 2020-03-10", "date enddate 2020-03-01", "type onboard Lift closed today", "tap Save");
+            Do("menu Notice Board");
+            TapAdd();
+            string screen = Do("date startdate 2020-03-10", "date enddate 2020-03-01", "type onboard Lift closed today", "tap Save");
             Assert.Contains("Date enddate: 11-Mar-2020", screen);
             Assert.Null(Phone.Alert);
             Assert.Equal(0L, Long("select count(*) from noticeboard"));
@@ -131,8 +137,9 @@ namespace MyResident.Tests
         public void AdminGrantsAndChangesAMembersRights()
         {
             Start(1);
-            string add = TapAdd(Do("menu User Rights"));
-            Assert.Contains("0: A-102 | Kiran Rao", Do(add, "type SearchinMemberMst kiran"));
+            Do("menu User Rights");
+            TapAdd();
+            Assert.Contains("0: A-102 | Kiran Rao", Do("type SearchinMemberMst kiran"));
             Assert.Contains("Picker picType: Member", Do("row ListDetail_MemberMst Kiran"));
             Do("pick picType Treasurer", "tap BtnSave");
             Assert.Equal("Title: Save Success ... !", Phone.Alert);
@@ -148,9 +155,10 @@ namespace MyResident.Tests
         public void UserRightsRules()
         {
             Start(5);
-            string add = TapAdd(Do("menu User Rights"));
+            Do("menu User Rights");
+            TapAdd();
             Assert.DoesNotContain("picType", Do("row ListDetail Sanjay"));
-            string screen = Do(add, "row ListDetail_MemberMst Meera");
+            string screen = Do("row ListDetail_MemberMst Meera");
             Assert.DoesNotContain("picType", screen);
             Assert.Contains("ListDetail_MemberMst", screen);
         }

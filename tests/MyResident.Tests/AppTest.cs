@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Data.Sqlite;
 using StandIn;
@@ -37,6 +38,9 @@ namespace MyResident.Tests
 
         /// <summary>Runs the commands in turn and returns all the phone printed.</summary>
         protected string Do(params string[] commands) => string.Concat(commands.Select(Phone.Do));
+
+        /// <summary>Taps the page's image-only add button, by the number the phone prints beside it.</summary>
+        protected string TapAdd() => Do("tap " + Regex.Match(Do(""), @"#(\d+) Button \[icon_add\.png\]", RegexOptions.RightToLeft).Groups[1].Value);
 
         /// <summary>Reads the API stand-in's database, as a check of what the app wrote.</summary>
         protected List<object[]> Rows(string sql)

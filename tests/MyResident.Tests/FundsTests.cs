@@ -13,15 +13,14 @@ namespace MyResident.Tests
         string Maintenance(string section) => Do("menu Maintenance Funds", "row " + section);
         string Festival(string page) => Do("menu Festival Income/Exp.", "row " + page);
         /// <summary>Taps the floating add button (an image button with no text: found by its printed number).</summary>
-        string Add() => Do("tap " + Regex.Match(Do(""), @"#(\d+) Button \[icon_add\.png\]").Groups[1].Value);
         string MemberReceipt(string member, string amount)
         {
-            Add();
+            TapAdd();
             return Do("row ListDetail0 " + member, "type Amount " + amount, "tap BtnSave", "alert");
         }
         string OthersReceipt(string from, string amount)
         {
-            Add();
+            TapAdd();
             return Do("tap Others", "type txtRecdFrom " + from, "type Amount3 " + amount, "tap BtnSave3");
         }
         double Number(string sql) => Convert.ToDouble(Scalar(sql));
@@ -128,7 +127,7 @@ namespace MyResident.Tests
             OthersReceipt("Guest", "500");
             Do("back", "row Ganesh Expenses");
             Assert.IsType<Events_Expenses>(Phone.Page);
-            Add();
+            TapAdd();
             Do("type txtPayTo Florist", "type Amount 200", "tap BtnSave", "alert");
             string screen = Do("back");
             Assert.IsType<DharmikEventSelector>(Phone.Page);
@@ -141,7 +140,7 @@ namespace MyResident.Tests
         {
             Start(1);
             Festival("Ganesh Utsav");
-            Add();
+            TapAdd();
             Assert.Contains("( A-102 ) : Kiran Rao", Do("row ListDetail0 Kiran"));
             string screen = Do("type txtRecNo 5", "type Amount 501", "tap BtnSave", "alert");
             Assert.Contains("Record(s) 1", screen);
@@ -170,11 +169,11 @@ namespace MyResident.Tests
         {
             Start(1);
             Festival("Ganesh Utsav");
-            Add();
+            TapAdd();
             Do("row ListDetail0 Kiran", "tap BtnSave");
             Assert.Equal("Error: Wrong Amount", Phone.Alert);
             Do("alert", "tap Close");
-            Add();
+            TapAdd();
             Do("tap Others", "type Amount3 100", "tap BtnSave3");
             Assert.Equal("Error: Wrong Amount", Phone.Alert);
             Assert.Equal(0L, Scalar("select count(*) from eventreceipts"));
@@ -185,13 +184,13 @@ namespace MyResident.Tests
         {
             Start(1);
             Festival("Ganesh Expenses");
-            Add();
+            TapAdd();
             Do("type txtPayTo Decorators", "tap BtnSave");
             Assert.Equal("Error: Wrong Amount", Phone.Alert);
             Do("alert", "date picExpDate 2026-09-01", "type txtRemarks Pandal", "type Amount 4000", "tap BtnSave");
             Assert.Equal("Response: Expense added", Phone.Alert);
             string screen = Do("alert");
-            Add();
+            TapAdd();
             screen += Do("type txtPayTo Sweets", "type Amount 1500", "tap BtnSave", "alert");
             Assert.Contains("01-Sep-2026 | Decorators | Pandal | 4000", screen);
             Assert.Contains("Total : 5500.00", screen);

@@ -12,7 +12,6 @@ namespace MyResident.Tests
         static string Day(int days) => DateTime.Today.AddDays(days).ToString("yyyy-MM-dd");
 
         // The pages' "+" button has no name: the phone taps it by its number on the screen.
-        static string TapAdd(string screen) => "tap " + Regex.Match(screen, @"#(\d+) Button \[icon_add\.png\]").Groups[1].Value;
 
         string Book(int from, int to, string evt) =>
             Do("pick picEvents " + evt, "date picFrom " + Day(from), "date picTO " + Day(to), "toggle SW_Agree", "tap BtnSave");
@@ -22,7 +21,8 @@ namespace MyResident.Tests
         public void MemberBlocksFreeDatesAndDeletesHisBooking()
         {
             Start(2);
-            Do(TapAdd(Do("menu Hall Booking")));
+            Do("menu Hall Booking");
+            TapAdd();
             Book(10, 12, "Wedding Reception");
             Assert.Equal(": Hall Block Successfully", Phone.Alert);
             Do("alert");
@@ -41,7 +41,9 @@ namespace MyResident.Tests
         public void HallManagerBooksForAMemberConfirmsAndViewsIt()
         {
             Start(6);
-            Do(TapAdd(Do("menu Hall Booking")), "type SearchMembers kiran", "row ListMemberMST 0");
+            Do("menu Hall Booking");
+            TapAdd();
+            Do("type SearchMembers kiran", "row ListMemberMST 0");
             Book(20, 20, "Meeting");
             Do("alert");
             Assert.Contains("| 1 | Meeting | Blocked", Do("refresh"));
@@ -62,10 +64,13 @@ namespace MyResident.Tests
         public void ClashRefusedAndOthersBookingsLeftAlone()
         {
             Start(2);
-            Do(TapAdd(Do("menu Hall Booking")));
+            Do("menu Hall Booking");
+            TapAdd();
             Book(10, 12, "Wedding Reception");
             Do("alert");
-            Do(TapAdd(Do("menu Hall Booking")), "date picFrom " + Day(12));
+            Do("menu Hall Booking");
+            TapAdd();
+            Do("date picFrom " + Day(12));
             Assert.Contains("'BtnSave' is disabled", Do("tap BtnSave"));
             Do("toggle SW_Agree", "tap BtnSave");
             Assert.Equal("Error: Hall not Availble", Phone.Alert);
@@ -83,9 +88,11 @@ namespace MyResident.Tests
         public void ComplaintAddedDeletedByOwnerResolvedByAdmin()
         {
             Start(2);
-            string add = TapAdd(Do("menu Complaint"));
-            Do(add, "pick picFor Lift", "type ComplaintFor Lift stuck", "tap BtnSave");
-            Assert.Contains("A-102 | ", Do(add, "pick picFor Plumbing", "type ComplaintFor Leak", "tap BtnSave"));
+            Do("menu Complaint");
+            TapAdd();
+            Do("pick picFor Lift", "type ComplaintFor Lift stuck", "tap BtnSave");
+            TapAdd();
+            Assert.Contains("A-102 | ", Do("pick picFor Plumbing", "type ComplaintFor Leak", "tap BtnSave"));
             Do("row Leak");
             Assert.Equal("Delete: Are You Sure ?", Phone.Alert);
             Do("alert Yes");
@@ -105,7 +112,9 @@ namespace MyResident.Tests
         public void ComplaintRightsFollowOwnerAndAdmin()
         {
             Start(1);
-            Do(TapAdd(Do("menu Complaint")), "type ComplaintFor Gate light off", "tap BtnSave");
+            Do("menu Complaint");
+            TapAdd();
+            Do("type ComplaintFor Gate light off", "tap BtnSave");
             Do("row Gate light");
             Assert.StartsWith("Delete:", Phone.Alert);
             Do("alert No");

@@ -10,10 +10,6 @@ namespace MyResident.Tests
     {
         string Otp(int member) => (string)Scalar($"select otp from membermst where memberid = {member}");
 
-        /// <summary>Taps the round add button of the screen last printed.</summary>
-        string Add(string screen) =>
-            Do("tap " + Regex.Match(screen, @"#(\d+) Button \[icon_add\.png\]", RegexOptions.RightToLeft).Groups[1].Value);
-
         /// <summary>The side menu's entries; the menu is closed again.</summary>
         string[] Menu()
         {
@@ -136,7 +132,8 @@ namespace MyResident.Tests
             Assert.Contains("txtContactNo: 9000000004", screen);
             Assert.Contains("lblShareRecNo: Rec. No. : SF-4", screen);
             Assert.Contains("lblShareRecAmount: Amount : 500", screen);
-            screen = Add(Do("tab MAINTENANCE"));
+            Do("tab MAINTENANCE");
+            screen = TapAdd();
             Assert.Contains("Entry TxtAmount: \"12000\"", screen);
             Do("type TxtRecNo R-77", "pick PicRecType CH", "type TxtBankName City Bank", "tap Save");
             Assert.Equal("Information...: Receipt added", Phone.Alert);
@@ -149,7 +146,8 @@ namespace MyResident.Tests
         public void ReceiptNeedsARecNoAndAFullAmountAndTheTreasurersRights()
         {
             Start(4);
-            Add(Do("tap Block Details", "tab MAINTENANCE"));
+            Do("tap Block Details", "tab MAINTENANCE");
+            TapAdd();
             Do("tap Save");
             Do("type TxtRecNo R-78", "type TxtAmount 50", "tap Save");
             Assert.Null(Phone.Alert);
@@ -166,7 +164,8 @@ namespace MyResident.Tests
         public void FamilyMemberIsAddedEditedAndDeleted()
         {
             Start(1);
-            Add(Do("tap Family Details"));
+            Do("tap Family Details");
+            TapAdd();
             Do("type MemberName ravi verma", "pick picGender Male", "pick picRelation Spouse", "pick picBloodGroup B+", "tap Save");
             Assert.Equal("Message: Family member added", Phone.Alert);
             Assert.Contains("Ravi Verma | EPIC ID :  | Spouse", Do("alert"));
@@ -199,7 +198,8 @@ namespace MyResident.Tests
         public void VehicleIsAddedEditedAndDeleted()
         {
             Start(1);
-            Add(Do("tap Vehicle Details"));
+            Do("tap Vehicle Details");
+            TapAdd();
             Do("pick picCompany Honda", "pick picType Car", "type Name city", "type Number zz01ab9999", "tap Save");
             Assert.Equal("Message: Vehicle added", Phone.Alert);
             Assert.Contains("Honda | City | ZZ01AB9999", Do("alert"));
@@ -218,7 +218,8 @@ namespace MyResident.Tests
         public void VehicleNeedsAFullNumberAndTheAddVehicleSwitch()
         {
             Start(2);
-            Add(Do("tap Vehicle Details"));
+            Do("tap Vehicle Details");
+            TapAdd();
             Do("type Name Pulsar", "type Number ZZ01", "tap Save");
             Assert.Null(Phone.Alert);
             Assert.Equal(1L, Scalar("select count(*) from membervehicle where memberid = 2"));
@@ -252,7 +253,8 @@ namespace MyResident.Tests
         public void ReviewIsAddedListedAndEditedByItsMember()
         {
             Start(2);
-            Add(Do("tap Review"));
+            Do("tap Review");
+            TapAdd();
             string screen = Do("pick picFor Suggestion", "type review More lights in the garden", "tap Save");
             Assert.Contains("A-102 | Kiran Rao | Suggestion | More lights in the garden", screen);
             screen = Do("row garden", "pick picFor Appreciation", "type review Thanks for the garden lights", "tap Save");
