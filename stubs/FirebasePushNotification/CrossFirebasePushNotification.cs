@@ -1,8 +1,10 @@
 // Stand-in for the Plugin.FirebasePushNotification package (not served by NuGet): only what the app
-// calls. There is no push server here: the token is made once by this stand-in, and no notification
-// ever arrives, so the events never fire.
+// calls. There is no push server here: the token is made by this stand-in and, as the device gets it,
+// OnTokenRefresh is raised; Subscribe prints the topic; no notification ever arrives, so those events
+// never fire.
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using Plugin.FirebasePushNotification.Abstractions;
 
 namespace Plugin.FirebasePushNotification.Abstractions
@@ -30,22 +32,37 @@ namespace Plugin.FirebasePushNotification
 {
     public class FirebasePushNotificationManager
     {
-        readonly List<string> topics = new List<string>();
+        readonly string token = Guid.NewGuid().ToString("N");
+        bool issued;
 
-        public string Token { get; } = Guid.NewGuid().ToString("N");
+        /// <summary>The device's token; the first read issues it, and OnTokenRefresh follows on the caller's
+        /// loop, as the device's callback does.</summary>
+        public string Token
+        {
+            get
+            {
+                if (!issued)
+                {
+                    issued = true;
+                    (SynchronizationContext.Current ?? new SynchronizationContext()).Post(
+                        _ => OnTokenRefresh?.Invoke(this, new FirebasePushNotificationTokenEventArgs(token)), null);
+                }
+                return token;
+            }
+        }
 
         public event EventHandler<FirebasePushNotificationTokenEventArgs> OnTokenRefresh;
         public event EventHandler<FirebasePushNotificationDataEventArgs> OnNotificationReceived;
         public event EventHandler<FirebasePushNotificationResponseEventArgs> OnNotificationOpened;
 
-        public void Subscribe(string topic)
-        {
-            if (!topics.Contains(topic)) topics.Add(topic);
-        }
+        public void Subscribe(string topic) => Console.WriteLine("[push] subscribed to topic " + topic);
     }
 
     public static class CrossFirebasePushNotification
     {
-        public static FirebasePushNotificationManager Current { get; } = new FirebasePushNotificationManager();
+        static FirebasePushNotificationManager current;
+
+        /// <summary>Made on first use, as once in an app's process.</summary>
+        public static FirebasePushNotificationManager Current => current ?? (current = new FirebasePushNotificationManager());
     }
 }

@@ -5,11 +5,14 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using MyResident;
+using Plugin.FirebasePushNotification;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -52,26 +55,37 @@ namespace StandIn
         /// <summary>The page the phone shows (the side menu's page while it is open).</summary>
         public Page Page => Chain(false).LastOrDefault();
 
-        /// <summary>Starts the app as a phone does; again for a restart (the app's statics reset as in a new
-        /// process, Properties read back from the file). Returns what the phone prints.</summary>
-        public string Start(string apiUrl, string propsFile)
+        /// <summary>Starts the app as a phone does; again for a restart (the app's and the push plug-in's statics
+        /// reset as in a new process, Properties read back from the file). The phone's proxy sends requests for
+        /// other hosts (the app store's lookup) to storeUrl, by default the API. Returns what the phone prints.</summary>
+        public string Start(string apiUrl, string propsFile, string storeUrl = null)
         {
             Setup();
             current = this;
-            loop = new UiLoop { Crash = e => Console.WriteLine("[phone] app crashed: " + Describe(e)) };
+            loop = new UiLoop { Crash = Crash };
             shown = new List<Page>();
             appeared.Clear(); alerts.Clear(); Opened.Clear(); Closed = false; App = null; stuck = 0;
             props.Path = Path.GetFullPath(propsFile);
             foreach (var f in appStatics) f.Key.SetValue(null, f.Value);
             InitData.URL = apiUrl.EndsWith("/") ? apiUrl : apiUrl + "/";
+            WebRequest.DefaultWebProxy = HttpClient.DefaultProxy = new WebProxy(storeUrl ?? InitData.URL) { BypassProxyOnLocal = true };
             InitData.AppVersion = "1.0";
             InitData.DeviceName = Environment.MachineName;
             InitData.DeviceVersion = Environment.OSVersion.ToString();
             return Run(() => (App = new App()).SendStart());
         }
 
-        /// <summary>Starts the app again with the same API and props file (after Do("quit"), as a phone would).</summary>
-        public string Restart() => Start(InitData.URL, props.Path);
+        /// <summary>An exception that reached the UI loop: the app crashes, but for Thread.Abort on the UI
+        /// thread, which ends the app on a phone (.NET has no Abort and throws instead).</summary>
+        void Crash(Exception e)
+        {
+            if (e is PlatformNotSupportedException && e.TargetSite?.DeclaringType == typeof(Thread))
+            {
+                Closed = true;
+                Console.WriteLine("[phone] app closed");
+            }
+            else Console.WriteLine("[phone] app crashed: " + Describe(e));
+        }
 
         /// <summary>Runs one command line and returns what the phone prints after it.</summary>
         public string Do(string line)
@@ -479,7 +493,7 @@ namespace StandIn
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(services);
             DependencyService.RegisterSingleton<IDeserializer>(props);
             MessagingCenter.Subscribe<Page, AlertArguments>(services, Page.AlertSignalName, (page, args) => current.alerts.Add(args));
-            appStatics = typeof(App).Assembly.GetTypes()
+            appStatics = new[] { typeof(App).Assembly, typeof(CrossFirebasePushNotification).Assembly }.SelectMany(a => a.GetTypes())
                 .Where(t => !t.ContainsGenericParameters && !t.Name.Contains("<"))
                 .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 .Where(f => !f.IsLiteral && !f.IsInitOnly && !f.Name.Contains("<"))

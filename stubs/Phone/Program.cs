@@ -8,7 +8,7 @@ string Arg(string name) => Array.IndexOf(args, name) is var i && i >= 0 && i + 1
 
 var phone = new Phone();
 Console.Write(phone.Start(Arg("--api") ?? "http://127.0.0.1:5080/",
-    Arg("--props") ?? Path.Combine(AppContext.BaseDirectory, "phone.props")));
+    Arg("--props") ?? Path.Combine(AppContext.BaseDirectory, "phone.props"), Arg("--store")));
 string line;
 while (!phone.Closed && (line = Console.ReadLine()) != null)
 {

@@ -82,6 +82,13 @@ static class Api
         app.MapGet("/login/GetMemberInfo", async c =>
             await db.Rows(c, "select MemberID, BlockID, MemberName, PendingAmount from vw_jdata where MemberID = @id", ("@id", (await In.Of(c)).I("id"))));
 
+        // The app store's lookup (the phone sends the app's store requests here as to a proxy).
+        app.MapGet("/lookup", async c =>
+        {
+            var v = db.Scalar("select version from storeapps where bundleid = @b", ("@b", (await In.Of(c)).S("bundleId"))) as string;
+            await c.Response.WriteAsJsonAsync(new { resultCount = v == null ? 0 : 1, results = v == null ? [] : new[] { new { version = v } } });
+        });
+
         app.MapGet("/NoticeBoard", c => db.Rows(c, @"select id, noticedate, onboard, enddate, noticedate as dateTime from noticeboard
             where substr(noticedate, 1, 10) <= @d and substr(enddate, 1, 10) >= @d order by noticedate desc, id desc",
             ("@d", DateTime.Now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture))));
@@ -226,7 +233,7 @@ static class Api
             var i = await In.Of(c);
             long f = i.I("fundfor");
             if (f < 11 || f > 20 || db.Scalar("select 1 from events where id = @f", ("@f", f)) == null) { await Text(c, "Expense not saved: no such expense page", 400); return; }
-            var p = new[] { ("@id", (object?)i.I("id")), ("@f", f), ("@d", i.D("expdate") ?? Db.Today()), ("@to", i.S("payto")),
+            var p = new[] { ("@id", (object?)i.I("id")), ("@f", f), ("@d", i.D("expdate") ?? Db.Today()), ("@to", i.S("payto").ToUpperInvariant()),
                 ("@r", i.S("remarks")), ("@a", i.N("amount")), ("@by", i.I("paidby")) };
             await Save(c, db, i.I("id") == 0, "insert into eventexpenses(fundfor, expdate, payto, remarks, amount, paidby) values (@f, @d, @to, @r, @a, @by)",
                 "update eventexpenses set expdate = @d, payto = @to, remarks = @r, amount = @a, paidby = @by where id = @id and fundfor = @f", p, "Expense");

@@ -65,6 +65,8 @@ create table vehicletrips(id integer primary key, vehicleid integer not null, tr
 create table mobilelogin(memberid integer not null, devicetoken text not null default '', devicename text not null default '',
   lastlogin_dt text not null, primary key(memberid, devicetoken));
 create table switches(name text primary key, enabled integer not null default 1);
+-- The app store's published versions, which the store lookup (App's update check) reads.
+create table storeapps(bundleid text primary key, version text not null);
 
 -- A vehicle's movement time changes when its tracktype does (TripEntry's updates set only tracktype),
 -- and each movement is logged for the trip counts.

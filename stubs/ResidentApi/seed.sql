@@ -7,6 +7,8 @@ insert into usertypes(id, name) values (1, 'Member'), (2, 'Complaint Desk'), (3,
   (8, 'Secretary'), (9, 'Committee Member'), (10, 'Gate Security');
 
 insert into switches(name, enabled) values ('hallbooking', 1), ('maintenance', 1), ('complaint', 1), ('addvehicle', 1);
+-- The app as published on the store: the version the phone installs.
+insert into storeapps(bundleid, version) values ('com.zaldazo.calvotro', '1.0');
 
 insert into flats(blockid, category, rowno, blockno, firstname, secondname) values
   (1, 'Flat', 'A', 'A-101', 'Asha Verma', 'Rohan Verma'),

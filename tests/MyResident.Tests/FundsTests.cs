@@ -192,14 +192,17 @@ namespace MyResident.Tests
             string screen = Do("alert");
             TapAdd();
             screen += Do("type txtPayTo Sweets", "type Amount 1500", "tap BtnSave", "alert");
-            Assert.Contains("01-Sep-2026 | Decorators | Pandal | 4000", screen);
+            Assert.Contains("01-Sep-2026 | DECORATORS | Pandal | 4000", screen);
             Assert.Contains("Total : 5500.00", screen);
-            Do("row Sweets", "type Amount 1700", "tap BtnSave");
+            screen = Do("type 1 decor");
+            Assert.Contains("DECORATORS", screen);
+            Assert.DoesNotContain("SWEETS", screen);
+            Do("type 1", "row Sweets", "type Amount 1700", "tap BtnSave");
             Assert.Equal("Response: Expense updated", Phone.Alert);
             screen = Do("alert", "row Decorators", "tap BtnDelete");
             Assert.Contains("Record(s) 1", screen);
             Assert.Contains("Total : 1700.00", screen);
-            Assert.Equal("12|Sweets|1700", Scalar("select group_concat(fundfor || '|' || payto || '|' || cast(amount as int)) from eventexpenses"));
+            Assert.Equal("12|SWEETS|1700", Scalar("select group_concat(fundfor || '|' || payto || '|' || cast(amount as int)) from eventexpenses"));
         }
 
         [Fact]

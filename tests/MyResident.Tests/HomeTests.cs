@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MyResident.Tests
 {
-    /// <summary>Jobs 1-12: start, sign-in, the home page, the side menu and the dashboard tiles.</summary>
+    /// <summary>Jobs 2-12: sign-in, the home page, the side menu and the dashboard tiles.</summary>
     public class HomeTests : AppTest
     {
         string Otp(int member) => (string)Scalar($"select otp from membermst where memberid = {member}");
@@ -21,15 +21,6 @@ namespace MyResident.Tests
         string Notice(string text, int fromDays, int toDays) =>
             $"insert into noticeboard(noticedate, onboard, enddate) values (date('now','localtime','{fromDays} day') || ' 00:00:00', '{text}', date('now','localtime','{toDays} day') || ' 00:00:00');";
 
-        // ---- 1. Start ----
-
-        [Fact]
-        public void RememberedMemberNoLongerLetInGetsTheSignInPage()
-        {
-            Start(10);
-            Assert.IsType<MainPage>(Phone.Page);
-        }
-
         // ---- 2. Sign in ----
 
         [Fact]
@@ -41,7 +32,7 @@ namespace MyResident.Tests
             Assert.IsType<DashBoardDetail>(Phone.Page);
             Assert.Contains("LoginAs: Kiran Rao", screen);
             Do("quit");
-            Assert.Contains("LoginAs: Kiran Rao", Phone.Restart());
+            Assert.Contains("LoginAs: Kiran Rao", Start());
         }
 
         [Fact]

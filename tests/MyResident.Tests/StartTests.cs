@@ -1,9 +1,9 @@
 using MyResident.Views;
-using Xamarin.Forms;
 using Xunit;
 
 namespace MyResident.Tests
 {
+    /// <summary>Job 1: the start, from the remembered member, the store's version and the push token.</summary>
     public class StartTests : AppTest
     {
         [Fact]
@@ -19,9 +19,33 @@ namespace MyResident.Tests
             string screen = Start(1);
             Assert.IsType<DashBoardDetail>(Phone.Page);
             Assert.Contains("Asha Verma", screen);
-            Assert.Equal(0, InitData.UserType);
-            Assert.True(InitData.hallbooking_enable && InitData.maintenance_enable && InitData.complaint_enable && InitData.addvehicle_enable);
-            Assert.Contains("Active Users", Do("menu"));
+            string menu = Do("menu");
+            foreach (var entry in new[] { "Active Users", "Hall Booking", "Complaint", "Maintenance Funds" })
+                Assert.Contains(entry, menu);
+        }
+
+        [Fact]
+        public void RememberedMemberNoLongerLetInGetsTheSignInPage()
+        {
+            Start(10);
+            Assert.IsType<MainPage>(Phone.Page);
+        }
+
+        [Fact]
+        public void StartSubscribesTheDeviceToTheCommunityTopic()
+        {
+            Assert.Contains("[push] subscribed to topic calvotro", Start(1));
+        }
+
+        [Fact]
+        public void NewerStoreVersionAsksForTheUpdateWhichOpensTheStoreAndEndsTheApp()
+        {
+            Rows("update storeapps set version = '1.5'");
+            Assert.Contains("txtVer: New Version 1.5 is available", Start(1));
+            Assert.IsType<UpdateAppsRequired>(Phone.Page);
+            Assert.Contains("[phone] app closed", Do("tap Update"));
+            Assert.True(Phone.Closed);
+            Assert.Equal(new[] { "[phone] open https://itunes.apple.com/us/app/my-resident-app/id0000000000?ls=1&mt=8" }, Phone.Opened);
         }
     }
 }
