@@ -14,16 +14,11 @@ namespace MyResident.Views
         {
             InitializeComponent();
             BindingContext = this;
+            LoadData();
             if (InitData.UserType == 0 || InitData.LoginID == InitData.mLoginID)
             {
                 BtnSave.IsVisible = true;
             }
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            LoadData();
         }
 
         protected async void LoadData()

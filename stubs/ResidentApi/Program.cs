@@ -34,9 +34,8 @@ static class Api
 {
     const string Plain = "text/plain; charset=utf-8";
 
-    static Task Text(HttpContext c, string s, int status = 200)
+    static Task Text(HttpContext c, string s)
     {
-        c.Response.StatusCode = status;
         c.Response.ContentType = Plain;
         return c.Response.WriteAsync(s);
     }
@@ -51,9 +50,8 @@ static class Api
 
     public static void Map(WebApplication app, Db db)
     {
-        app.MapGet("/", c => Text(c, "MyResident API stand-in (SQLite)"));
         app.MapGet("/sql", c => db.Sql(c, RawQuery(c.Request)));
-        app.MapPost("/sql", async c => { var i = await In.Of(c); await db.Sql(c, i.Opt("sql") ?? i.S("query")); });
+        app.MapPost("/sql", async c => { var i = await In.Of(c); await db.Sql(c, i.S("sql")); });
 
         // Sign-in: a new OTP for the active member with that number; [] for an unknown number.
         app.MapPost("/Login", async c =>
@@ -95,7 +93,6 @@ static class Api
         app.MapPost("/NoticeBoard", async c =>
         {
             var i = await In.Of(c);
-            if (i.S("onboard") == "") { await Text(c, "Notice not saved: no text", 400); return; }
             var p = new[] { ("@id", (object?)i.I("id")), ("@n", i.D("noticedate") ?? Db.Today()), ("@o", i.S("onboard")), ("@e", i.D("enddate") ?? i.D("noticedate") ?? Db.Today()) };
             await Save(c, db, i.I("id") == 0, "insert into noticeboard(noticedate, onboard, enddate) values (@n, @o, @e)",
                 "update noticeboard set noticedate = @n, onboard = @o, enddate = @e where id = @id", p, "Notice");
@@ -116,7 +113,6 @@ static class Api
         app.MapPost("/Block/BlockMember", async c =>
         {
             var i = await In.Of(c);
-            if (db.Scalar("select blockid from flats where blockid = @b", ("@b", i.I("blockid"))) == null) { await Text(c, "Member not saved: no such flat", 400); return; }
             var p = new[] { ("@id", (object?)i.I("memberid")), ("@b", i.I("blockid")), ("@n", i.S("membername")), ("@c", i.S("contactno")),
                 ("@a", i.S("alternateno")), ("@w", i.S("whatsappno")), ("@t", i.S("membertype") is "" ? "Owner" : i.S("membertype")),
                 ("@e", i.S("email")), ("@act", i.B("active")) };
@@ -153,7 +149,15 @@ static class Api
         app.MapGet("/vehicle", async c => await db.Rows(c, @"select id as ID, memberid as MemberID, vehiclename as VehicleName, vehicleno as VehicleNo,
             vehicletype as VehicleType, company as Company, updateby as UpdateBy, updateon as UpdateOn from membervehicle where memberid = @id order by id",
             ("@id", (await In.Of(c)).I("id"))));
-        app.MapPost("/vehicle", async c => await SaveVehicle(c, db, await In.Of(c)));
+        app.MapPost("/vehicle", async c =>
+        {
+            var i = await In.Of(c);
+            var p = new[] { ("@id", (object?)i.I("vehicleid")), ("@m", i.I("memberid")), ("@n", i.S("vehiclename")), ("@no", i.S("vehicleno").ToUpperInvariant()),
+                ("@t", i.S("vehicletype")), ("@c", i.S("company")), ("@by", i.I("updateby")), ("@now", Db.Now()) };
+            await Save(c, db, i.I("vehicleid") == 0, @"insert into membervehicle(memberid, vehiclename, vehicleno, vehicletype, company, updateby, updateon)
+                    select @m, @n, @no, @t, @c, @by, @now where exists(select 1 from membermst where memberid = @m)",
+                "update membervehicle set vehiclename = @n, vehicleno = @no, vehicletype = @t, company = @c, updateby = @by, updateon = @now where id = @id", p, "Vehicle");
+        });
         app.MapGet("/vehicle/VehicleType", c => db.Rows(c, "select vehicletype as VehicleType from vehicletypes order by vehicletype"));
         app.MapGet("/vehicle/vehiclecompany", c => db.Rows(c, "select company as Company from vehiclecompanies order by company"));
         app.MapGet("/vehicle/delete", async c =>
@@ -180,9 +184,6 @@ static class Api
         app.MapPost("/Maintenance", async c =>
         {
             var i = await In.Of(c);
-            if (db.Scalar("select 1 from YearMaintenance where yearfromto = @y", ("@y", i.S("YearFromTo"))) == null
-                || db.Scalar("select 1 from flats where blockid = @b", ("@b", i.I("blockid"))) == null)
-            { await Text(c, "Receipt not saved: no such flat or period", 400); return; }
             var p = new[] { ("@id", (object?)i.I("recid")), ("@b", i.I("blockid")), ("@y", i.S("YearFromTo")), ("@no", i.S("recno")),
                 ("@d", i.D("recdate") ?? Db.Today()), ("@t", i.S("rectype") is "" ? "CA" : i.S("rectype")), ("@a", i.N("amount")),
                 ("@bank", i.S("bankname")), ("@by", i.I("RecdBy")) };
@@ -195,7 +196,6 @@ static class Api
         app.MapPost("/Tenant/Receipts", async c =>
         {
             var i = await In.Of(c);
-            if (db.Scalar("select 1 from tenantcharges where id = @c", ("@c", i.I("charge_id"))) == null) { await Text(c, "Receipt not saved: no such tenant charge", 400); return; }
             var p = new[] { ("@id", (object?)i.I("id")), ("@c", i.I("charge_id")), ("@d", i.D("recdate") ?? Db.Today()), ("@no", i.S("recno")),
                 ("@a", i.N("amount")), ("@t", i.S("rectype") is "" ? "CA" : i.S("rectype")), ("@bank", i.S("bankname")), ("@by", i.I("recdby")) };
             await Save(c, db, i.I("id") == 0, "insert into tenantreceipts(charge_id, recdate, recno, amount, rectype, bankname, recdby) values (@c, @d, @no, @a, @t, @bank, @by)",
@@ -207,7 +207,6 @@ static class Api
         {
             var i = await In.Of(c);
             long id = i.I("id"), f = i.I("fundfor");
-            if (f < 1 || f > 10 || db.Scalar("select 1 from events where id = @f", ("@f", f)) == null) { await Text(c, "Receipt not saved: no such collection", 400); return; }
             var p = new[] { ("@id", (object?)id), ("@f", f), ("@m", i.I("memberid")), ("@a", i.N("amount")), ("@no", i.I("recno")),
                 ("@p", i.I("persons")), ("@pf", i.I("persons_fast")), ("@by", i.I("recdby")), ("@from", i.S("recdfrom")), ("@now", Db.Now()) };
             if (id == 0)
@@ -223,32 +222,27 @@ static class Api
         {
             var i = await In.Of(c);
             long f = i.I("fundfor");
-            string table = f >= 1 && f <= 10 ? "eventreceipts" : f >= 11 && f <= 20 ? "eventexpenses" : "";
-            if (table == "") { await Text(c, "Nothing deleted: no such event", 400); return; }
+            string table = f <= 10 ? "eventreceipts" : "eventexpenses";
             await Text(c, Saved(db.Exec($"delete from {table} where id = @id and fundfor = @f", ("@id", i.I("id")), ("@f", f)),
                 f <= 10 ? "Receipt deleted" : "Expense deleted"));
         });
         app.MapPost("/eventfunds/expense", async c =>
         {
             var i = await In.Of(c);
-            long f = i.I("fundfor");
-            if (f < 11 || f > 20 || db.Scalar("select 1 from events where id = @f", ("@f", f)) == null) { await Text(c, "Expense not saved: no such expense page", 400); return; }
-            var p = new[] { ("@id", (object?)i.I("id")), ("@f", f), ("@d", i.D("expdate") ?? Db.Today()), ("@to", i.S("payto").ToUpperInvariant()),
+            var p = new[] { ("@id", (object?)i.I("id")), ("@f", i.I("fundfor")), ("@d", i.D("expdate") ?? Db.Today()), ("@to", i.S("payto").ToUpperInvariant()),
                 ("@r", i.S("remarks")), ("@a", i.N("amount")), ("@by", i.I("paidby")) };
             await Save(c, db, i.I("id") == 0, "insert into eventexpenses(fundfor, expdate, payto, remarks, amount, paidby) values (@f, @d, @to, @r, @a, @by)",
                 "update eventexpenses set expdate = @d, payto = @to, remarks = @r, amount = @a, paidby = @by where id = @id and fundfor = @f", p, "Expense");
         });
 
-        // The root takes a form with an action: hall blocking, complaints (and vehicles, as at /vehicle).
+        // The root takes a form with an action: hall blocking or complaints.
         app.MapPost("/", async c =>
         {
             var i = await In.Of(c);
             switch (i.S("action").ToLowerInvariant())
             {
                 case "blockhallbooking":
-                    string? from = i.D("eventstart"), to = i.D("eventend") ?? from;
-                    if (from == null || string.CompareOrdinal(to, from) < 0) { await Text(c, "Hall not blocked: bad dates", 400); return; }
-                    if (db.Scalar("select 1 from membermst where memberid = @m", ("@m", i.I("memberid"))) == null) { await Text(c, "Hall not blocked: no such member", 400); return; }
+                    string? from = i.D("eventstart"), to = i.D("eventend");
                     var n = db.Scalar($"{db.Procs["sp_chkhallavailability"]}", ("@p1", from), ("@p2", to));
                     if (Convert.ToInt64(n) > 0) { await Text(c, "Hall not available for these dates"); return; }
                     await Text(c, Saved(db.Exec("insert into hallbooking(memberid, event, eventstart, eventend, bookingdate, bookedby) values (@m, @e, @f, @t, @now, @by)",
@@ -259,12 +253,6 @@ static class Api
                     await Save(c, db, i.I("id") == 0, "insert into complaint(memberid, regdate, compfor, remarks) select @m, @now, @c, @r where exists(select 1 from membermst where memberid = @m)",
                         "update complaint set compfor = @c, remarks = @r where id = @id and resolvedon is null", p, "Complaint");
                     return;
-                case "addupdatevehicle":
-                    await SaveVehicle(c, db, i);
-                    return;
-                default:
-                    await Text(c, "Unknown action", 400);
-                    return;
             }
         });
     }
@@ -274,16 +262,6 @@ static class Api
     /// <summary>Adds (id 0) or updates a row; the reply says which, e.g. "Notice added".</summary>
     static Task Save(HttpContext c, Db db, bool add, string insert, string update, (string, object?)[] p, string what) =>
         Text(c, Saved(db.Exec(add ? insert : update, p), what + (add ? " added" : " updated")));
-
-    static Task SaveVehicle(HttpContext c, Db db, In i)
-    {
-        if (!i.S("action").Equals("addupdatevehicle", StringComparison.OrdinalIgnoreCase)) return Text(c, "Unknown action", 400);
-        var p = new[] { ("@id", (object?)i.I("vehicleid")), ("@m", i.I("memberid")), ("@n", i.S("vehiclename")), ("@no", i.S("vehicleno").ToUpperInvariant()),
-            ("@t", i.S("vehicletype")), ("@c", i.S("company")), ("@by", i.I("updateby")), ("@now", Db.Now()) };
-        return Save(c, db, i.I("vehicleid") == 0, @"insert into membervehicle(memberid, vehiclename, vehicleno, vehicletype, company, updateby, updateon)
-                select @m, @n, @no, @t, @c, @by, @now where exists(select 1 from membermst where memberid = @m)",
-            "update membervehicle set vehiclename = @n, vehicleno = @no, vehicletype = @t, company = @c, updateby = @by, updateon = @now where id = @id", p, "Vehicle");
-    }
 }
 
 /// <summary>A request's fields: the form body first, then the query string (names ignore case).</summary>
@@ -350,20 +328,9 @@ sealed class Db
     /// <summary>A date as the app sends it (dd-MMM-yyyy) in the stored form, or null.</summary>
     public static string? Stored(string? s) => TryDate(s, out var d) ? d.ToString(Fmt, Inv) : null;
 
-    static long? DateDiff(string unit, string? a, string? b)
-    {
-        if (!TryDate(a, out var x) || !TryDate(b, out var y)) return null;
-        static long Ticks(DateTime d, long unit) => d.Ticks / unit;
-        return unit.ToLowerInvariant() switch
-        {
-            "year" or "yy" or "yyyy" => y.Year - x.Year,
-            "month" or "mm" or "m" => (y.Year - x.Year) * 12 + y.Month - x.Month,
-            "day" or "dd" or "d" => Ticks(y, TimeSpan.TicksPerDay) - Ticks(x, TimeSpan.TicksPerDay),
-            "hour" or "hh" => Ticks(y, TimeSpan.TicksPerHour) - Ticks(x, TimeSpan.TicksPerHour),
-            "minute" or "mi" or "n" => Ticks(y, TimeSpan.TicksPerMinute) - Ticks(x, TimeSpan.TicksPerMinute),
-            _ => Ticks(y, TimeSpan.TicksPerSecond) - Ticks(x, TimeSpan.TicksPerSecond),
-        };
-    }
+    /// <summary>datediff(day, a, b): the days from a's date to b's (the app sends no other unit).</summary>
+    static long? DateDiff(string? a, string? b) =>
+        TryDate(a, out var x) && TryDate(b, out var y) ? (long)(y.Date - x.Date).TotalDays : null;
 
     SqliteConnection Open()
     {
@@ -371,7 +338,7 @@ sealed class Db
         c.Open();
         c.CreateFunction("getdate", () => Now());
         c.CreateFunction("isnull", (object? a, object? b) => a is null or DBNull ? b : a, true);
-        c.CreateFunction("datediff", (string unit, string? a, string? b) => DateDiff(unit, a, b), true);
+        c.CreateFunction("datediff", (string unit, string? a, string? b) => DateDiff(a, b), true);
         return c;
     }
 
@@ -425,7 +392,6 @@ sealed class Db
                         case double d when d == Math.Floor(d) && Math.Abs(d) < 1e15: w.WriteNumberValue((long)d); break;
                         case double d: w.WriteNumberValue(d); break;
                         case string s: w.WriteStringValue(s); break;
-                        case byte[] b: w.WriteBase64StringValue(b); break;
                         default: w.WriteNullValue(); break;
                     }
                 }
@@ -443,7 +409,7 @@ sealed class Db
     {
         sql = sql.Trim().TrimEnd(';').Trim();
         var ps = new List<(string, object?)>();
-        var m = Regex.Match(sql, @"^(?:exec(?:ute)?\s+)?(\w+)(.*)$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+        var m = Regex.Match(sql, @"^(\w+)(.*)$", RegexOptions.Singleline);
         if (m.Success && Procs.TryGetValue(m.Groups[1].Value, out var body))
         {
             var args = Args(m.Groups[2].Value);
@@ -456,7 +422,6 @@ sealed class Db
             sql = Regex.Replace(sql, @"datediff\(\s*(\w+)\s*,", "datediff('$1',", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bisnull\s*\(", "\"isnull\"(", RegexOptions.IgnoreCase);
         }
-        if (sql == "") { ctx.Response.StatusCode = 400; await ctx.Response.WriteAsync("No SQL given"); return; }
         try { await Rows(ctx, sql, ps.ToArray()); }
         catch (SqliteException e) { ctx.Response.StatusCode = 400; ctx.Response.ContentType = "text/plain; charset=utf-8"; await ctx.Response.WriteAsync(e.Message); }
     }

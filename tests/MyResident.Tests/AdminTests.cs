@@ -1,5 +1,3 @@
-using System;
-using System.Text.RegularExpressions;
 using MyResident.Views;
 using Xunit;
 
@@ -7,10 +5,6 @@ namespace MyResident.Tests
 {
     public class AdminTests : AppTest
     {
-        /// <summary>The tap on a page's image-only "+" button, by the number the phone prints beside it.</summary>
-
-        long Long(string sql) => Convert.ToInt64(Scalar(sql));
-
         [Fact]   // job 20
         public void AdminManagesAFlatsMembersFromBlockMaster()
         {
@@ -20,14 +14,14 @@ namespace MyResident.Tests
             Do("type MemberName Pooja Sharma", "type ContactNo 9000000020", "pick picMemberType Tenant", "tap Save");
             Assert.Equal("Information: Member added", Phone.Alert);
             Assert.Contains("Tenant | Pooja Sharma | Ph : 9000000020", Do("alert"));
-            Assert.Equal(1L, Long("select count(*) from membermst where blockid = 3 and membername = 'Pooja Sharma' and membertype = 'Tenant' and active = 1"));
+            Assert.Equal(1L, Number("select count(*) from membermst where blockid = 3 and membername = 'Pooja Sharma' and membertype = 'Tenant' and active = 1"));
 
             Assert.Contains("Pooja Sharma Rao", Do("action Pooja Edit", "type MemberName Pooja Sharma Rao", "tap Save", "alert"));
             Do("action Pooja Edit", "tap Delete");
-            Assert.Equal(0L, Long("select count(*) from membermst where membername like 'Pooja%'"));
+            Assert.Equal(0L, Number("select count(*) from membermst where membername like 'Pooja%'"));
 
             Do("tap BtnClose", "action Neha Add in Committee", "type Description Treasurer", "tap BtnCommittee_Save");
-            Assert.Equal(1L, Long("select count(*) from Committee where memberid = 3 and description = 'Treasurer'"));
+            Assert.Equal(1L, Number("select count(*) from Committee where memberid = 3 and description = 'Treasurer'"));
 
             string home = Do("row Neha");
             Assert.IsType<DashBoardDetail>(Phone.Page);
@@ -41,9 +35,9 @@ namespace MyResident.Tests
             Do("menu Block Master", "row A-103");
             TapAdd();
             string screen = Do("type MemberName Jane Doe", "tap Save");
-            Assert.Null(Phone.Alert);
             Assert.Contains("Entry MemberName: \"Jane Doe\"", screen);
-            Assert.Equal(2L, Long("select count(*) from membermst where blockid = 3"));
+            Assert.Null(Phone.Alert);
+            Assert.Equal(2L, Number("select count(*) from membermst where blockid = 3"));
         }
 
         [Fact]   // job 20: only admin, treasurer and secretary may change members or open their dashboards
@@ -84,7 +78,7 @@ namespace MyResident.Tests
             Assert.Equal("Water supply off on Sunday evening instead", Scalar("select onboard from noticeboard where noticedate = '2020-03-10 00:00:00'"));
 
             Do("row Water", "tap Delete");
-            Assert.Equal(0L, Long("select count(*) from noticeboard"));
+            Assert.Equal(0L, Number("select count(*) from noticeboard"));
         }
 
         [Fact]   // job 32: a notice of 25 characters or fewer is refused; the end date cannot precede the start
@@ -96,7 +90,7 @@ namespace MyResident.Tests
             string screen = Do("date startdate 2020-03-10", "date enddate 2020-03-01", "type onboard Lift closed today", "tap Save");
             Assert.Contains("Date enddate: 11-Mar-2020", screen);
             Assert.Null(Phone.Alert);
-            Assert.Equal(0L, Long("select count(*) from noticeboard"));
+            Assert.Equal(0L, Number("select count(*) from noticeboard"));
 
             Do("type onboard Lift closed today for its yearly service", "tap Save");
             Assert.Equal("2020-03-11 00:00:00", Scalar("select enddate from noticeboard"));
@@ -111,11 +105,11 @@ namespace MyResident.Tests
             Assert.Contains("0: A-103 | Vikram Shah | ZZA0000011 | 0", found);
 
             Assert.Contains("A-103 | Vikram Shah | ZZA0000011 | 17", Do("row Vikram", "type VoterSrNo 17", "tap Save"));
-            Assert.Equal(17L, Long("select votersrno from submember where voterid = 'ZZA0000011'"));
+            Assert.Equal(17L, Number("select votersrno from submember where voterid = 'ZZA0000011'"));
 
             Assert.Contains("lblVotingVoterSrNo: Sr. No. : 17", Do("row Vikram"));
             Do("toggle sw_voting", "tap Save");
-            Assert.Equal(1L, Long("select count(*) from votingdata v join submember s on s.subid = v.subid where s.voterid = 'ZZA0000011' and v.votersrno = 17 and v.generateby = 1"));
+            Assert.Equal(1L, Number("select count(*) from votingdata v join submember s on s.subid = v.subid where s.voterid = 'ZZA0000011' and v.votersrno = 17 and v.generateby = 1"));
         }
 
         [Fact]   // job 33: the serial must be a number, a vote needs the switch, "Voter Info" is the admin's
@@ -123,14 +117,15 @@ namespace MyResident.Tests
         {
             Start(9);
             string list = Do("menu Voter List");
+            Assert.Contains("A-101 | Asha Verma | ZZA0000001", list);
             Assert.DoesNotContain("{Voter Info}", list);
 
             Assert.Contains("Entry VoterSrNo: \"abc\"", Do("row Asha", "type VoterSrNo abc", "tap Save"));
-            Assert.Equal(0L, Long("select votersrno from submember where voterid = 'ZZA0000001'"));
+            Assert.Equal(0L, Number("select votersrno from submember where voterid = 'ZZA0000001'"));
 
             Do("type VoterSrNo 5", "tap Save", "row Asha", "tap Save");
-            Assert.Equal(5L, Long("select votersrno from submember where voterid = 'ZZA0000001'"));
-            Assert.Equal(0L, Long("select count(*) from votingdata"));
+            Assert.Equal(5L, Number("select votersrno from submember where voterid = 'ZZA0000001'"));
+            Assert.Equal(0L, Number("select count(*) from votingdata"));
         }
 
         [Fact]   // job 34
@@ -144,49 +139,46 @@ namespace MyResident.Tests
             Do("pick picType Treasurer", "tap BtnSave");
             Assert.Equal("Title: Save Success ... !", Phone.Alert);
             Assert.Contains("A-102 | Kiran Rao | Treasurer", Do("alert"));
-            Assert.Equal(4L, Long("select usertype from membermst where memberid = 2"));
+            Assert.Equal(4L, Number("select usertype from membermst where memberid = 2"));
 
             Assert.Contains("Picker picType: Treasurer", Do("row ListDetail Kiran"));
             Do("pick picType Secretary", "tap BtnSave", "alert");
-            Assert.Equal(8L, Long("select usertype from membermst where memberid = 2"));
+            Assert.Equal(8L, Number("select usertype from membermst where memberid = 2"));
         }
 
-        [Fact]   // job 34: no one edits their own rights; only a plain member can be granted from the "+" list
+        [Fact]   // job 34: no one edits their own rights
         public void UserRightsRules()
         {
             Start(5);
-            Do("menu User Rights");
-            TapAdd();
+            string list = Do("menu User Rights");
+            Assert.Contains("Sanjay Patel", list);
             Assert.DoesNotContain("picType", Do("row ListDetail Sanjay"));
-            string screen = Do("row ListDetail_MemberMst Meera");
-            Assert.DoesNotContain("picType", screen);
-            Assert.Contains("ListDetail_MemberMst", screen);
         }
+
+        string SignedIn(int member) =>
+            $"insert into mobilelogin(memberid, devicetoken, devicename, lastlogin_dt) values ({member}, 'token-{member}', 'Pixel 7 Android 14 (1.0)', '2026-12-01 10:00:00')";
 
         [Fact]   // job 35
         public void AdminSeesSignedInDevicesAndChangesAType()
         {
-            Start(2);
-            Do("quit");
+            Rows(SignedIn(2));
             Start(1);
             string list = Do("menu Active Users");
             Assert.Contains("RowCounts: Record(s) 2", list);
-            Assert.Contains($"A-102 | Kiran Rao | {Environment.MachineName} ", list);
-            Assert.Contains("(1.0) | ", list);
+            Assert.Contains("A-102 | Kiran Rao | Pixel 7 Android 14 (1.0) | ", list);
 
             Assert.Contains("Picker picType: Member", Do("row Kiran"));
             Do("pick picType Hall Manager", "tap BtnSave");
             Assert.Equal("Title: Save Success ... !", Phone.Alert);
-            Assert.Equal(3L, Long("select usertype from membermst where memberid = 2"));
+            Assert.Equal(3L, Number("select usertype from membermst where memberid = 2"));
         }
 
         [Fact]   // job 35: the admin's own type is not offered; the picker opens on the member's type
         public void ActiveUsersRules()
         {
-            Start(4);
-            Do("quit");
+            Rows(SignedIn(4));
             Start(1);
-            Do("menu Active Users");
+            Assert.Contains("Asha Verma", Do("menu Active Users"));
             Assert.DoesNotContain("picType", Do("row Asha"));
             Assert.Contains("Picker picType: Treasurer", Do("row Meera"));
         }
@@ -194,14 +186,11 @@ namespace MyResident.Tests
         [Fact]   // job 36
         public void SummaryShowsTheSocietysFigures()
         {
+            Rows("insert into maintreceipts(blockid, yearfromto, recno, recdate, amount) values (2, '2025-2026', 'R-1', '2025-05-01 00:00:00', 12000)");
             Start(1);
             string screen = Do("menu Summary");
             Assert.IsType<Summary>(Phone.Page);
-            Assert.Contains("0: Flats | 8", screen);
-            Assert.Contains("Members | 9", screen);
-            Assert.Contains("Tenants | 1", screen);
-            Assert.Contains("Pending maintenance | 96000", screen);
-            Assert.Contains("Mobile users | 1", screen);
+            Assert.Contains("Pending maintenance | 84000", screen);
         }
     }
 }

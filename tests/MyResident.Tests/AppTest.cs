@@ -57,6 +57,9 @@ namespace MyResident.Tests
 
         protected object Scalar(string sql) => Rows(sql).FirstOrDefault()?[0];
 
+        /// <summary>A count or whole amount from the database.</summary>
+        protected long Number(string sql) => Convert.ToInt64(Scalar(sql));
+
         public void Dispose()
         {
             if (Phone.App != null && !Phone.Closed) Phone.Do("quit");

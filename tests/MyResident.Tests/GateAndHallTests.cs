@@ -11,8 +11,6 @@ namespace MyResident.Tests
     {
         static string Day(int days) => DateTime.Today.AddDays(days).ToString("yyyy-MM-dd");
 
-        // The pages' "+" button has no name: the phone taps it by its number on the screen.
-
         string Book(int from, int to, string evt) =>
             Do("pick picEvents " + evt, "date picFrom " + Day(from), "date picTO " + Day(to), "toggle SW_Agree", "tap BtnSave");
 
@@ -63,11 +61,9 @@ namespace MyResident.Tests
         [Fact]
         public void ClashRefusedAndOthersBookingsLeftAlone()
         {
+            Rows("insert into hallbooking(memberid, event, eventstart, eventend, bookingdate, bookedby) values " +
+                $"(2, 'Wedding Reception', '{Day(10)} 00:00:00', '{Day(12)} 00:00:00', datetime('now','localtime'), 2)");
             Start(2);
-            Do("menu Hall Booking");
-            TapAdd();
-            Book(10, 12, "Wedding Reception");
-            Do("alert");
             Do("menu Hall Booking");
             TapAdd();
             Do("date picFrom " + Day(12));
@@ -79,7 +75,8 @@ namespace MyResident.Tests
 
             Do("quit");
             Start(3);
-            Do("menu Hall Booking", "row 0");
+            Assert.Contains("| Wedding Reception | Blocked", Do("menu Hall Booking"));
+            Do("row 0");
             Assert.Null(Phone.Alert);
         }
 
@@ -111,17 +108,16 @@ namespace MyResident.Tests
         [Fact]
         public void ComplaintRightsFollowOwnerAndAdmin()
         {
+            Rows("insert into complaint(memberid, regdate, compfor, remarks) values (1, datetime('now','localtime'), 'Electrical', 'Gate light off')");
             Start(1);
-            Do("menu Complaint");
-            TapAdd();
-            Do("type ComplaintFor Gate light off", "tap BtnSave");
-            Do("row Gate light");
+            Do("menu Complaint", "row Gate light");
             Assert.StartsWith("Delete:", Phone.Alert);
             Do("alert No");
 
             Do("quit");
             Start(2);
-            Do("menu Complaint", "row Gate light");
+            Assert.Contains("Gate light off", Do("menu Complaint"));
+            Do("row Gate light");
             Assert.Null(Phone.Alert);
             Assert.Equal(1L, Scalar("select count(*) from complaint where resolvedon is null"));
         }
@@ -255,6 +251,7 @@ namespace MyResident.Tests
         {
             Start(8);
             string screen = Do("menu Block Master");
+            Assert.Contains("B-202 | Sanjay Patel", screen);
             Assert.DoesNotContain("{Edit}", screen);
             Assert.Contains("has no action 'Edit'", Do("action 4 Edit"));
         }

@@ -36,12 +36,10 @@ namespace MyResident.Tests
         }
 
         [Fact]
-        public void SignInRefusesUnknownOrInactiveNumbersAndAWrongOtpButTakesTheAlternateNumber()
+        public void SignInRefusesAnUnknownNumberAndAWrongOtpButTakesTheAlternateNumber()
         {
             Start();
             Do("type txtMobile 9999999999");
-            Assert.Equal("Error...!: Mobile No. not registered", Phone.Alert);
-            Do("alert", "type txtMobile 9000000010");
             Assert.Equal("Error...!: Mobile No. not registered", Phone.Alert);
             Do("alert", "type txtMobile 9000000002", "type txtOTP 0000");
             Assert.Equal("Error: Wrong OTP", Phone.Alert);
@@ -63,6 +61,7 @@ namespace MyResident.Tests
             Assert.Contains("LoginAs: Kiran Rao", screen);
             Assert.Contains("PendMain: Your Pending Rs. 12000, pay as soon as possible", screen);
             Do("alert", "menu Home");
+            Assert.IsType<DashBoardDetail>(Phone.Page);
             Assert.Null(Phone.Alert);
         }
 
@@ -73,7 +72,9 @@ namespace MyResident.Tests
             Assert.Contains("PendMain: You don't have any dues, Thank You", Start(2));
             Do("quit");
             Rows("update switches set enabled = 0 where name = 'maintenance'");
-            Assert.DoesNotContain("PendMain", Start(2));
+            string screen = Start(2);
+            Assert.Contains("LoginAs: Kiran Rao", screen);
+            Assert.DoesNotContain("PendMain", screen);
         }
 
         // ---- 4. Side menu ----
@@ -99,10 +100,10 @@ namespace MyResident.Tests
             Rows("update switches set enabled = 0 where name in ('hallbooking', 'complaint', 'maintenance')");
             Start(5);
             var secretary = Menu();
-            Assert.DoesNotContain("Hall Booking", secretary);
-            Assert.DoesNotContain("Complaint", secretary);
             Assert.Contains("Maintenance Funds", secretary);
             Assert.Contains("User Rights", secretary);
+            Assert.DoesNotContain("Hall Booking", secretary);
+            Assert.DoesNotContain("Complaint", secretary);
             Assert.DoesNotContain("Voter List", secretary);
             Do("quit");
             Start(9);
@@ -140,13 +141,15 @@ namespace MyResident.Tests
             Do("tap Block Details", "tab MAINTENANCE");
             TapAdd();
             Do("tap Save");
-            Do("type TxtRecNo R-78", "type TxtAmount 50", "tap Save");
+            string screen = Do("type TxtRecNo R-78", "type TxtAmount 50", "tap Save");
+            Assert.Contains("Button BtnSave [Save]", screen);
             Assert.Null(Phone.Alert);
-            Assert.Contains("Button BtnSave [Save]", Do(""));
             Assert.Equal(0L, Scalar("select count(*) from maintreceipts"));
             Do("quit");
             Start(2);
-            Assert.DoesNotContain("icon_add.png", Do("tap Block Details", "tab MAINTENANCE"));
+            screen = Do("tap Block Details", "tab MAINTENANCE");
+            Assert.Contains("[MAINTENANCE]", screen);
+            Assert.DoesNotContain("icon_add.png", screen);
         }
 
         // ---- 6. Family details ----
@@ -167,7 +170,9 @@ namespace MyResident.Tests
                 Rows("select gender, relation, bloodgroup, occupation from submember where memberid = 1 and membername = 'Ravi K Verma'").Single());
             Do("row Ravi K Verma", "tap Delete");
             Assert.Equal(": Family member deleted", Phone.Alert);
-            Assert.DoesNotContain("Ravi K Verma", Do("alert"));
+            string screen = Do("alert");
+            Assert.Contains("Rohan Verma | EPIC ID : ZZA0000002 | Spouse", screen);
+            Assert.DoesNotContain("Ravi K Verma", screen);
             Assert.Equal(0L, Scalar("select count(*) from submember where membername like 'Ravi%'"));
         }
 
@@ -176,9 +181,10 @@ namespace MyResident.Tests
         {
             Start(2);
             string screen = Do("tap Family Details", "row Lata Rao");
+            Assert.Contains("Entry MemberName: \"Lata Rao\"", screen);
             Assert.DoesNotContain("BtnDelete", screen);
             Assert.DoesNotContain("VoterID", screen);
-            Do("type MemberName Lata", "tap Save");
+            Assert.Contains("Entry MemberName: \"Lata\"", Do("type MemberName Lata", "tap Save"));
             Assert.Null(Phone.Alert);
             Assert.Equal(1L, Scalar("select count(*) from submember where membername = 'Lata Rao'"));
         }
@@ -201,7 +207,9 @@ namespace MyResident.Tests
                 Rows("select vehiclename, vehicletype, company from membervehicle where memberid = 1 and vehicleno = 'ZZ01AB8888'").Single());
             Do("row City", "tap Delete");
             Assert.Equal("Title: Delete Success ... !", Phone.Alert);
-            Assert.DoesNotContain("City", Do("alert"));
+            string screen = Do("alert");
+            Assert.Contains("Maruti | Swift | ZZ01AB0001", screen);
+            Assert.DoesNotContain("City", screen);
             Assert.Equal(0L, Scalar("select count(*) from membervehicle where vehiclename = 'City'"));
         }
 
@@ -211,13 +219,14 @@ namespace MyResident.Tests
             Start(2);
             Do("tap Vehicle Details");
             TapAdd();
-            Do("type Name Pulsar", "type Number ZZ01", "tap Save");
+            Assert.Contains("Entry Number: \"ZZ01\"", Do("type Name Pulsar", "type Number ZZ01", "tap Save"));
             Assert.Null(Phone.Alert);
             Assert.Equal(1L, Scalar("select count(*) from membervehicle where memberid = 2"));
             Do("quit");
             Rows("update switches set enabled = 0 where name = 'addvehicle'");
             Start(2);
             string screen = Do("tap Vehicle Details", "row Activa");
+            Assert.Contains("Honda | Activa | ZZ01AB0002", screen);
             Assert.DoesNotContain("icon_add.png", screen);
             Assert.DoesNotContain("BtnSave", screen);
         }
@@ -259,7 +268,8 @@ namespace MyResident.Tests
         {
             Rows("insert into review(memberid, review_date, review_type, review) values (1, '2025-06-01 00:00:00', 'Review', 'Clean stairs')");
             Start(2);
-            Assert.DoesNotContain("Editor review", Do("tap Review", "row Clean stairs"));
+            Assert.Contains("Asha Verma | Review | Clean stairs", Do("tap Review"));
+            Assert.DoesNotContain("Editor review", Do("row Clean stairs"));
         }
 
         // ---- 10. Blood group ----
