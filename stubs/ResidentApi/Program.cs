@@ -243,7 +243,7 @@ static class Api
             {
                 case "blockhallbooking":
                     string? from = i.D("eventstart"), to = i.D("eventend");
-                    var n = db.Scalar($"{db.Procs["sp_chkhallavailability"]}", ("@p1", from), ("@p2", to));
+                    var n = db.Scalar(db.Procs["sp_chkhallavailability"], ("@p1", from), ("@p2", to));
                     if (Convert.ToInt64(n) > 0) { await Text(c, "Hall not available for these dates"); return; }
                     await Text(c, Saved(db.Exec("insert into hallbooking(memberid, event, eventstart, eventend, bookingdate, bookedby) values (@m, @e, @f, @t, @now, @by)",
                         ("@m", i.I("memberid")), ("@e", i.S("event")), ("@f", from), ("@t", to), ("@now", Db.Now()), ("@by", i.I("bookedby"))), "Hall blocked"));

@@ -14,11 +14,6 @@ namespace MyResident.Tests
         static string Receipt(int member, int amount, int persons, string from = "") =>
             $"insert into eventreceipts(fundfor, memberid, amount, recno, persons, recdby, recdfrom, recdate, recddate) values (2, {member}, {amount}, (select count(*) + 1 from eventreceipts), {persons}, 1, '{from}', datetime('now','localtime'), datetime('now','localtime'));";
         const string MaintenanceReceipts = "insert into maintreceipts(blockid, yearfromto, recno, recdate, amount, recdby) values (2, '2025-2026', 'R-1', '2025-05-01 00:00:00', 12000, 1), (1, '2025-2026', 'R-2', '2025-05-02 00:00:00', 12000, 1)";
-        string OthersReceipt(string from, string amount)
-        {
-            TapAdd();
-            return Do("tap Others", "type txtRecdFrom " + from, "type Amount3 " + amount, "tap BtnSave3");
-        }
 
         [Fact]
         public void MaintenanceFundsOpenEachSectionOfThePeriod()
@@ -137,7 +132,8 @@ namespace MyResident.Tests
             string screen = Do("type txtRecNo 5", "type Amount 501", "tap BtnSave", "alert");
             Assert.Contains("Record(s) 1", screen);
             Assert.Contains("Total : 501.00", screen);
-            screen = OthersReceipt("Guest", "250");
+            TapAdd();
+            screen = Do("tap Others", "type txtRecdFrom Guest", "type Amount3 250", "tap BtnSave3");
             Assert.Contains("Guest | Guest | 6 | 250", screen);
             Assert.Contains("Total : 751.00", screen);
             Assert.DoesNotContain("ListDetail0", screen);
