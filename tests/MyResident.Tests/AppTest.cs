@@ -55,6 +55,9 @@ namespace MyResident.Tests
             return rows;
         }
 
+        /// <summary>Stops the API stand-in, as a phone that has lost its network sees it.</summary>
+        protected void StopApi() => api.StopAsync().GetAwaiter().GetResult();
+
         protected object Scalar(string sql) => Rows(sql).FirstOrDefault()?[0];
 
         /// <summary>A count or whole amount from the database.</summary>
