@@ -55,14 +55,11 @@ namespace MyResident.Views
                 var result = await response.Content.ReadAsStringAsync();
                 List<ClsComplain> items = JsonConvert.DeserializeObject<List<ClsComplain>>(result);
                 ListViewData = new ObservableCollection<ClsComplain>(items);
-                if (ListViewData.Count > 0)
-                {
-                    ListDetail.ItemsSource = ListViewData;
-                }
+                ListDetail.ItemsSource = ListViewData;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
             isRowEven = false;
 
@@ -84,9 +81,9 @@ namespace MyResident.Views
                     picFor.ItemsSource = items;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
             overlay.IsVisible = false;
 
@@ -133,9 +130,10 @@ namespace MyResident.Views
                     var content = new FormUrlEncodedContent(keyvalues);
                     var client = new HttpClient();
                     var response = await client.PostAsync(InitData.URL + "sql", content);
+                    response.EnsureSuccessStatusCode();
                     var result = await response.Content.ReadAsStringAsync();
                 }
-                catch (Exception) { }
+                catch (Exception ex) { await DisplayAlert("Error", ex.Message, "Ok"); }
                 LoadData();
                 overlay.IsVisible = false;
             }
@@ -154,9 +152,10 @@ namespace MyResident.Views
                     var content = new FormUrlEncodedContent(keyvalues);
                     var client = new HttpClient();
                     var response = await client.PostAsync(InitData.URL + "sql", content);
+                    response.EnsureSuccessStatusCode();
                     var result = await response.Content.ReadAsStringAsync();
                 }
-                catch (Exception) { }
+                catch (Exception ex) { await DisplayAlert("Error", ex.Message, "Ok"); }
                 LoadData();
                 overlay.IsVisible = false;
             }
@@ -189,11 +188,12 @@ namespace MyResident.Views
                 var content = new FormUrlEncodedContent(keyvalues);
                 var client = new HttpClient();
                 var response = await client.PostAsync(InitData.URL, content);
+                response.EnsureSuccessStatusCode();
                 var result = await response.Content.ReadAsStringAsync();
+                AddEdit_Data.IsVisible = false;
             }
-            catch (Exception) { }
+            catch (Exception ex) { await DisplayAlert("Error", ex.Message, "Ok"); }
             overlay.IsVisible = false;
-            AddEdit_Data.IsVisible = false;
             LoadData();
 
         }

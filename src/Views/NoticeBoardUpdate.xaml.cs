@@ -28,9 +28,9 @@ namespace MyResident.Views
                 HttpClient hc = new HttpClient();
                 var result = JsonConvert.DeserializeObject<List<ClsNoticeBoardList>>(await (await hc.GetAsync(InitData.URL + "sql?query=" + sql)).Content.ReadAsStringAsync());
                 ListViewData = new ObservableCollection<ClsNoticeBoardList>(result);
-                if (ListViewData.Count > 0) ListDetail.ItemsSource = ListViewData;
+                ListDetail.ItemsSource = ListViewData;
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { await DisplayAlert("Error", ex.Message, "Ok"); }
         }
         void Handle_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
@@ -113,7 +113,7 @@ namespace MyResident.Views
                     new KeyValuePair<string, string>("enddate", enddate.Date.ToString("dd-MMM-yyyy"))
                 });
                 HttpClient hc = new HttpClient();
-                var cReturn = await (await hc.PostAsync(InitData.URL + "NoticeBoard", postData)).Content.ReadAsStringAsync();
+                var cReturn = await (await hc.PostAsync(InitData.URL + "NoticeBoard", postData)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 
                 LoadData();
 
@@ -121,7 +121,7 @@ namespace MyResident.Views
                 AddEdit_Data.IsVisible = false;
                 await DisplayAlert("Information", cReturn, "Ok");
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { await DisplayAlert("Error", ex.Message, "Ok"); }
             overlay.IsVisible = false;
         }
         private async void DeleteRecord()
@@ -134,13 +134,13 @@ namespace MyResident.Views
                     new KeyValuePair<string, string>("sql", "delete from noticeboard where id=" + mID.ToString())
                 });
                 HttpClient hc = new HttpClient();
-                await hc.PostAsync(InitData.URL + "sql", postData);
+                (await hc.PostAsync(InitData.URL + "sql", postData)).EnsureSuccessStatusCode();
 
                 LoadData();
                 overlay.IsVisible = false;
                 AddEdit_Data.IsVisible = false;
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { await DisplayAlert("Error", ex.Message, "Ok"); }
             overlay.IsVisible = false;
         }
     }

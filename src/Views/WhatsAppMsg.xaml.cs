@@ -65,12 +65,14 @@ namespace MyResident.Views
             }
             catch (Exception ex)
             {
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
             overlay.IsVisible = false;
         }
         private void SearchinListView_TextChanged(object sender, TextChangedEventArgs e)
         {
             int k = 0;
+            if (ListViewData == null) return;
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
                 ListDetail.ItemsSource = ListViewData;

@@ -77,8 +77,21 @@ namespace MyResident.Tests
             Do("row Water", "type onboard Water supply off on Sunday evening instead", "tap Save", "alert");
             Assert.Equal("Water supply off on Sunday evening instead", Scalar("select onboard from noticeboard where noticedate = '2020-03-10 00:00:00'"));
 
-            Do("row Water", "tap Delete");
+            Do("row Water");
+            Assert.DoesNotContain("Water", Do("tap Delete"));
             Assert.Equal(0L, Number("select count(*) from noticeboard"));
+        }
+
+        [Fact]   // job 32: a save the server fails is told, and the typed notice is kept
+        public void NoticeSaveFailureKeepsTheForm()
+        {
+            Start(1);
+            Do("menu Notice Board");
+            Rows("alter table noticeboard rename to noticeboard_gone");
+            TapAdd();
+            Do("type onboard Water supply off on Sunday morning", "tap Save");
+            Assert.StartsWith("Error:", Phone.Alert);
+            Assert.Contains("onboard: \"Water supply off on Sunday morning\"", Do("alert"));
         }
 
         [Fact]   // job 32: a notice of 25 characters or fewer is refused; the end date cannot precede the start

@@ -122,6 +122,23 @@ namespace MyResident.Tests
             Assert.Equal(1L, Scalar("select count(*) from complaint where resolvedon is null"));
         }
 
+        /// <summary>Deleting the last complaint empties the list; a save the server fails is told and keeps the form.</summary>
+        [Fact]
+        public void ComplaintLastDeletedGoesAndFailedSaveKeepsTheForm()
+        {
+            Start(2);
+            Do("menu Complaint");
+            TapAdd();
+            Do("pick picFor Lift", "type ComplaintFor Lift stuck", "tap BtnSave", "row Lift stuck");
+            Assert.DoesNotContain("Lift stuck", Do("alert Yes"));
+
+            Rows("alter table complaint rename to complaint_gone");
+            TapAdd();
+            Do("type ComplaintFor Leak", "tap BtnSave");
+            Assert.StartsWith("Error:", Phone.Alert);
+            Assert.Contains("ComplaintFor: \"Leak\"", Do("alert"));
+        }
+
         /// <summary>Job 15: search, a direct call, and the choice of numbers for a member with an alternate.</summary>
         [Fact]
         public void PhoneBookSearchesAndCalls()
@@ -152,6 +169,17 @@ namespace MyResident.Tests
             Assert.DoesNotContain("Ravi Menon", screen);
             Do("row Sanjay Patel");
             Assert.Equal(new[] { "[phone] open https://wa.me/919000000005" }, Phone.Opened);
+        }
+
+        /// <summary>A WhatsApp list that fails to load is told, and a search on the empty page leaves it running.</summary>
+        [Fact]
+        public void WhatsAppLoadFailureToldAndSearchSafe()
+        {
+            Start(2);
+            StopApi();
+            Do("menu WhatsApp Msg");
+            Assert.StartsWith("Error:", Phone.Alert);
+            Assert.DoesNotContain("crashed", Do("alert", "type SearchinListView b-202"));
         }
 
         /// <summary>Job 17: the gate lists a member's vehicles, adds one, marks it OUT with persons and reason,
