@@ -36,13 +36,14 @@ namespace MyResident.Views
         }
         void SearchinListView_TextChanged(object sender, TextChangedEventArgs e)
         {
+            if (ListViewData == null) return;
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
                 ListDetail.ItemsSource = ListViewData;
             }
             else
             {
-                ListDetail.ItemsSource = ListViewData.Where(x => x.BlockNo.Contains(e.NewTextValue.ToUpper()) ||
+                ListDetail.ItemsSource = ListViewData.Where(x => x.BlockNo.ToUpper().Contains(e.NewTextValue.ToUpper()) ||
                                                             x.FirstName.ToUpper().Contains(e.NewTextValue.ToUpper()));
             }
         }
@@ -146,6 +147,7 @@ namespace MyResident.Views
 
                 HttpClient client = new HttpClient();
                 var response = await client.PostAsync(InitData.URL + "block", content);
+                response.EnsureSuccessStatusCode();
                 var res = await response.Content.ReadAsStringAsync();
 
                 LoadData();
@@ -153,8 +155,9 @@ namespace MyResident.Views
                 await DisplayAlert("Message", res, "Ok");
                 AddEdit_OwnerData.IsVisible = false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
             overlay.IsVisible = false;
         }

@@ -80,10 +80,7 @@ namespace MyResident.Views
 
                 ObservableCollection<MemberMaster> _MemberData = new ObservableCollection<MemberMaster>(JSonData);
 
-                if (_MemberData.Count > 0)
-                {
-                    ListDetail.ItemsSource = _MemberData;
-                }
+                ListDetail.ItemsSource = _MemberData;
             }
             catch (Exception) { }
         }
@@ -188,7 +185,7 @@ namespace MyResident.Views
             {
                 isError = true;
             }
-            else if (MemberName.Text.Length < 10)
+            else if (MemberName.Text.Length < 5)
             {
                 isError = true;
             }
@@ -196,7 +193,6 @@ namespace MyResident.Views
             if (isError == false)
             {
                 AddUpdateData();
-                AddEdit_Data.IsVisible = false;
             }
             else
             {
@@ -215,6 +211,7 @@ namespace MyResident.Views
                 overlay.IsVisible = true;
                 var client = new HttpClient();
                 var response = await client.GetAsync(InitData.URL + "sql?query=" + sql);
+                response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
 
                 LoadData();
@@ -223,7 +220,7 @@ namespace MyResident.Views
                 overlay.IsVisible = false;
                 
             }
-            catch (Exception) { IsBusy = false; }
+            catch (Exception ex) { IsBusy = false; overlay.IsVisible = false; await DisplayAlert("Error", ex.Message, "Ok"); }
         }
         void BtnClose_Clicked(object sender, EventArgs e)
         {
@@ -250,7 +247,9 @@ namespace MyResident.Views
                 var content = new FormUrlEncodedContent(values);
                 var client = new HttpClient();
                 var response = await client.PostAsync(InitData.URL + "Block/BlockMember", content);
+                response.EnsureSuccessStatusCode();
                 var responseString = await response.Content.ReadAsStringAsync();
+                AddEdit_Data.IsVisible = false;
 
                 await DisplayAlert("Information", responseString, "Ok");
 
@@ -259,7 +258,7 @@ namespace MyResident.Views
 
                 overlay.IsVisible = false;
             }
-            catch (Exception) { IsBusy = false; }
+            catch (Exception ex) { IsBusy = false; overlay.IsVisible = false; await DisplayAlert("Error", ex.Message, "Ok"); }
         }
         void FloatingActionButton_Clicked(object sender, EventArgs e)
         {
@@ -332,11 +331,12 @@ namespace MyResident.Views
 
                 var client = new HttpClient();
                 var response = await client.PostAsync(InitData.URL + "sql", content);
+                response.EnsureSuccessStatusCode();
 
                 LoadData();
                 Add_Committee.IsVisible = false;
             }
-            catch (Exception) { }
+            catch (Exception ex) { await DisplayAlert("Error", ex.Message, "Ok"); }
             overlay.IsVisible = false;
         }
         void BtnCommittee_Close_Clicked(object sender, EventArgs e)

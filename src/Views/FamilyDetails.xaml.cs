@@ -49,10 +49,7 @@ namespace MyResident.Views
 
                 ListViewData = new ObservableCollection<SubMembers>(testPosts);
 
-                if (ListViewData.Count > 0)
-                {
-                    listDetail.ItemsSource = ListViewData;
-                }
+                listDetail.ItemsSource = ListViewData;
             }
             catch (Exception)
             {
@@ -192,7 +189,6 @@ namespace MyResident.Views
             if (!isError)
             {
                 AddUpdateData();
-                AddEdit_Data.IsVisible = false;
             }
             else
             {
@@ -233,17 +229,19 @@ namespace MyResident.Views
                 });
 
                 HttpClient client = new HttpClient();
-                var output = await (await client.PostAsync(InitData.URL + "familydetails", values)).Content.ReadAsStringAsync();
+                var output = await (await client.PostAsync(InitData.URL + "familydetails", values)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                AddEdit_Data.IsVisible = false;
 
                 LoadData();
 
                 await DisplayAlert("Message", output, "Ok");
                 overlay.IsVisible = false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 IsBusy = false;
                 overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }
 
@@ -299,7 +297,7 @@ namespace MyResident.Views
 
                 HttpClient client = new HttpClient();
 
-                string response = await (await client.GetAsync(InitData.URL + "familydetails/delete?tID=" + mSUBID.ToString())).Content.ReadAsStringAsync();
+                string response = await (await client.GetAsync(InitData.URL + "familydetails/delete?tID=" + mSUBID.ToString())).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 
                 LoadData();
                 overlay.IsVisible = false;
@@ -307,10 +305,11 @@ namespace MyResident.Views
 
                 AddEdit_Data.IsVisible = false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 IsBusy = false;
                 overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }
 

@@ -47,6 +47,7 @@ namespace MyResident.Views
                 String mQuery = "select * from vw_population order by blockid, membername";
                 HttpClient client = new HttpClient();
                 var response = await client.GetAsync(InitData.URL + "sql?query=" + mQuery);
+                response.EnsureSuccessStatusCode();
                 var response_data = await response.Content.ReadAsStringAsync();
                 var mdata = JsonConvert.DeserializeObject<List<ClsPersonList>>(response_data);
                 ListViewData  = new ObservableCollection<ClsPersonList>(mdata);
@@ -54,7 +55,7 @@ namespace MyResident.Views
             }
             catch (Exception er)
             {
-
+                await DisplayAlert("Error", er.Message, "Ok");
             }
             overlay.IsVisible = false;
 
@@ -62,13 +63,14 @@ namespace MyResident.Views
 
         void SearchinListView_TextChanged(object sender, TextChangedEventArgs e)
         {
+            if (ListViewData == null) return;
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
                 ListDetail.ItemsSource = null;
             }
             else
             {
-                ListDetail.ItemsSource = ListViewData.Where(x => x.blockno.Contains(e.NewTextValue.ToUpper()) || x.membername.ToUpper().Contains(e.NewTextValue.ToUpper()));
+                ListDetail.ItemsSource = ListViewData.Where(x => x.blockno.ToUpper().Contains(e.NewTextValue.ToUpper()) || x.membername.ToUpper().Contains(e.NewTextValue.ToUpper()));
             }
 
         }

@@ -97,6 +97,7 @@ namespace MyResident.Views
 		{
 			ObservableCollection<ClsVoterList> tenants;
 			
+			if (ListViewData == null) return;
 			if (string.IsNullOrEmpty(e.NewTextValue))
 			{
 				tenants = ListViewData;
@@ -106,7 +107,7 @@ namespace MyResident.Views
 			}
 			else
 			{
-				var res=ListViewData.Where(x => x.blockno.Contains(e.NewTextValue.ToUpper())
+				var res=ListViewData.Where(x => x.blockno.ToUpper().Contains(e.NewTextValue.ToUpper())
 				                           || x.membername.ToUpper().Contains(e.NewTextValue.ToUpper())
 				                           || x.voterid.Contains(e.NewTextValue.ToUpper())
 				                          );
@@ -163,6 +164,7 @@ namespace MyResident.Views
 									+" where subid=" + mSubID.ToString();
 					HttpClient client = new HttpClient();
 					var html = await client.GetAsync(InitData.URL+ "sql?query=" + sql);
+					html.EnsureSuccessStatusCode();
 					LoadData();
 
 					AddEdit_Voter_Data.IsVisible = false;
@@ -170,6 +172,7 @@ namespace MyResident.Views
 			}
 			catch (Exception exp)
 			{
+				await DisplayAlert("Error", exp.Message, "Ok");
 			}
 			overlay.IsVisible = false;
 	
@@ -195,6 +198,7 @@ namespace MyResident.Views
 							+ InitData.LoginID.ToString() + ")" ;
 						HttpClient client = new HttpClient();
 						var html = await client.GetAsync(InitData.URL+ "sql?query=" + sql);
+						html.EnsureSuccessStatusCode();
 						LoadData();
 
 						Voting.IsVisible = false;
@@ -202,6 +206,7 @@ namespace MyResident.Views
 				}
 				catch (Exception exp)
 				{
+					await DisplayAlert("Error", exp.Message, "Ok");
 				}
 			}
 			overlay.IsVisible = false;

@@ -51,12 +51,12 @@ namespace MyResident.Views
             try
             {
                 HttpClient hc = new HttpClient();
-                var result = JsonConvert.DeserializeObject<List<ClsReview>>(await (await hc.GetAsync(InitData.URL+"review")).Content.ReadAsStringAsync());
+                var result = JsonConvert.DeserializeObject<List<ClsReview>>(await (await hc.GetAsync(InitData.URL+"review")).EnsureSuccessStatusCode().Content.ReadAsStringAsync());
 
                 ListViewData = new ObservableCollection<ClsReview>(result);
                 if (ListViewData.Count > 0) ListDetail.ItemsSource = ListViewData;
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { await DisplayAlert("Error", ex.Message, "Ok"); }
 
             isRowEven = false;
         }
@@ -120,12 +120,12 @@ namespace MyResident.Views
                     new KeyValuePair<string, string>("review", review.Text)
                 });
                 HttpClient hc = new HttpClient();
-                await (await hc.PostAsync(InitData.URL+"review", postData)).Content.ReadAsStringAsync();
+                await (await hc.PostAsync(InitData.URL+"review", postData)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                AddEdit_Data.IsVisible = false;
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { await DisplayAlert("Error", ex.Message, "Ok"); }
 
             overlay.IsVisible = false;
-            AddEdit_Data.IsVisible = false;
             LoadData();
         }
     }

@@ -82,6 +82,7 @@ namespace MyResident.Views
         void SearchinListView_TextChanged(object sender, TextChangedEventArgs e)
         {
             int iCount = 0;
+            if (ListViewData == null) return;
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
                 ListDetail.ItemsSource = ListViewData;
@@ -89,7 +90,7 @@ namespace MyResident.Views
             }
             else
             {
-                var auto = ListViewData.Where(x => x.blockno.Contains(e.NewTextValue.ToUpper()) || x.membername.ToUpper().Contains(e.NewTextValue.ToUpper()));
+                var auto = ListViewData.Where(x => x.blockno.ToUpper().Contains(e.NewTextValue.ToUpper()) || x.membername.ToUpper().Contains(e.NewTextValue.ToUpper()));
                 ListDetail.ItemsSource = auto;
                 iCount = auto.Count();
             }

@@ -28,16 +28,36 @@ namespace MyResident.Tests
             Assert.Contains("LoginAs: Neha Joshi", home);
         }
 
-        [Fact]   // job 20: a name under 10 characters is refused
+        [Fact]   // job 20: a name under 5 characters is refused
         public void AShortMemberNameIsNotSaved()
         {
             Start(1);
             Do("menu Block Master", "row A-103");
             TapAdd();
-            string screen = Do("type MemberName Jane Doe", "tap Save");
-            Assert.Contains("Entry MemberName: \"Jane Doe\"", screen);
+            string screen = Do("type MemberName Jane", "tap Save");
+            Assert.Contains("Entry MemberName: \"Jane\"", screen);
             Assert.Null(Phone.Alert);
             Assert.Equal(2L, Number("select count(*) from membermst where blockid = 3"));
+            Do("type MemberName Jane Doe", "tap Save");
+            Assert.Equal("Information: Member added", Phone.Alert);
+        }
+
+        [Fact]   // job 20: deleting a flat's last member empties its list; a failed save or delete is told
+        public void LastMemberDeletedAndFailedChangesTold()
+        {
+            Start(1);
+            Assert.Contains("ListDetail: 0 rows", Do("menu Block Master", "row C-302", "action Gopal Edit", "tap Delete"));
+            TapAdd();
+            Do("type MemberName Pooja Sharma");
+            StopApi();
+            Do("tap Save");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            string screen = Do("alert");
+            Assert.Contains("Entry MemberName: \"Pooja Sharma\"", screen);
+            Assert.DoesNotContain("(busy)", screen);
+            Do("tap Delete");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            Assert.DoesNotContain("(busy)", Do("alert"));
         }
 
         [Fact]   // job 20: only admin, treasurer and secretary may change members or open their dashboards
@@ -62,6 +82,16 @@ namespace MyResident.Tests
             Assert.Contains("ListDetail: 2 rows", block);
             Assert.Contains("Nita Patel", block);
             Assert.Contains("ListDetail: 0 rows", Do("type SearchinListView"));
+        }
+
+        [Fact]   // jobs 31, 33: a failed load is told; a search typed after it does not crash
+        public void SearchAfterAFailedLoadDoesNotCrash()
+        {
+            Start(1);
+            StopApi();
+            Do("menu Search Person");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            Assert.DoesNotContain("crashed", Do("alert", "type SearchinListView a", "menu Voter List", "type 1 a"));
         }
 
         [Fact]   // job 32

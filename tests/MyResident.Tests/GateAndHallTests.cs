@@ -263,14 +263,25 @@ namespace MyResident.Tests
         [Fact]
         public void BlockMasterSearchesAndEditsOwnerNames()
         {
+            Rows("update flats set blockno = 'Shop 1' where blockid = 8");
             Start(1);
             Do("menu Block Master");
+            Assert.Contains("0: Shop 1 | Gopal Das", Do("type SearchinListView shop"));
             Assert.Contains("ListDetail: 3 rows", Do("type SearchinListView b-20"));
             Assert.Contains("EditSecondName: \"Nita Patel\"", Do("action 1 Edit"));
             Do("type EditFirstName Sanjay K Patel", "type EditSecondName Nita K Patel", "tap BtnOwner_Save");
             Assert.Equal("Message: Owner names saved", Phone.Alert);
             Assert.Contains("B-202 | Sanjay K Patel", Do("alert"));
             Assert.Equal("Sanjay K Patel|Nita K Patel", Scalar("select firstname||'|'||secondname from flats where blockid = 5"));
+        }
+
+        /// <summary>A search typed after the list failed to load does not crash the app.</summary>
+        [Fact]
+        public void SearchAfterAFailedLoadDoesNotCrash()
+        {
+            Start(1);
+            StopApi();
+            Assert.DoesNotContain("crashed", Do("menu Phone Book", "type SearchinListView a", "menu Block Master", "type SearchinListView a"));
         }
 
         /// <summary>Owner names are edited only by the admin or the secretary: gate security gets no Edit.</summary>

@@ -189,6 +189,21 @@ namespace MyResident.Tests
             Assert.Equal(1L, Scalar("select count(*) from submember where membername = 'Lata Rao'"));
         }
 
+        [Fact]
+        public void DeletingTheLastFamilyMemberEmptiesTheListAndAFailedSaveKeepsTheForm()
+        {
+            Rows("delete from submember where memberid = 1 and membername <> 'Asha Verma'");
+            Start(1);
+            Do("tap Family Details", "row Asha Verma", "tap Delete");
+            Assert.Contains("listDetail: 0 rows", Do("alert"));
+            TapAdd();
+            Do("type MemberName ravi verma");
+            StopApi();
+            Do("tap Save");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            Assert.Contains("Entry MemberName: \"Ravi Verma\"", Do("alert"));
+        }
+
         // ---- 7. Vehicle details ----
 
         [Fact]
@@ -261,6 +276,19 @@ namespace MyResident.Tests
             Assert.Contains("Kiran Rao | Appreciation | Thanks for the garden lights", screen);
             Assert.Equal(new object[] { 2L, "Appreciation", "Thanks for the garden lights" },
                 Rows("select memberid, review_type, review from review").Single());
+        }
+
+        [Fact]
+        public void AReviewThatFailsToSaveIsToldAndKept()
+        {
+            Start(2);
+            Do("tap Review");
+            TapAdd();
+            Do("pick picFor Suggestion", "type review More lights in the garden");
+            StopApi();
+            Do("tap Save");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            Assert.Contains("Editor review: \"More lights in the garden\"", Do("alert"));
         }
 
         [Fact]
