@@ -104,14 +104,14 @@ namespace MyResident.Views
             {
                 string query = string.Format("select * from vw_function_receipt where funcname like '{0}%' order by id", (_alias ?? "").Replace("'", "''"));
                 HttpClient cnj = new HttpClient();
-                string Result = await (await cnj.GetAsync(InitData.URL + "sql?query=" + query)).Content.ReadAsStringAsync();
+                string Result = await (await cnj.GetAsync(InitData.URL + "sql?query=" + query)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
                 List<ClsEventsCollectionList> obj = JsonConvert.DeserializeObject<List<ClsEventsCollectionList>>(Result);
                 ListViewData = new ObservableCollection<ClsEventsCollectionList>(obj);
                 ListDetail.ItemsSource = ListViewData;
                 RecordCount.Text = string.Format("Record(s) {0}", ListViewData.Count());
             }
             catch (Exception excp)
-            { }
+            { await DisplayAlert("Error", excp.Message, "Ok"); }
 
             try
             {
@@ -183,7 +183,7 @@ namespace MyResident.Views
                 ObservableCollection<ClsEventsCollectionList> advsearch1 = this.ListViewData;
                 this.ListDetail.ItemsSource = advsearch1;
             }
-            else
+            else if (this.ListViewData != null)
             {
                 IEnumerable<ClsEventsCollectionList> advsearch2 = from x in this.ListViewData
                                                                where x.blockno.Contains(e.NewTextValue.ToUpper()) || x.membername.ToUpper().Contains(e.NewTextValue.ToUpper()) || x.recno.ToString().Contains(e.NewTextValue.ToString())
@@ -198,7 +198,7 @@ namespace MyResident.Views
                 ObservableCollection<ClsMemberMst> advsearch1 = this.MemberMstData;
                 this.ListDetail0.ItemsSource = advsearch1;
             }
-            else
+            else if (this.MemberMstData != null)
             {
                 IEnumerable<ClsMemberMst> advsearch2 = from x in this.MemberMstData
                                                                where x.blockno.Contains(e.NewTextValue.ToUpper()) || x.membername.ToUpper().Contains(e.NewTextValue.ToUpper())
@@ -275,7 +275,6 @@ namespace MyResident.Views
                 int hasExcpp = 0;
                 try
                 {
-                    AddEdit_Data2.IsVisible = false;
                     var content = new FormUrlEncodedContent(new[]
                 {
                         new KeyValuePair<string, string>("id", rID.ToString()),
@@ -290,7 +289,9 @@ namespace MyResident.Views
                     });
                     HttpClient httpClient = new HttpClient();
                     var httpResponse = await httpClient.PostAsync(InitData.URL + "EventFunds", content);
+                    httpResponse.EnsureSuccessStatusCode();
                     string Result1 = await httpResponse.Content.ReadAsStringAsync();
+                    AddEdit_Data2.IsVisible = false;
                     await DisplayAlert("Message", Result1, "Ok");
                     LoadData();
                 }
@@ -317,7 +318,6 @@ namespace MyResident.Views
 
                 try
                 {
-                    AddEdit_Data3.IsVisible = false;
                     var content = new FormUrlEncodedContent(new[]
                 {
                         new KeyValuePair<string, string>("id", rID.ToString()),
@@ -332,8 +332,10 @@ namespace MyResident.Views
                     });
                     HttpClient httpClient = new HttpClient();
                     var httpResponse = await httpClient.PostAsync(InitData.URL + "EventFunds", content);
+                    httpResponse.EnsureSuccessStatusCode();
                     string Result1 = await httpResponse.Content.ReadAsStringAsync();
-                    List<ClsEventsCollectionList> obj = JsonConvert.DeserializeObject<List<ClsEventsCollectionList>>(Result1);
+                    AddEdit_Data3.IsVisible = false;
+                    await DisplayAlert("Message", Result1, "Ok");
                     LoadData();
                 }
                 catch (Exception excp)

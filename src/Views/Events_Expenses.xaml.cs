@@ -49,8 +49,8 @@ namespace MyResident.Views
                 ClsExpCollectionList item = (ClsExpCollectionList)e.SelectedItem;
                 rID = (int)item.id;
                 Amount.Text = item.amount.ToString();
-                txtPayTo.Text = item.payto.ToString();
-                txtRemarks.Text = item.remarks.ToString();
+                txtPayTo.Text = item.payto?.ToString();
+                txtRemarks.Text = item.remarks?.ToString();
                 picExpDate.Date = item.expdate;
                 BtnDelete.IsVisible = true;
                 AddEdit_Data.IsVisible = true;
@@ -77,12 +77,12 @@ namespace MyResident.Views
                 postData.Add(new KeyValuePair<string, string>("sql", sqlcmd));
                 HttpContent content = new FormUrlEncodedContent(postData);
                 var _client = new HttpClient();
-                var dta = JsonConvert.DeserializeObject<List<ClsExpCollectionList>>(await (await _client.PostAsync(InitData.URL + "sql", content)).Content.ReadAsStringAsync());
+                var dta = JsonConvert.DeserializeObject<List<ClsExpCollectionList>>(await (await _client.PostAsync(InitData.URL + "sql", content)).EnsureSuccessStatusCode().Content.ReadAsStringAsync());
                 ListViewData = new ObservableCollection<ClsExpCollectionList>(dta);
                 ListDetail.ItemsSource = ListViewData;
                 RecordCount.Text = String.Format("Record(s) {0}", ListViewData.Count());
             }
-            catch (Exception) { }
+            catch (Exception ex) { await DisplayAlert("Error", ex.Message, "Ok"); }
 
             try
             {
@@ -132,9 +132,9 @@ namespace MyResident.Views
                 var filterData = ListViewData;
                 ListDetail.ItemsSource = filterData;
             }
-            else
+            else if (ListViewData != null)
             {
-                var filterData = ListViewData.Where(x => x.payto.Contains(e.NewTextValue.ToUpper()));
+                var filterData = ListViewData.Where(x => x.payto != null && x.payto.Contains(e.NewTextValue.ToUpper()));
                 ListDetail.ItemsSource = filterData;
             }
         }
@@ -157,7 +157,6 @@ namespace MyResident.Views
                 overlay.IsVisible = true;
                 try
                 {
-                    this.AddEdit_Data.IsVisible = false;
                     var sqlcmd = new List<KeyValuePair<string, string>>();
                     sqlcmd.Add(new KeyValuePair<string, string>("id", rID.ToString()));
                     sqlcmd.Add(new KeyValuePair<string, string>("fundfor", this._FundsFor.ToString()));
@@ -170,7 +169,8 @@ namespace MyResident.Views
                     var _client = new HttpClient();
 
 
-                    string result = await (await _client.PostAsync(InitData.URL + "eventfunds/expense", content)).Content.ReadAsStringAsync();
+                    string result = await (await _client.PostAsync(InitData.URL + "eventfunds/expense", content)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                    this.AddEdit_Data.IsVisible = false;
                     LoadData();
                     await DisplayAlert("Response", result, "Close");
                 }

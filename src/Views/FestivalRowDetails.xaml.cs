@@ -24,7 +24,7 @@ namespace MyResident.Views
 
             _rowno = rowno;
             _alias = alias;
-            ListAnalysis.IsVisible = true;
+            ListAnalysis.IsVisible = false;
 
             if (_alias == "Patotsav")
             {
@@ -64,9 +64,9 @@ namespace MyResident.Views
                 ListDetail.ItemsSource = ListViewData;
                 RecordCount.Text = String.Format("Record(s) {0}", ListViewData.Count());
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
 
 

@@ -209,14 +209,11 @@ static class Api
             long id = i.I("id"), f = i.I("fundfor");
             var p = new[] { ("@id", (object?)id), ("@f", f), ("@m", i.I("memberid")), ("@a", i.N("amount")), ("@no", i.I("recno")),
                 ("@p", i.I("persons")), ("@pf", i.I("persons_fast")), ("@by", i.I("recdby")), ("@from", i.S("recdfrom")), ("@now", Db.Now()) };
-            if (id == 0)
-                id = db.Insert(@"insert into eventreceipts(fundfor, memberid, amount, recno, persons, persons_fast, recdby, recdfrom, recdate, recddate)
+            await Save(c, db, id == 0, @"insert into eventreceipts(fundfor, memberid, amount, recno, persons, persons_fast, recdby, recdfrom, recdate, recddate)
                     values (@f, @m, @a, case when @no > 0 then @no else (select coalesce(max(recno), 0) + 1 from eventreceipts where fundfor = @f) end,
-                    @p, @pf, @by, @from, @now, @now)", p);
-            else
-                db.Exec(@"update eventreceipts set memberid = @m, amount = @a, recno = @no, persons = @p, persons_fast = @pf, recdby = @by,
-                    recdfrom = @from, recddate = @now where id = @id and fundfor = @f", p);
-            await db.Rows(c, "select * from vw_function_receipt where id = @id and fundfor = @f", ("@id", id), ("@f", f));
+                    @p, @pf, @by, @from, @now, @now)",
+                @"update eventreceipts set memberid = @m, amount = @a, recno = @no, persons = @p, persons_fast = @pf, recdby = @by,
+                    recdfrom = @from, recddate = @now where id = @id and fundfor = @f", p, "Receipt");
         });
         app.MapPost("/EventFunds/Delete", async c =>
         {
@@ -354,13 +351,6 @@ sealed class Db
     {
         using var c = Open();
         return Command(c, sql, ps).ExecuteNonQuery();
-    }
-
-    public long Insert(string sql, params (string, object?)[] ps)
-    {
-        using var c = Open();
-        Command(c, sql, ps).ExecuteNonQuery();
-        return (long)Command(c, "select last_insert_rowid()", []).ExecuteScalar()!;
     }
 
     public object? Scalar(string sql, params (string, object?)[] ps)

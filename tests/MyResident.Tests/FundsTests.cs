@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using MyResident.Views;
 using Xunit;
 
@@ -133,13 +134,15 @@ namespace MyResident.Tests
             Assert.Contains("Record(s) 1", screen);
             Assert.Contains("Total : 501.00", screen);
             TapAdd();
-            screen = Do("tap Others", "type txtRecdFrom Guest", "type Amount3 250", "tap BtnSave3");
+            Do("tap Others", "type txtRecdFrom Guest", "type Amount3 250", "tap BtnSave3");
+            Assert.Equal("Message: Receipt added", Phone.Alert);
+            screen = Do("alert");
             Assert.Contains("Guest | Guest | 6 | 250", screen);
             Assert.Contains("Total : 751.00", screen);
             Assert.DoesNotContain("ListDetail0", screen);
 
             Assert.Contains("A-102 | Kiran Rao | 5 | 601", Do("row ListDetail Kiran", "type Amount 601", "tap BtnSave", "alert"));
-            screen = Do("row ListDetail Guest", "type Amount3 300", "tap BtnSave3");
+            screen = Do("row ListDetail Guest", "type Amount3 300", "tap BtnSave3", "alert");
             Assert.Contains("Record(s) 2", screen);
             Assert.Contains("Total : 901.00", screen);
             Assert.Equal("2:601:,0:300:Guest", Scalar("select group_concat(memberid || ':' || cast(amount as int) || ':' || recdfrom) from eventreceipts where fundfor = 2"));
@@ -179,18 +182,32 @@ namespace MyResident.Tests
             Assert.Equal("Response: Expense added", Phone.Alert);
             string screen = Do("alert");
             TapAdd();
-            screen += Do("type txtPayTo Sweets", "type Amount 1500", "tap BtnSave", "alert");
+            screen += Do("type txtPayTo Sweets", "date picExpDate 2026-09-05", "type Amount 1500", "tap BtnSave", "alert");
             Assert.Contains("01-Sep-2026 | DECORATORS | Pandal | 4000", screen);
             Assert.Contains("Total : 5500.00", screen);
             screen = Do("type 1 decor");
             Assert.Contains("DECORATORS", screen);
             Assert.DoesNotContain("SWEETS", screen);
-            Do("type 1", "row Sweets", "type Amount 1700", "tap BtnSave");
+            Do("type 1", "row Decorators", "type Amount 1700", "tap BtnSave");
             Assert.Equal("Response: Expense updated", Phone.Alert);
-            screen = Do("alert", "row Decorators", "tap BtnDelete");
+            screen = Do("alert", "row Sweets", "tap BtnDelete");
             Assert.Contains("Record(s) 1", screen);
             Assert.Contains("Total : 1700.00", screen);
-            Assert.Equal("12|SWEETS|1700", Scalar("select group_concat(fundfor || '|' || payto || '|' || cast(amount as int)) from eventexpenses"));
+            Assert.Equal("12|DECORATORS|1700|2026-09-01", Scalar("select group_concat(fundfor || '|' || payto || '|' || cast(amount as int) || '|' || substr(expdate, 1, 10)) from eventexpenses"));
+        }
+
+        /// <summary>With the network gone, the receipts and expenses pages say their lists failed, and a search there
+        /// does not crash.</summary>
+        [Fact]
+        public void FestivalPagesReportALostNetworkAndStillSearch()
+        {
+            Start(1);
+            Do("menu Festival Income/Exp.");
+            StopApi();
+            Assert.Equal(2, Regex.Matches(Do("row Ganesh Utsav"), "alert \"Error\"").Count);
+            Assert.DoesNotContain("crashed", Do("alert", "alert", "type SearchinListView kir"));
+            Assert.Contains("alert \"Error\"", Do("back", "alert", "row Ganesh Expenses"));
+            Assert.DoesNotContain("crashed", Do("alert", "type 1 sw"));
         }
 
         [Fact]
@@ -224,7 +241,7 @@ namespace MyResident.Tests
         [Fact]
         public void FestivalRowDetailsListTheRowsReceiptsAndFigures()
         {
-            Rows(Receipt(2, 501, 2) + Receipt(7, 301, 3));
+            Rows("update events set alias = 'Patotsav' where id = 2;" + Receipt(2, 501, 2) + Receipt(7, 301, 3));
             Start(1);
             Festival("Ganesh Utsav");
             string screen = Do("action ListDetail 0 Row Detail");
