@@ -66,7 +66,7 @@ namespace MyResident.Views
                     }
 
 
-                    if (InitData.UserType == 0 || InitData.UserType == 3)
+                    else if (InitData.UserType == 0 || InitData.UserType == 3)
                     {
 
                         ConfirmBlockRecord(sm.BlockNo, sm.MemberName);
@@ -218,10 +218,7 @@ namespace MyResident.Views
                 var responseString = await response.Content.ReadAsStringAsync();
                 var dt = JsonConvert.DeserializeObject<List<ClsHallBooking>>(responseString);
                 ListViewData = new ObservableCollection<ClsHallBooking>(dt);
-                if (ListViewData.Count > 0)
-                {
-                    ListDetail.ItemsSource = ListViewData;
-                }
+                ListDetail.ItemsSource = ListViewData;
             }
             catch (Exception)
             {
@@ -415,12 +412,13 @@ namespace MyResident.Views
                 var formContent = new FormUrlEncodedContent(keyValues);
                 var client = new System.Net.Http.HttpClient();
                 var response = await client.PostAsync(InitData.URL, formContent);
+                response.EnsureSuccessStatusCode();
                 var responseString = await response.Content.ReadAsStringAsync();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
-
+                available = false;
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
 
             overlay.IsVisible = false;

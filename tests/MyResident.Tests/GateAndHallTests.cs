@@ -29,7 +29,7 @@ namespace MyResident.Tests
             Assert.Contains("| 3 | Wedding Reception | Blocked", Do("refresh"));
             Do("row 0");
             Assert.Equal("Delete: Are You Sure ?", Phone.Alert);
-            Do("alert Yes");
+            Assert.DoesNotContain("Wedding Reception", Do("alert Yes"));
             Assert.Equal(0L, Scalar("select count(*) from hallbooking"));
         }
 
@@ -56,8 +56,8 @@ namespace MyResident.Tests
             Assert.Equal(new[] { "[phone] open tel:9000000002" }, Phone.Opened);
         }
 
-        /// <summary>Save waits for the agreement; an overlapping range is refused; another member's booking
-        /// offers a plain member nothing.</summary>
+        /// <summary>Save waits for the agreement; an overlapping range is refused; a booking the server fails is
+        /// not reported as made; another member's booking offers a plain member nothing.</summary>
         [Fact]
         public void ClashRefusedAndOthersBookingsLeftAlone()
         {
@@ -70,6 +70,9 @@ namespace MyResident.Tests
             Assert.Contains("'BtnSave' is disabled", Do("tap BtnSave"));
             Do("toggle SW_Agree", "tap BtnSave");
             Assert.Equal("Error: Hall not Availble", Phone.Alert);
+            Rows("create trigger no_booking before insert on hallbooking begin select raise(fail, 'hall closed'); end");
+            Do("alert", "date picFrom " + Day(20), "tap BtnSave");
+            Assert.StartsWith("Error:", Phone.Alert);
             Do("alert");
             Assert.Equal(1L, Scalar("select count(*) from hallbooking"));
 
