@@ -1,6 +1,7 @@
 using MyResident.Views;
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -25,9 +26,9 @@ namespace MyResident
             InitializeComponent();
             // The loading page stays up until the version check and sign-in replace it.
             MainPage = new LoadingPage();
-            // InitData.AppVersion must parse as a single decimal such as 1.25, or decimal.Parse
-            // throws here.
-            av = decimal.Parse(InitData.AppVersion);
+            // InitData.AppVersion must parse as a single decimal such as 1.25 (with a point, whatever
+            // the device's language), or decimal.Parse throws here.
+            av = decimal.Parse(InitData.AppVersion, CultureInfo.InvariantCulture);
             if (Current.Properties.ContainsKey("MemberID"))
             {
                 // The stored MemberID is unboxed as an int, so it must have been saved as one.
@@ -88,13 +89,14 @@ namespace MyResident
 
         protected async void InitUser1()
         {
-            // Any failure, including a missing push token or a bad reply, is swallowed, and the
-            // loading page stays.
+            // Any failure, such as no network or a bad reply, is shown, and the member goes back to
+            // the sign-in page.
             try
             {
                 HttpClient client = new HttpClient();
                 var response = await client.GetAsync(InitData.URL + "login?id="
-                           + InitData.LoginID.ToString()+ "&DeviceInfo=" + InitData.DeviceName + " " + InitData.DeviceVersion + " (" + InitData.AppVersion + ")" + "&devicetoken=" + CrossFirebasePushNotification.Current.Token.ToString());
+                           + InitData.LoginID.ToString()+ "&DeviceInfo=" + InitData.DeviceName + " " + InitData.DeviceVersion + " (" + InitData.AppVersion + ")" + "&devicetoken=" + CrossFirebasePushNotification.Current.Token);
+                response.EnsureSuccessStatusCode();
                 var set = await response.Content.ReadAsStringAsync();
                 ObservableCollection<JData> resultlist;
                 // The server replies with a JSON array; only its first record is used, and an
@@ -118,9 +120,11 @@ namespace MyResident
             }
             catch (Exception ex)
             {
+                await MainPage.DisplayAlert("Error", ex.Message, "Ok");
+                MainPage = new MainPage();
             }
         }
-        public void GetIosStoreAppVersion()
+        public async void GetIosStoreAppVersion()
         {
             string version = null;
             string bundleId = "com.zaldazo.calvotro";
@@ -132,7 +136,7 @@ namespace MyResident
                 using (var webClient = new System.Net.WebClient())
                 {
 
-                    var jsonData = webClient.DownloadString(String.Format(uri));
+                    var jsonData = await webClient.DownloadStringTaskAsync(String.Format(uri));
                     var itunesResultObject = JsonConvert.DeserializeObject<Dictionary<string, object>>(jsonData);
                     // results is read only when resultCount is above zero.
                     if ((itunesResultObject != null) && (itunesResultObject.Count >= 1) && (itunesResultObject["resultCount"] != null) && (System.Convert.ToInt32(itunesResultObject["resultCount"].ToString()) > 0))
@@ -155,7 +159,7 @@ namespace MyResident
             {
                 version = "0.00";
             }
-            pv = decimal.Parse(version);
+            pv = decimal.Parse(version, CultureInfo.InvariantCulture);
             // For example, installed 1.4 and store 1.5 show the update page with 1.5; installed
             // 1.5 and store 1.5 sign in.
             if(av < pv)
@@ -183,9 +187,9 @@ namespace MyResident
                         request.Headers.TryAddWithoutValidation("User-Agent", "Mozilla/5.0 (Windows NT 6.2; WOW64; rv:19.0) Gecko/20100101 Firefox/19.0");
                         request.Headers.TryAddWithoutValidation("Accept-Charset", "ISO-8859-1");
 
-                        using (var response = await client.SendAsync(request).ConfigureAwait(false))
+                        try
                         {
-                            try
+                            using (var response = await client.SendAsync(request).ConfigureAwait(false))
                             {
                                 response.EnsureSuccessStatusCode();
                                 var html = await response.Content.ReadAsStringAsync().ConfigureAwait(false);//get response string
@@ -195,22 +199,23 @@ namespace MyResident
                                 var matches = rgx.Matches(html);
                                 return (matches.Count > 0) ? matches[0].Value : "0.00";
                             }
-                            catch
-                            {
-                                return "Error";
-                            }
+                        }
+                        catch
+                        {
+                            return "Error";
                         }
                     }
                 }
             })).ToString();
 
-            // "Error" comes from a failed status or read and, like no match, lets sign-in proceed.
+            // "Error" comes from a failed request, status or read and, like no match, lets sign-in
+            // proceed.
             if(version == "Error")
             {
                 version = "0.00";
             }
 
-            pv = decimal.Parse(version);
+            pv = decimal.Parse(version, CultureInfo.InvariantCulture);
             if (av < pv)
             {
                 MainPage = new UpdateAppsRequired(pv);

@@ -56,7 +56,6 @@ namespace MyResident.Views
 		void BtnSave_Clicked(object sender, EventArgs e)
 		{
 			AddUpdateData();
-			AddEdit_Data.IsVisible = false;
 		}
 
 		void BtnClose_Clicked(object sender, EventArgs e)
@@ -87,8 +86,9 @@ namespace MyResident.Views
                 }                
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }
 
@@ -157,17 +157,21 @@ namespace MyResident.Views
                 var content = new FormUrlEncodedContent(values);
                 var client = new HttpClient();
                 var response = await client.PostAsync(InitData.URL + "sql", content);
+                response.EnsureSuccessStatusCode();
                 var responseString = await response.Content.ReadAsStringAsync();
 				LoadData();
 
                 overlay.IsVisible = false;
+				AddEdit_Data.IsVisible = false;
                 await DisplayAlert("Title", "Save Success ... !", "Ok");
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
 
                 IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Ok");
 
             }
 

@@ -17,14 +17,14 @@ namespace MyResident.Views
             txtVer.Text = string.Format("New Version {0} is available on Play Store\nPlease Update it",version);
         }
 
-        private void BtnUpdate_Clicked(object sender, EventArgs e)
+        private async void BtnUpdate_Clicked(object sender, EventArgs e)
         {
             // Only iOS and Android are handled, matched by exact platform string; on any other
-            // platform the button does nothing.
+            // platform the button does nothing. iOS opens the store and stays on this page (an iOS
+            // app must not end itself); Android opens the store and exits.
             if (Device.RuntimePlatform == "iOS")
             {
-                Launcher.OpenAsync(new System.Uri("https://itunes.apple.com/us/app/my-resident-app/id0000000000?ls=1&mt=8"));
-                System.Threading.Thread.CurrentThread.Abort();
+                await Launcher.OpenAsync(new System.Uri("https://itunes.apple.com/us/app/my-resident-app/id0000000000?ls=1&mt=8"));
             }
             if (Device.RuntimePlatform == "Android")
             {

@@ -78,7 +78,6 @@ namespace MyResident.Views
             if (vType != 0)
             {
                 AddUpdateData();
-                AddEdit_Rights.IsVisible = false;
             }
         }
 
@@ -147,12 +146,14 @@ namespace MyResident.Views
                 var values = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("sql", "update membermst set usertype=" + vType + " where memberid=" + mID) });
                 HttpClient client = new HttpClient();
                 var response = await client.PostAsync(InitData.URL + "sql", values);
+                response.EnsureSuccessStatusCode();
                 var responseString = await response.Content.ReadAsStringAsync();
                 LoadData();
                 overlay.IsVisible = false;
+                AddEdit_Rights.IsVisible = false;
                 await DisplayAlert("Title", "Save Success ... !", "Ok");
             }
-            catch (Exception) { IsBusy = false; }
+            catch (Exception ex) { IsBusy = false; overlay.IsVisible = false; await DisplayAlert("Error", ex.Message, "Ok"); }
         }
 
         private void ListDetail_MemberMst_ItemSelected(object sender, SelectedItemChangedEventArgs e)

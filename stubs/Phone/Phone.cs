@@ -75,17 +75,8 @@ namespace StandIn
             return Run(() => (App = new App()).SendStart());
         }
 
-        /// <summary>An exception that reached the UI loop: the app crashes, but for Thread.Abort on the UI
-        /// thread, which ends the app on a phone (.NET has no Abort and throws instead).</summary>
-        void Crash(Exception e)
-        {
-            if (e is PlatformNotSupportedException && e.TargetSite?.DeclaringType == typeof(Thread))
-            {
-                Closed = true;
-                Console.WriteLine("[phone] app closed");
-            }
-            else Console.WriteLine("[phone] app crashed: " + Describe(e));
-        }
+        /// <summary>An exception that reached the UI loop: the app crashes.</summary>
+        void Crash(Exception e) => Console.WriteLine("[phone] app crashed: " + Describe(e));
 
         /// <summary>Runs one command line and returns what the phone prints after it.</summary>
         public string Do(string line)

@@ -198,6 +198,25 @@ namespace MyResident.Tests
             Assert.DoesNotContain("picType", Do("row ListDetail Sanjay"));
         }
 
+        [Fact]   // job 34: a failed save is shown, the form stays open and the page usable
+        public void UserRightsSaveFailureIsShown()
+        {
+            Start(1);
+            Do("menu User Rights", "row ListDetail Meera", "pick picType Secretary");
+            Rows("alter table membermst rename to membermst_gone");
+            Do("tap BtnSave");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            Do("alert");
+            Rows("alter table membermst_gone rename to membermst");
+            StopApi();
+            string screen = Do("tap BtnSave");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            screen = Do("alert");
+            Assert.Contains("Picker picType: Secretary", screen);
+            Assert.DoesNotContain("(busy)", screen);
+            Assert.Equal(4L, Number("select usertype from membermst where memberid = 4"));
+        }
+
         string SignedIn(int member) =>
             $"insert into mobilelogin(memberid, devicetoken, devicename, lastlogin_dt) values ({member}, 'token-{member}', 'Pixel 7 Android 14 (1.0)', '2026-12-01 10:00:00')";
 
@@ -214,6 +233,26 @@ namespace MyResident.Tests
             Do("pick picType Hall Manager", "tap BtnSave");
             Assert.Equal("Title: Save Success ... !", Phone.Alert);
             Assert.Equal(3L, Number("select usertype from membermst where memberid = 2"));
+        }
+
+        [Fact]   // job 35: a failed save is shown, the form stays open and the page usable
+        public void ActiveUsersSaveFailureIsShown()
+        {
+            Rows(SignedIn(2));
+            Start(1);
+            Do("menu Active Users", "row Kiran", "pick picType Hall Manager");
+            Rows("alter table membermst rename to membermst_gone");
+            Do("tap BtnSave");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            Do("alert");
+            Rows("alter table membermst_gone rename to membermst");
+            StopApi();
+            Do("tap BtnSave");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            string screen = Do("alert");
+            Assert.Contains("Picker picType: Hall Manager", screen);
+            Assert.DoesNotContain("(busy)", screen);
+            Assert.Equal(1L, Number("select usertype from membermst where memberid = 2"));
         }
 
         [Fact]   // job 35: the admin's own type is not offered; the picker opens on the member's type

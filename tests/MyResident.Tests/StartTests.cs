@@ -1,3 +1,4 @@
+using System.Globalization;
 using MyResident.Views;
 using Xunit;
 
@@ -38,14 +39,38 @@ namespace MyResident.Tests
         }
 
         [Fact]
-        public void NewerStoreVersionAsksForTheUpdateWhichOpensTheStoreAndEndsTheApp()
+        public void NewerStoreVersionAsksForTheUpdateWhichOpensTheStoreAndStaysOnThePage()
         {
             Rows("update storeapps set version = '1.5'");
             Assert.Contains("txtVer: New Version 1.5 is available", Start(1));
             Assert.IsType<UpdateAppsRequired>(Phone.Page);
-            Assert.Contains("[phone] app closed", Do("tap Update"));
-            Assert.True(Phone.Closed);
+            Assert.DoesNotContain("[phone] app", Do("tap Update"));
+            Assert.False(Phone.Closed);
+            Assert.IsType<UpdateAppsRequired>(Phone.Page);
             Assert.Equal(new[] { "[phone] open https://itunes.apple.com/us/app/my-resident-app/id0000000000?ls=1&mt=8" }, Phone.Opened);
+        }
+
+        [Fact]
+        public void VersionsAreReadWithAPointInAnyLanguage()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+                Start(1);
+                Assert.IsType<DashBoardDetail>(Phone.Page);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
+        [Fact]
+        public void StartWithoutNetworkShowsTheErrorAndGoesToSignIn()
+        {
+            StopApi();
+            Start(1);
+            Assert.StartsWith("Error: ", Phone.Alert);
+            Do("alert");
+            Assert.IsType<MainPage>(Phone.Page);
         }
     }
 }
