@@ -181,7 +181,7 @@ namespace MyResident.Views
                 var x = MemberMstData;
                 ListDetail_MemberMst.ItemsSource = x;
             }
-            else
+            else if (MemberMstData != null)
             {
                 var filterData = MemberMstData.Where(x => x.blockno.Contains(e.NewTextValue.ToUpper()) || x.membername.ToUpper().Contains(e.NewTextValue.ToUpper()));
                 ListDetail_MemberMst.ItemsSource = filterData;
