@@ -202,7 +202,6 @@ namespace MyResident.Views
             if (mOk == false)
             {                
                 AddUpdateData();
-                AddEdit_Data.IsVisible = false;
             }
             else
             {
@@ -262,17 +261,20 @@ namespace MyResident.Views
 
                 HttpClient client = new HttpClient();
                 response = await client.PostAsync(InitData.URL + "Maintenance", content);
+                response.EnsureSuccessStatusCode();
 
                 result = await response.Content.ReadAsStringAsync();                
                 
+                AddEdit_Data.IsVisible = false;
                 LoadData_Tab2();
                 overlay.IsVisible = false;
                 await DisplayAlert("Information...", result, "Ok");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 IsBusy = false;
                 overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }
 

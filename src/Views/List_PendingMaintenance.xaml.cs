@@ -71,20 +71,19 @@ namespace MyResident.Views
                 string cmsd = "select * from vw_list_pendingmaintenanceyearwise where yearfromto='" + (_yearfromto ?? "").Replace("'", "''") + "'";
                 HttpClient hc = new HttpClient();
                 HttpResponseMessage res = await hc.GetAsync(InitData.URL + "sql?query=" + cmsd);
+                res.EnsureSuccessStatusCode();
                 string jsonPRoducts = await res.Content.ReadAsStringAsync();
 
                 List<ClsPendingMaintenanceList> yourPRoducts = JsonConvert.DeserializeObject <List<ClsPendingMaintenanceList>> (jsonPRoducts);
 
                 ListViewData = new ObservableCollection<ClsPendingMaintenanceList>(yourPRoducts);
 
-                if (ListViewData.Count > 0)
-                {
-                    ListDetail.ItemsSource = ListViewData;
-                    RecordCount.Text = string.Format("Count : {0}", ListViewData.Count());
-                }
+                ListDetail.ItemsSource = ListViewData;
+                RecordCount.Text = string.Format("Count : {0}", ListViewData.Count());
             }
             catch (Exception ex)
             {
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }
 
@@ -135,6 +134,7 @@ namespace MyResident.Views
         {
             ObservableCollection<ClsPendingMaintenanceList> mCon;
 
+            if (ListViewData == null) return;
             if (String.IsNullOrEmpty(e.NewTextValue))
             {
                 mCon = ListViewData;
@@ -196,8 +196,6 @@ namespace MyResident.Views
             if (voErrorOccurred == false)
             {
                 AddUpdateData();
-
-                AddEdit_Data.IsVisible = false;
             }
             else
             {
@@ -256,9 +254,11 @@ namespace MyResident.Views
 
                 HttpClient hc = new HttpClient();
                 HttpResponseMessage res = await hc.PostAsync(InitData.URL + "Maintenance", content);
+                res.EnsureSuccessStatusCode();
 
                 string result = await res.Content.ReadAsStringAsync();
                 
+                AddEdit_Data.IsVisible = false;
                 LoadData();
 
                 overlay.IsVisible = false;
@@ -268,6 +268,8 @@ namespace MyResident.Views
             catch (Exception e)
             {
                 IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", e.Message, "Ok");
             }
         }
     }

@@ -70,19 +70,17 @@ namespace MyResident.Views
                 String mQuery = "select *, (yearamount-recdamount) as pendingamount from vw_tenant_charges where (yearamount-recdamount)>0 and yearfromto='" + (_yearfromto ?? "").Replace("'", "''") +"'";
                 HttpClient client = new HttpClient();
                 var response = await client.GetAsync(InitData.URL + "sql?query=" + mQuery);
+                response.EnsureSuccessStatusCode();
                 var response_data = await response.Content.ReadAsStringAsync();
                 var mdata = JsonConvert.DeserializeObject<List<ClsPendingTenantCharges>>(response_data);
 
                 ListViewData = new ObservableCollection<ClsPendingTenantCharges>(mdata);
-                if ((ListViewData.Count > 0))
-                {
-                    ListDetail.ItemsSource = ListViewData;
-                    RecordCount.Text = String.Format("Count : {0}", ListViewData.Count());
-                }
+                ListDetail.ItemsSource = ListViewData;
+                RecordCount.Text = String.Format("Count : {0}", ListViewData.Count());
             }
             catch (Exception er)
             {
-
+                await DisplayAlert("Error", er.Message, "Ok");
             }
         }
 
@@ -132,6 +130,7 @@ namespace MyResident.Views
 
         void SearchinListView_TextChanged(object sender, TextChangedEventArgs e)
         {
+            if (ListViewData == null) return;
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
                 var display_data = ListViewData;
@@ -186,7 +185,6 @@ namespace MyResident.Views
             if (!IsValid)
             {
                 AddUpdateData();
-                AddEdit_Data.IsVisible = false;
             }
             else
             {
@@ -243,7 +241,9 @@ namespace MyResident.Views
                 var content = new FormUrlEncodedContent(values);
                 var client = new HttpClient();
                 var response = await client.PostAsync(InitData.URL + "Tenant/Receipts", content);
+                response.EnsureSuccessStatusCode();
                 var responseString = await response.Content.ReadAsStringAsync();
+                AddEdit_Data.IsVisible = false;
                 LoadData();
                 await DisplayAlert("Message", responseString, "Ok");
                 overlay.IsVisible = false;
@@ -251,6 +251,8 @@ namespace MyResident.Views
             catch (Exception er)
             {
                 IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", er.Message, "Ok");
             }
         }
     }

@@ -66,6 +66,7 @@ namespace MyResident.Views
             {
                 HttpClient client = new HttpClient();
                 var html = await client.GetAsync(InitData.URL+ "Tenant/Receipts?yearfromto=" + _yearfromto);
+                html.EnsureSuccessStatusCode();
                 var res = await html.Content.ReadAsStringAsync();
                 List<ClsTenantReceipt> post = JsonConvert.DeserializeObject<List<ClsTenantReceipt>>(res);
                 ListViewData = new ObservableCollection<ClsTenantReceipt>(post);
@@ -77,6 +78,7 @@ namespace MyResident.Views
             }
             catch (Exception exception)
             {
+                await DisplayAlert("Error", exception.Message, "Ok");
             }
         }
         void Cell_Appearing(object sender, EventArgs e)
@@ -113,6 +115,7 @@ namespace MyResident.Views
         void SearchinListView_TextChanged(object sender, TextChangedEventArgs e)
         {
             ObservableCollection<ClsTenantReceipt> tenants;
+            if (ListViewData == null) return;
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
                 tenants = ListViewData;
@@ -164,7 +167,6 @@ namespace MyResident.Views
             if(FlagSave==false)
             {
                 AddUpdateData();
-                AddEdit_Data.IsVisible = false;
             }
             else
             {
@@ -215,7 +217,9 @@ namespace MyResident.Views
                 });
                 HttpClient client = new HttpClient();
                 var html = await client.PostAsync(InitData.URL + "Tenant/Receipts", values);
+                html.EnsureSuccessStatusCode();
                 var res = await html.Content.ReadAsStringAsync();
+                AddEdit_Data.IsVisible = false;
                 LoadData();
                 await DisplayAlert("Message", res, "Ok");
                 overlay.IsVisible = false;
@@ -223,6 +227,8 @@ namespace MyResident.Views
             catch (Exception exp)
             {
                 IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", exp.Message, "Ok");
             }
         }
     }

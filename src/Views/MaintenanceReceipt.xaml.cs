@@ -140,6 +140,7 @@ namespace MyResident.Views
         }
         private void SearchinListView_TextChanged(object sender, TextChangedEventArgs e)
         {
+            if (ListViewData == null) return;
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
                 var v = ListViewData;
@@ -165,7 +166,6 @@ namespace MyResident.Views
             if (!AllOK)
             {
                 AddUpdateData();
-                AddEdit_Data2.IsVisible = false;
             }
             else
             {
@@ -209,15 +209,18 @@ namespace MyResident.Views
                 var content = new FormUrlEncodedContent(postData);
                 HttpClient client = new HttpClient();
                 HttpResponseMessage retResult = await client.PostAsync(InitData.URL + "Maintenance", content);
+                retResult.EnsureSuccessStatusCode();
                 var retValue = await retResult.Content.ReadAsStringAsync();
+                AddEdit_Data2.IsVisible = false;
                 LoadData();
                 overlay.IsVisible = false;
                 await DisplayAlert("Information...", retValue, "Ok");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 IsBusy = false;
                 overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }
     }

@@ -110,6 +110,73 @@ namespace MyResident.Tests
         }
 
         [Fact]
+        public void PayingTheLastPendingDueEmptiesTheList()
+        {
+            Rows("insert into maintreceipts(blockid, yearfromto, recno, recdate, amount, recdby) select blockid, '2025-2026', 'X', '2025-05-01 00:00:00', 12000, 1 from flats where blockid > 1");
+            Start(4);
+            Maintenance("Pending Maintenance");
+            Do("row A-101", "type TxtRecNo R-1", "tap Save");
+            string screen = Do("alert");
+            Assert.Contains("Count : 0", screen);
+            Assert.DoesNotContain("A-101 |", screen);
+            Do("back", "row Pending Tenant Charges", "row Neha", "type TxtRecNo T-1", "tap Save");
+            screen = Do("alert");
+            Assert.Contains("Count : 0", screen);
+            Assert.DoesNotContain("Neha Joshi |", screen);
+        }
+
+        [Fact]
+        public void MaintenancePagesTellAFailedSaveOrLoadAndKeepTheTypedReceipt()
+        {
+            Rows(MaintenanceReceipts);
+            Start(4);
+            Maintenance("Maintenance Receipts");
+            Rows("alter table maintreceipts rename to maintreceipts_gone");
+            Do("row 0", "type TxtAmount 6000", "tap Save");
+            Assert.StartsWith("Error: Response status code does not indicate success: 500", Phone.Alert);
+            Assert.Contains("Entry TxtAmount: \"6000\"", Do("alert"));
+            Do("back", "row Pending Maintenance", "row A-103", "type TxtRecNo R-3");
+            StopApi();
+            Do("tap Save");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            string screen = Do("alert");
+            Assert.Contains("Entry TxtRecNo: \"R-3\"", screen);
+            Assert.DoesNotContain("(busy)", screen);
+            Do("back", "alert", "row Pending Maintenance");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            Assert.DoesNotContain("crashed", Do("alert", "type SearchinListView a", "type SearchinListView"));
+            Do("back", "alert", "row Maintenance Receipts", "alert");
+            Assert.DoesNotContain("crashed", Do("type SearchinListView a"));
+        }
+
+        [Fact]
+        public void TenantPagesTellAFailedSaveOrLoadAndKeepTheTypedReceipt()
+        {
+            Rows("insert into tenantreceipts(charge_id, recdate, recno, amount, recdby) select id, '2025-06-01 00:00:00', 'T-1', 1000, 1 from tenantcharges where memberid = 3");
+            Start(4);
+            Maintenance("Tenant Receipts");
+            Rows("alter table tenantreceipts rename to tenantreceipts_gone");
+            Do("row 0", "type TxtAmount 1500", "tap Save");
+            Assert.StartsWith("Error: Response status code does not indicate success: 500", Phone.Alert);
+            string screen = Do("alert");
+            Assert.Contains("Entry TxtAmount: \"1500\"", screen);
+            Assert.DoesNotContain("(busy)", screen);
+            Do("back", "row Pending Tenant Charges", "row Neha", "type TxtRecNo T-2");
+            StopApi();
+            Do("tap Save");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            screen = Do("alert");
+            Assert.Contains("Entry TxtRecNo: \"T-2\"", screen);
+            Assert.DoesNotContain("(busy)", screen);
+            Do("back", "alert", "row Pending Tenant Charges");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            Assert.DoesNotContain("crashed", Do("alert", "type SearchinListView n"));
+            Do("back", "alert", "row Tenant Receipts");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            Assert.DoesNotContain("crashed", Do("alert", "type SearchinListView n"));
+        }
+
+        [Fact]
         public void FestivalEventsShowTheirNetAmountsAndOpenTheirPages()
         {
             Rows(Receipt(0, 500, 0, "Guest") + "insert into eventexpenses(fundfor, expdate, payto, amount) values (12, '2026-09-01 00:00:00', 'FLORIST', 200)");

@@ -152,6 +152,18 @@ namespace MyResident.Tests
             Assert.DoesNotContain("icon_add.png", screen);
         }
 
+        [Fact]
+        public void BlockDetailsReceiptThatFailsToSaveIsToldAndKept()
+        {
+            Start(4);
+            Do("tap Block Details", "tab MAINTENANCE");
+            TapAdd();
+            StopApi();
+            Do("type TxtRecNo R-79", "tap Save");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            Assert.Contains("Entry TxtRecNo: \"R-79\"", Do("alert"));
+        }
+
         // ---- 6. Family details ----
 
         [Fact]
