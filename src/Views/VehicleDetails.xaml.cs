@@ -96,6 +96,10 @@ namespace MyResident.Views
                 {
                     ListDetail.ItemsSource = ListViewData;
                 }
+                else
+                {
+                    ListDetail.ItemsSource = null;
+                }
             }
             catch (Exception ex)
             { }
@@ -178,7 +182,6 @@ namespace MyResident.Views
             if (isvalid == false)
             {
                 AddUpdateData();
-                AddEdit_Data.IsVisible = false;
             }
             else
             {
@@ -217,7 +220,9 @@ namespace MyResident.Views
                 var client = new HttpClient();
                 var uri = new System.Uri(InitData.URL + "vehicle");
                 var response = await client.PostAsync(uri, data);
+                response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
+                AddEdit_Data.IsVisible = false;
                 LoadData();
                 await DisplayAlert("Message", content, "Ok");
 
@@ -227,6 +232,8 @@ namespace MyResident.Views
             catch (Exception ex)
             {
                 this.IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }
 
@@ -248,6 +255,7 @@ namespace MyResident.Views
                 HttpClient client = new HttpClient();
                 var uri = new System.Uri(InitData.URL + "vehicle/delete" + "?id=" + mID.ToString());
                 var response = await client.GetAsync(uri);
+                response.EnsureSuccessStatusCode();
                 var content = await response.Content.ReadAsStringAsync();
                 
                 LoadData();
@@ -260,6 +268,8 @@ namespace MyResident.Views
             catch (Exception ex)
             {
                 this.IsBusy = false;
+                overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }
 

@@ -238,6 +238,25 @@ namespace MyResident.Tests
             Assert.Contains("Maruti | Swift | ZZ01AB0001", screen);
             Assert.DoesNotContain("City", screen);
             Assert.Equal(0L, Scalar("select count(*) from membervehicle where vehiclename = 'City'"));
+            Do("row Swift", "tap Delete");
+            Assert.Contains("ListDetail: 0 rows", Do("alert"));
+        }
+
+        /// <summary>A save or delete the server fails is reported; the busy overlay goes and the form stays.</summary>
+        [Fact]
+        public void VehicleSaveOrDeleteTheServerFailsIsReported()
+        {
+            Start(1);
+            Do("tap Vehicle Details", "row Swift");
+            Rows("alter table membervehicle rename to membervehicle_gone");
+            Do("type Number ZZ01AB7777", "tap Save");
+            Assert.StartsWith("Error:", Phone.Alert);
+            string screen = Do("alert");
+            Assert.DoesNotContain("(busy)", screen);
+            Assert.Contains("Entry Number: \"ZZ01AB7777\"", screen);
+            Do("tap Delete");
+            Assert.StartsWith("Error:", Phone.Alert);
+            Assert.DoesNotContain("(busy)", Do("alert"));
         }
 
         [Fact]
