@@ -68,14 +68,16 @@ namespace MyResident.Views
                 HttpClient httpclient = new HttpClient();
                 var Posturi = InitData.URL + "sql?query=GetSearchVehicle" ;
                 var response = await httpclient.GetAsync(Posturi);
+                response.EnsureSuccessStatusCode();
                 string Textout = await response.Content.ReadAsStringAsync();
 
                 List<ClsVehicleList> poststodo = JsonConvert.DeserializeObject<List<ClsVehicleList>>(Textout);
                 ListViewData = new ObservableCollection<ClsVehicleList>(poststodo);
                 ListDetail.ItemsSource = null;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
             overlay.IsVisible = false;
         }
@@ -112,7 +114,7 @@ namespace MyResident.Views
             else
             {
 
-                if (e.NewTextValue.Length >= 3)
+                if (e.NewTextValue.Length >= 3 && ListViewData != null)
                 {
                     var queryresult = ListViewData.Where(x => x.blockno.Contains(e.NewTextValue.ToUpper()) || x.membername.ToUpper().Contains(e.NewTextValue.ToUpper())
                     || x.vehicleno.ToUpper().Contains(e.NewTextValue.ToUpper()) || x.tracktype.ToUpper().StartsWith(e.NewTextValue.ToUpper()));

@@ -79,10 +79,12 @@ namespace MyResident.Views
                     var httpClient = new System.Net.Http.HttpClient();
 
                     var response = await httpClient.GetAsync(InitData.URL + "sql?query=" + urlreading);
+                    response.EnsureSuccessStatusCode();
                     var contentReading = await response.Content.ReadAsStringAsync();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    await DisplayAlert("Error", ex.Message, "Ok");
                 }
                 overlay.IsVisible = false;
                 await Navigation.PopAsync();
@@ -104,13 +106,15 @@ namespace MyResident.Views
                         var httpClient = new System.Net.Http.HttpClient();
 
                         var response = await httpClient.GetAsync(InitData.URL + "sql?query=" + urlreading);
+                        response.EnsureSuccessStatusCode();
                         var contentReading = await response.Content.ReadAsStringAsync();
+                        await Navigation.PopAsync();
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        await DisplayAlert("Error", ex.Message, "Ok");
                     }
                     overlay.IsVisible = false;
-                    await Navigation.PopAsync();
                 }
                 else
                 {

@@ -124,7 +124,7 @@ namespace MyResident.Views
                 list = MemberMstData;
                 ListVehicleOwner.ItemsSource = list;
             }
-            else
+            else if (MemberMstData != null)
             {
                 list = MemberMstData.Where(x => x.blockno.Contains(e.NewTextValue.ToUpper()) || (x.membername).ToUpper().Contains(e.NewTextValue.ToUpper()));
                 ListVehicleOwner.ItemsSource = list;
@@ -170,7 +170,6 @@ namespace MyResident.Views
             if (!valid)
             {
                 AddUpdateData();
-                AddEdit_Vehicle.IsVisible = false;
             }
             else
             {
@@ -215,10 +214,12 @@ namespace MyResident.Views
                 HttpClient client = new HttpClient();
                 var uri = new Uri(InitData.URL + "vehicle");
                 var response = await client.PostAsync(uri, postContent);
+                response.EnsureSuccessStatusCode();
                 responseString = await response.Content.ReadAsStringAsync();
 
                 //De-activity on
                 overlay.IsVisible = false;
+                AddEdit_Vehicle.IsVisible = false;
 
                 LoadMemberVehicle(mID);
             }
@@ -226,6 +227,7 @@ namespace MyResident.Views
             {
                 IsBusy = false;
                 overlay.IsVisible = false;
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
         }
         //*******************************************************

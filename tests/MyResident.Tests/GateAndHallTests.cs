@@ -212,9 +212,10 @@ namespace MyResident.Tests
             Assert.Equal(2L, Scalar("select count(*) from vehicletrips"));
         }
 
-        /// <summary>A too-short vehicle name and number are refused; so is a trip of 0 persons.</summary>
+        /// <summary>A too-short vehicle name and number are refused; a vehicle without a type is not saved and
+        /// the form is kept; so is a trip of 0 persons.</summary>
         [Fact]
-        public void GateRefusesShortVehicleAndNoPersons()
+        public void GateRefusesIncompleteVehicleAndNoPersons()
         {
             Start(8);
             Do("menu Vehicle In/Out", "row Asha Verma");
@@ -222,10 +223,47 @@ namespace MyResident.Tests
             Assert.Contains("Entry Number: \"ZZ01\"", screen);
             Assert.Equal(3L, Scalar("select count(*) from membervehicle"));
 
+            Do("menu Vehicle In/Out", "row Asha Verma", "tap ActionAddButton", "type Name honda city", "type Number zz01ab0009", "tap Save");
+            Assert.StartsWith("Error:", Phone.Alert);
+            Assert.Contains("Entry Name: \"Honda City\"", Do("alert"));
+            Assert.Equal(3L, Scalar("select count(*) from membervehicle"));
+
             Do("menu Vehicle In/Out", "row Asha Verma", "row ListMemberVehicle ZZ01AB0001", "type person 0", "pick reason Office", "tap BtnSave");
             Assert.Equal("Error: No of Person Required...", Phone.Alert);
             Do("alert");
             Assert.Equal("IN", Scalar("select tracktype from membervehicle where vehicleno = 'ZZ01AB0001'"));
+        }
+
+        /// <summary>A trip the server fails to save is reported: the OUT form stays for another try, and an IN is
+        /// not taken as done.</summary>
+        [Fact]
+        public void GateReportsATripTheServerFailedToSave()
+        {
+            Rows("update membervehicle set tracktype = 'OUT' where vehicleno = 'ZZ01AB0002'");
+            Start(8);
+            Do("menu Vehicle In/Out", "row Asha Verma", "row ListMemberVehicle ZZ01AB0001", "type person 2", "pick reason Market");
+            Rows("alter table membervehicle rename to membervehicle_gone");
+            Do("tap BtnSave");
+            Assert.StartsWith("Error:", Phone.Alert);
+            Do("alert");
+            Assert.IsType<TripEntry>(Phone.Page);
+
+            Rows("alter table membervehicle_gone rename to membervehicle");
+            Do("tap BtnClose", "row Kiran Rao", "row ListMemberVehicle ZZ01AB0002");
+            Rows("alter table membervehicle rename to membervehicle_gone");
+            Do("alert Yes");
+            Assert.StartsWith("Error:", Phone.Alert);
+        }
+
+        /// <summary>With the network gone, a search on either gate page finds nothing and does not crash.</summary>
+        [Fact]
+        public void GateSearchesDoNotCrashWhenTheLoadFailed()
+        {
+            Start(8);
+            StopApi();
+            Assert.DoesNotContain("crashed", Do("menu Vehicle In/Out", "type SearchinListView0 asha"));
+            Do("menu Search Vehicle", "alert", "alert");
+            Assert.DoesNotContain("crashed", Do("type SearchinListView zz01"));
         }
 
         /// <summary>A plain member sees the vehicles but can neither add one nor move one, on either gate page.</summary>
