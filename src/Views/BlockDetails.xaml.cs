@@ -48,9 +48,9 @@ namespace MyResident.Views
                     txtTenant.Text = result1.tenantcount.ToString();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
             IsBusy = false;
         }
@@ -72,9 +72,9 @@ namespace MyResident.Views
                     lblShareRecAmount.Text = string.Format("Amount : {0}", result1.sharefund);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
             IsBusy = false;
         }
@@ -93,9 +93,9 @@ namespace MyResident.Views
                     listDetail.ItemsSource = rows;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
             IsBusy = false;
         }

@@ -80,8 +80,9 @@ namespace MyResident.Views
                 { ListDetail.ItemsSource = ListViewData; }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
             overlay.IsVisible = false;
         }

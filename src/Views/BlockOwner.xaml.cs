@@ -64,7 +64,7 @@ namespace MyResident.Views
                     SecondName.Text = item.SecondName;
                 }
             }
-            catch(Exception) { }
+            catch(Exception ex) { await DisplayAlert("Error", ex.Message, "Ok"); }
             overlay.IsVisible = false;
         }
 
@@ -82,7 +82,7 @@ namespace MyResident.Views
 
                 ListDetail.ItemsSource = _MemberData;
             }
-            catch (Exception) { }
+            catch (Exception ex) { await DisplayAlert("Error", ex.Message, "Ok"); }
         }
         void ListDetail_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {

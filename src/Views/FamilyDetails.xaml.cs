@@ -51,8 +51,9 @@ namespace MyResident.Views
 
                 listDetail.ItemsSource = ListViewData;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
 
         }

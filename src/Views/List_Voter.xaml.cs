@@ -80,6 +80,7 @@ namespace MyResident.Views
             }
             catch (Exception exception)
             {
+                await DisplayAlert("Error", exception.Message, "Ok");
             }
 			overlay.IsVisible = false;
         }

@@ -76,7 +76,7 @@ namespace MyResident.Views
                 ListDetail.ItemsSource = ListViewData;
                 RecordCount.Text = $"Record(s) {ListViewData.Count()}";
             }
-            catch (Exception ex) { }
+            catch (Exception ex) { await DisplayAlert("Error", ex.Message, "Ok"); }
             overlay.IsVisible = false;
         }
         void SearchinListView_TextChanged(object sender, TextChangedEventArgs e)

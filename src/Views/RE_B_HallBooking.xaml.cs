@@ -130,14 +130,14 @@ namespace MyResident.Views
                     });
                     var client = new System.Net.Http.HttpClient();
                     var response1 = await client.PostAsync(InitData.URL + "sql", content);
+                    response1.EnsureSuccessStatusCode();
                     var responseString = await response1.Content.ReadAsStringAsync();
 
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
-
+                    await DisplayAlert("Error", ex.Message, "Ok");
                 }
 
                 LoadData();
@@ -168,14 +168,14 @@ namespace MyResident.Views
                     });
                     var client = new System.Net.Http.HttpClient();
                     var response1 = await client.PostAsync(InitData.URL + "sql", content);
+                    response1.EnsureSuccessStatusCode();
                     var responseString = await response1.Content.ReadAsStringAsync();
 
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
-
+                    await DisplayAlert("Error", ex.Message, "Ok");
                 }
 
                 LoadData();
@@ -220,9 +220,9 @@ namespace MyResident.Views
                 ListViewData = new ObservableCollection<ClsHallBooking>(dt);
                 ListDetail.ItemsSource = ListViewData;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
 
 

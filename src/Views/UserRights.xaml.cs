@@ -100,7 +100,7 @@ namespace MyResident.Views
                     RowCounts.Text = string.Format("Record(s) {0}", ListViewData.Count());
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { await DisplayAlert("Error", ex.Message, "Ok"); }
         }
 
         private async void LoadPickerData()

@@ -102,7 +102,7 @@ namespace MyResident.Views
                 }
             }
             catch (Exception ex)
-            { }
+            { await DisplayAlert("Error", ex.Message, "Ok"); }
         }
         private async void LoadPickerData()
         {

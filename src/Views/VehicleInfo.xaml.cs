@@ -111,6 +111,7 @@ namespace MyResident.Views
             }
             catch (Exception ex)
             {
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
             //Hide view
             overlay.IsVisible = false;
@@ -263,6 +264,7 @@ namespace MyResident.Views
             }
             catch (Exception ex)
             {
+                await DisplayAlert("Error", ex.Message, "Ok");
             }
             //Hide view
             overlay.IsVisible = false;

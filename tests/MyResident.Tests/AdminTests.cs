@@ -58,6 +58,8 @@ namespace MyResident.Tests
             Do("tap Delete");
             Assert.StartsWith("Error: ", Phone.Alert);
             Assert.DoesNotContain("(busy)", Do("alert"));
+            Do("back", "row B-202");
+            Assert.StartsWith("Error: ", Phone.Alert);
         }
 
         [Fact]   // job 20: only admin, treasurer and secretary may change members or open their dashboards
@@ -91,7 +93,10 @@ namespace MyResident.Tests
             StopApi();
             Do("menu Search Person");
             Assert.StartsWith("Error: ", Phone.Alert);
-            Assert.DoesNotContain("crashed", Do("alert", "type SearchinListView a", "menu Voter List", "type 1 a"));
+            Assert.DoesNotContain("crashed", Do("alert", "type SearchinListView a"));
+            Do("menu Voter List");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            Assert.DoesNotContain("crashed", Do("alert", "type 1 a"));
         }
 
         [Fact]   // job 32
@@ -215,6 +220,8 @@ namespace MyResident.Tests
             Assert.Contains("Picker picType: Secretary", screen);
             Assert.DoesNotContain("(busy)", screen);
             Assert.Equal(4L, Number("select usertype from membermst where memberid = 4"));
+            Do("menu User Rights");
+            Assert.StartsWith("Error: ", Phone.Alert);
         }
 
         string SignedIn(int member) =>

@@ -83,6 +83,21 @@ namespace MyResident.Tests
             Assert.Null(Phone.Alert);
         }
 
+        /// <summary>A delete the server fails is told, and the booking stays listed.</summary>
+        [Fact]
+        public void HallBookingDeleteTheServerFailsIsTold()
+        {
+            Rows("insert into hallbooking(memberid, event, eventstart, eventend, bookingdate, bookedby) values " +
+                $"(2, 'Meeting', '{Day(10)} 00:00:00', '{Day(10)} 00:00:00', datetime('now','localtime'), 2)");
+            Start(2);
+            Do("menu Hall Booking", "row 0");
+            Rows("alter table hallbooking rename to hallbooking_gone");
+            Do("alert Yes");
+            Assert.StartsWith("Error: Response status code does not indicate success: 400", Phone.Alert);
+            Assert.Contains("| Meeting | Blocked", Do("alert"));
+            Assert.Equal(1L, Scalar("select count(*) from hallbooking_gone"));
+        }
+
         /// <summary>Job 14: a member adds two complaints and deletes one; the admin resolves the other.</summary>
         [Fact]
         public void ComplaintAddedDeletedByOwnerResolvedByAdmin()
@@ -255,13 +270,15 @@ namespace MyResident.Tests
             Assert.StartsWith("Error:", Phone.Alert);
         }
 
-        /// <summary>With the network gone, a search on either gate page finds nothing and does not crash.</summary>
+        /// <summary>With the network gone, either gate page says so, and a search there finds nothing and does not crash.</summary>
         [Fact]
         public void GateSearchesDoNotCrashWhenTheLoadFailed()
         {
             Start(8);
             StopApi();
-            Assert.DoesNotContain("crashed", Do("menu Vehicle In/Out", "type SearchinListView0 asha"));
+            Do("menu Vehicle In/Out");
+            Assert.StartsWith("Error: ", Phone.Alert);
+            Assert.DoesNotContain("crashed", Do("alert", "alert", "type SearchinListView0 asha"));
             Do("menu Search Vehicle", "alert", "alert");
             Assert.DoesNotContain("crashed", Do("type SearchinListView zz01"));
         }
@@ -316,13 +333,18 @@ namespace MyResident.Tests
             Assert.Equal("Sanjay K Patel|Nita K Patel", Scalar("select firstname||'|'||secondname from flats where blockid = 5"));
         }
 
-        /// <summary>A search typed after the list failed to load does not crash the app.</summary>
+        /// <summary>A list that failed to load says so, and a search typed after it does not crash the app.</summary>
         [Fact]
         public void SearchAfterAFailedLoadDoesNotCrash()
         {
             Start(1);
             StopApi();
-            Assert.DoesNotContain("crashed", Do("menu Phone Book", "type SearchinListView a", "menu Block Master", "type SearchinListView a"));
+            foreach (var page in new[] { "Phone Book", "Block Master" })
+            {
+                Do("menu " + page);
+                Assert.StartsWith("Error: ", Phone.Alert);
+                Assert.DoesNotContain("crashed", Do("alert", "type SearchinListView a"));
+            }
         }
 
         /// <summary>Owner names are edited only by the admin or the secretary: gate security gets no Edit.</summary>

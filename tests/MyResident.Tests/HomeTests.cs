@@ -164,6 +164,20 @@ namespace MyResident.Tests
             Assert.Contains("Entry TxtRecNo: \"R-79\"", Do("alert"));
         }
 
+        [Fact]   // jobs 5-7: with the network gone, each of the member's own pages says its data failed to load
+        public void OwnPagesThatFailToLoadSaySo()
+        {
+            Start(1);
+            StopApi();
+            foreach (var tile in new[] { "Block Details", "Family Details", "Vehicle Details" })
+            {
+                Do("tap " + tile);
+                Assert.StartsWith("Error: ", Phone.Alert);
+                while (Phone.Alert != null) Do("alert");
+                Do("back");
+            }
+        }
+
         // ---- 6. Family details ----
 
         [Fact]
