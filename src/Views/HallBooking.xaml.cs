@@ -1,326 +1,489 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Net.Http;
+using Newtonsoft.Json;
+using Plugin.FirebasePushNotification;
+using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace MyResident.Views
 {
+
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HallBooking : ContentPage
     {
-        ListView ListDetail;
-        StackLayout FloatingActionButton;
-        ContentView overlay;
-        ContentView AddEdit_Data;
-        Label lblMemberName;
-        Picker picEvents;
-        DatePicker picFrom;
-        DatePicker picTO;
-        Switch SW_Agree;
-        Button BtnSave;
-        Button BtnClose;
-        ContentView MembersSelection;
-        SearchBar SearchMembers;
-        ListView ListMemberMST;
-        ContentView View_Data;
-        Label ViewMemberName;
-        Label ViewBlockNo;
-        Label ViewContactNo;
-        Label ViewEvents;
-        Label ViewpicFrom;
-        Label ViewpicTO;
-        Label ViewConfirmBy;
-        Label ViewConfirmDate;
-        Button BtnViewClose;
+        ObservableCollection<ClsHallBooking> ListViewData;
+        ObservableCollection<ClsMemberMst> MemberMstData;
 
-        private void InitializeComponent()
+
+        int mID;
+        int _MemberID;
+        bool isRowEven;
+
+        public HallBooking()
         {
-            Title = "Hall Booking";
+            InitializeComponent();
+            BindingContext = this;
+            LoadData();
+            LoadPickerData();
 
-            // Booking list
-            ListDetail = new ListView
+            if (Device.RuntimePlatform == Device.Android)
             {
-                HeightRequest = 150,
-                Margin = new Thickness(5, 5, 5, 0),
-                RowHeight = 35,
-                IsPullToRefreshEnabled = true
-            };
-            ListDetail.SetBinding(ListView.IsRefreshingProperty, "IsBusy", BindingMode.OneWay);
-            ListDetail.ItemSelected += ListDetail_ItemSelected;
-            ListDetail.Refreshing += ListDetail_Refreshing;
-            ListDetail.ItemTemplate = CreateBookingTemplate();
+                SearchMembers.HeightRequest = 40;
 
-            var bookingHeader = new Grid();
-            bookingHeader.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            bookingHeader.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2.8, GridUnitType.Star) });
-            bookingHeader.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-            bookingHeader.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(3.8, GridUnitType.Star) });
-            bookingHeader.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2.5, GridUnitType.Star) });
-            var bookingHeaderBack = new BoxView { BackgroundColor = Color.LightBlue };
-            Grid.SetColumnSpan(bookingHeaderBack, 4);
-            bookingHeader.Children.Add(bookingHeaderBack);
-            bookingHeader.Children.Add(HeaderLabel("Date", 0, new Thickness(5, 0, 0, 0)));
-            bookingHeader.Children.Add(HeaderLabel("Days", 1, new Thickness(0)));
-            bookingHeader.Children.Add(HeaderLabel("Events", 2, new Thickness(0)));
-            bookingHeader.Children.Add(HeaderLabel("Status", 3, new Thickness(0, 0, 20, 0)));
-            ListDetail.Header = bookingHeader;
+            }
 
-            var listStack = new StackLayout();
-            AbsoluteLayout.SetLayoutBounds(listStack, new Rectangle(0, 0, 1, 1));
-            AbsoluteLayout.SetLayoutFlags(listStack, AbsoluteLayoutFlags.All);
-            listStack.Children.Add(ListDetail);
-
-            // Add button
-            FloatingActionButton = new StackLayout { IsVisible = false };
-            AbsoluteLayout.SetLayoutFlags(FloatingActionButton, AbsoluteLayoutFlags.All);
-            AbsoluteLayout.SetLayoutBounds(FloatingActionButton, new Rectangle(0.95, 1.75, 0.18, 0.5));
-            var addButton = new Button
+            if (InitData.UserType == 0 || InitData.UserType == 3 || InitData.LoginID == InitData.mLoginID)
             {
-                Image = "icon_add.png",
-                BorderColor = Color.Transparent,
-                BackgroundColor = Color.Transparent
-            };
-            addButton.Clicked += FloatingActionButton_Clicked;
-            FloatingActionButton.Children.Add(addButton);
+                FloatingActionButton.IsVisible = true;
+            }
 
-            // Busy overlay
-            var busyStack = new StackLayout
+            if (InitData.UserType == 0 || InitData.UserType == 3)
             {
-                Padding = new Thickness(10),
-                BackgroundColor = Color.White,
-                HorizontalOptions = LayoutOptions.Center,
-                VerticalOptions = LayoutOptions.Center
-            };
-            busyStack.Children.Add(new ActivityIndicator { Color = Color.Blue, IsRunning = true });
-            overlay = CreatePopup(busyStack);
+                LoadMembers();
 
-            // Add booking popup
-            var addStack = new StackLayout
-            {
-                Padding = new Thickness(10),
-                BackgroundColor = Color.White,
-                HorizontalOptions = LayoutOptions.Center,
-                VerticalOptions = LayoutOptions.Center,
-                WidthRequest = PopupWidth()
-            };
-            lblMemberName = new Label
-            {
-                HorizontalOptions = LayoutOptions.Start,
-                Style = ResourceStyle("LabelTextStyle1")
-            };
-            addStack.Children.Add(lblMemberName);
-            addStack.Children.Add(FieldLabel("Events"));
-            picEvents = new Picker();
-            picEvents.SetBinding(Picker.ItemsSourceProperty, "ClsEvents");
-            picEvents.ItemDisplayBinding = new Binding("Events");
-            addStack.Children.Add(picEvents);
-            addStack.Children.Add(FieldLabel("From"));
-            picFrom = new DatePicker { Format = "dd-MMM-yyyy" };
-            picFrom.DateSelected += picFrom_DateSelected;
-            addStack.Children.Add(picFrom);
-            addStack.Children.Add(FieldLabel("To"));
-            picTO = new DatePicker { Format = "dd-MMM-yyyy" };
-            addStack.Children.Add(picTO);
-            addStack.Children.Add(new Label
-            {
-                Text = "Contact Committee Members and payment within 3 days otherwise your block date for hall will be cancel",
-                HorizontalOptions = LayoutOptions.Start,
-                Margin = new Thickness(0, 10, 0, 0),
-                TextColor = Color.Blue,
-                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))
-            });
-
-            var agreeStack = new StackLayout
-            {
-                Orientation = StackOrientation.Horizontal,
-                Spacing = 10,
-                HorizontalOptions = LayoutOptions.Center,
-                Margin = new Thickness(0, 20, 0, 0)
-            };
-            agreeStack.Children.Add(new Label
-            {
-                Text = "I agree all terms and condition",
-                TextColor = Color.Red,
-                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
-                HorizontalOptions = LayoutOptions.Center
-            });
-            SW_Agree = new Switch();
-            SW_Agree.Toggled += SW_Agree_Toggled;
-            agreeStack.Children.Add(SW_Agree);
-            addStack.Children.Add(agreeStack);
-
-            var addButtons = new StackLayout
-            {
-                Orientation = StackOrientation.Horizontal,
-                Spacing = 10,
-                HorizontalOptions = LayoutOptions.Center,
-                Margin = new Thickness(0, 0, 20, 0)
-            };
-            BtnSave = new Button { Text = "Save" };
-            BtnSave.Clicked += BtnSave_Clicked;
-            addButtons.Children.Add(BtnSave);
-            BtnClose = new Button { Text = "Close" };
-            BtnClose.Clicked += BtnClose_Clicked;
-            addButtons.Children.Add(BtnClose);
-            addStack.Children.Add(addButtons);
-
-            AddEdit_Data = CreatePopup(new ScrollView { Orientation = ScrollOrientation.Vertical, Content = addStack });
-
-            // Member selection popup
-            var memberStack = new StackLayout
-            {
-                Padding = new Thickness(10),
-                BackgroundColor = Color.White,
-                HorizontalOptions = LayoutOptions.Center,
-                VerticalOptions = LayoutOptions.Start,
-                Spacing = 0,
-                WidthRequest = PopupWidth()
-            };
-            SearchMembers = new SearchBar { Placeholder = "e.g. A4/17" };
-            SearchMembers.TextChanged += SearchMembers_TextChanged;
-            memberStack.Children.Add(SearchMembers);
-
-            ListMemberMST = new ListView
-            {
-                HeightRequest = 200,
-                Margin = new Thickness(5, 5, 5, 0),
-                HasUnevenRows = true,
-                IsPullToRefreshEnabled = true
-            };
-            ListMemberMST.SetBinding(ListView.IsRefreshingProperty, "IsBusy", BindingMode.OneWay);
-            ListMemberMST.ItemSelected += ListMemberMST_ItemSelected;
-            ListMemberMST.ItemTemplate = CreateBookingItemTemplate();
-
-            var memberHeader = new Grid();
-            memberHeader.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            memberHeader.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) });
-            memberHeader.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(8, GridUnitType.Star) });
-            var memberHeaderBack = new BoxView { BackgroundColor = Color.LightBlue };
-            Grid.SetColumnSpan(memberHeaderBack, 2);
-            memberHeader.Children.Add(memberHeaderBack);
-            memberHeader.Children.Add(HeaderLabel("Block No", 0, new Thickness(5, 0, 0, 0)));
-            memberHeader.Children.Add(HeaderLabel("Name", 1, new Thickness(0)));
-            ListMemberMST.Header = memberHeader;
-            memberStack.Children.Add(ListMemberMST);
-
-            MembersSelection = CreatePopup(new ScrollView { Orientation = ScrollOrientation.Vertical, Content = memberStack });
-
-            // Booking detail popup
-            var viewStack = new StackLayout
-            {
-                Padding = new Thickness(10),
-                BackgroundColor = Color.White,
-                HorizontalOptions = LayoutOptions.Center,
-                VerticalOptions = LayoutOptions.Center,
-                WidthRequest = PopupWidth()
-            };
-            viewStack.Children.Add(FieldLabel("Booked By"));
-            ViewMemberName = ValueLabel();
-            viewStack.Children.Add(ViewMemberName);
-            viewStack.Children.Add(FieldLabel("Block No"));
-            ViewBlockNo = ValueLabel();
-            viewStack.Children.Add(ViewBlockNo);
-            viewStack.Children.Add(FieldLabel("Contact No"));
-            ViewContactNo = ValueLabel();
-            viewStack.Children.Add(ViewContactNo);
-            viewStack.Children.Add(FieldLabel("Events"));
-            ViewEvents = ValueLabel();
-            viewStack.Children.Add(ViewEvents);
-            viewStack.Children.Add(FieldLabel("From"));
-            ViewpicFrom = ValueLabel();
-            viewStack.Children.Add(ViewpicFrom);
-            viewStack.Children.Add(FieldLabel("To"));
-            ViewpicTO = ValueLabel();
-            viewStack.Children.Add(ViewpicTO);
-            viewStack.Children.Add(FieldLabel("Confirm By"));
-            ViewConfirmBy = ValueLabel();
-            viewStack.Children.Add(ViewConfirmBy);
-            viewStack.Children.Add(FieldLabel("Date"));
-            ViewConfirmDate = new Label();
-            viewStack.Children.Add(ViewConfirmDate);
-
-            var viewButtons = new StackLayout
-            {
-                Orientation = StackOrientation.Horizontal,
-                Spacing = 10,
-                HorizontalOptions = LayoutOptions.Center,
-                Margin = new Thickness(0, 0, 20, 0)
-            };
-            BtnViewClose = new Button { Text = "Close" };
-            BtnViewClose.Clicked += BtnViewClose_Clicked;
-            viewButtons.Children.Add(BtnViewClose);
-            viewStack.Children.Add(viewButtons);
-
-            View_Data = CreatePopup(new ScrollView { Orientation = ScrollOrientation.Vertical, Content = viewStack });
-
-            var root = new AbsoluteLayout();
-            root.Children.Add(listStack);
-            root.Children.Add(FloatingActionButton);
-            root.Children.Add(overlay);
-            root.Children.Add(AddEdit_Data);
-            root.Children.Add(MembersSelection);
-            root.Children.Add(View_Data);
-            Content = root;
+            }
         }
 
-        private static Style ResourceStyle(string key)
-        {
-            // The Resources indexer throws if the key is not in the application dictionary.
-            return (Style)Application.Current.Resources[key];
-        }
+        // Action Listview ItemSelected
+        #region "Listview ItemSelected"
 
-        private static double PopupWidth()
-        {
-            // OnPlatform converts implicitly to the value for the running platform. Platforms
-            // other than iOS and Android get the default 0.
-            return new OnPlatform<double> { iOS = 275, Android = 300 };
-        }
 
-        private static Label HeaderLabel(string text, int column, Thickness margin)
+        private void ListDetail_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var label = new Label
+            if (e.SelectedItem != null)
             {
-                Text = text,
-                VerticalOptions = LayoutOptions.Center,
-                Margin = margin,
-                Style = ResourceStyle("LabelTextStyle1")
-            };
-            Grid.SetColumn(label, column);
-            return label;
+                ClsHallBooking sm = (ClsHallBooking)e.SelectedItem;
+                mID = sm.ID;
+                if (sm.BookingStatus == "Blocked")
+                {
+                    if (sm.MemberID == InitData.mLoginID)
+                    {
+                        DeleteBlockRecord();
+                    }
+
+
+                    else if (InitData.UserType == 0 || InitData.UserType == 3)
+                    {
+
+                        ConfirmBlockRecord(sm.BlockNo, sm.MemberName);
+
+                    }
+
+
+                }
+                else if (sm.BookingStatus == "Confirm")
+                {
+
+                    if (InitData.UserType == 0 || InitData.UserType == 3)
+                    {
+
+                        ViewBlockNo.Text = sm.BlockNo;
+                        ViewEvents.Text = sm.Event;
+                        ViewpicFrom.Text = sm.EventStart.ToString("dd-MMM-yyyy");
+                        ViewpicTO.Text = sm.EventEnd.ToString("dd-MMM-yyyy");
+                        ViewMemberName.Text = sm.MemberName;
+                        ViewContactNo.Text = sm.contactno;
+                        ViewConfirmBy.Text = sm.confirmby_name;
+                        ViewConfirmDate.Text = sm.confirmationdt.ToString("dd-MMM-yyyy");
+
+                        ViewContactNo.GestureRecognizers.Clear();
+                        ViewContactNo.GestureRecognizers.Add(new TapGestureRecognizer()
+                        {
+                            Command = new Command(() =>
+                            {
+                                Launcher.OpenAsync(new Uri("tel:" + sm.contactno));
+
+                            })
+                        });
+
+
+                        View_Data.IsVisible = true;
+
+                    }
+                }
+
+
+                ListDetail.SelectedItem = null;
+            }
         }
 
-        private static Label FieldLabel(string text)
+        private async void DeleteBlockRecord()
         {
-            return new Label
+
+            var response = await DisplayAlert("Delete", "Are You Sure ?", "Yes", "No");
+
+            if (response)
             {
-                Text = text,
-                HorizontalOptions = LayoutOptions.Start,
-                Style = ResourceStyle("EntryLabel")
-            };
+                overlay.IsVisible = true;
+                try
+                {
+                    var sql = "delete from hallbooking where id=" + mID.ToString();
+
+
+                    var content = new FormUrlEncodedContent(new[]
+                    {
+                        new KeyValuePair<string, string>("sql", sql)
+                    });
+                    var client = new System.Net.Http.HttpClient();
+                    var response1 = await client.PostAsync(InitData.URL + "sql", content);
+                    response1.EnsureSuccessStatusCode();
+                    var responseString = await response1.Content.ReadAsStringAsync();
+
+
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlert("Error", ex.Message, "Ok");
+                }
+
+                LoadData();
+                overlay.IsVisible = false;
+            }
+
         }
 
-        private static Label ValueLabel()
+        private async void ConfirmBlockRecord(string BlockNo, string MemberName)
         {
-            return new Label
+
+            var response = await DisplayAlert("Booking Confirmation", "\nBlock No. " + BlockNo + "\n" +
+                "Name : " + MemberName + " \n"
+                + "\n" + "Are You Sure you want to Confirm this ?", "Yes", "No");
+
+            if (response)
             {
-                TextColor = Color.Black,
-                FontAttributes = FontAttributes.Bold
-            };
+                overlay.IsVisible = true;
+                try
+                {
+                    var sql = "Update hallbooking set confirmby=" + InitData.LoginID.ToString()
+                                + ", confirmationdt=getdate() where id=" + mID.ToString();
+
+
+                    var content = new FormUrlEncodedContent(new[]
+                    {
+                        new KeyValuePair<string, string>("sql", sql)
+                    });
+                    var client = new System.Net.Http.HttpClient();
+                    var response1 = await client.PostAsync(InitData.URL + "sql", content);
+                    response1.EnsureSuccessStatusCode();
+                    var responseString = await response1.Content.ReadAsStringAsync();
+
+
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlert("Error", ex.Message, "Ok");
+                }
+
+                LoadData();
+                overlay.IsVisible = false;
+
+            }
+
         }
 
-        /// <summary>
-        /// Every popup covers the whole page with a semi-transparent grey backdrop, alpha 192 of
-        /// 255, and starts hidden. The callers show and hide it by toggling IsVisible.
-        /// </summary>
-        private static ContentView CreatePopup(View content)
+        #endregion
+
+        // Action Listview IsRefreshing
+        #region "ListView Refreshing"
+        private void ListDetail_Refreshing(object sender, EventArgs e)
         {
-            var popup = new ContentView
+            this.IsBusy = true;
+
+            LoadData();
+            this.IsBusy = false;
+        }
+
+        #endregion
+
+        // Action Load Data
+        #region "Load Data"
+
+        protected async void LoadData()
+        {
+            try
             {
-                BackgroundColor = Color.FromRgba(128, 128, 128, 192),
-                IsVisible = false,
-                Content = content
-            };
-            AbsoluteLayout.SetLayoutBounds(popup, new Rectangle(0, 0, 1, 1));
-            AbsoluteLayout.SetLayoutFlags(popup, AbsoluteLayoutFlags.All);
-            return popup;
+                var x1 = "select *, (datediff(day,eventstart,eventend)+1) as EventDays from vw_HallBooking where eventstart>=getdate() order by eventstart";
+
+
+                var content = new FormUrlEncodedContent(new[]
+                {
+                    new KeyValuePair<string, string>("sql", x1)
+                });
+                var client = new System.Net.Http.HttpClient();
+                var response = await client.PostAsync(InitData.URL + "sql", content);
+                var responseString = await response.Content.ReadAsStringAsync();
+                var dt = JsonConvert.DeserializeObject<List<ClsHallBooking>>(responseString);
+                ListViewData = new ObservableCollection<ClsHallBooking>(dt);
+                ListDetail.ItemsSource = ListViewData;
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error", ex.Message, "Ok");
+            }
+
+
+        }
+
+        protected async void LoadMembers()
+        {
+            try
+            {
+                var x1 = "select * from vw_membermst";
+
+
+                var content = new FormUrlEncodedContent(new[]
+                {
+                    new KeyValuePair<string, string>("sql", x1)
+                });
+                var client = new System.Net.Http.HttpClient();
+                var response = await client.PostAsync(InitData.URL + "sql", content);
+                var responseString = await response.Content.ReadAsStringAsync();
+                var dt = JsonConvert.DeserializeObject<List<ClsMemberMst>>(responseString);
+                MemberMstData = new ObservableCollection<ClsMemberMst>(dt);
+
+                ListMemberMST.ItemsSource = MemberMstData;
+
+
+            }
+            catch (Exception ex)
+            {
+                await DisplayAlert("Error", ex.Message, "Ok");
+            }
+        }
+        #endregion
+
+        // Action Search
+        #region "Search"
+
+        private void SearchMembers_TextChanged(object sender, TextChangedEventArgs e)
+        {
+
+            if (string.IsNullOrEmpty(e.NewTextValue))
+            {
+                ObservableCollection<ClsMemberMst> list = MemberMstData;
+                this.ListMemberMST.ItemsSource = list;
+            }
+            else
+            {
+                var list = MemberMstData.Where(x => x.blockno.Contains(e.NewTextValue.ToUpper())
+                    || x.membername.ToUpper().Contains(e.NewTextValue.ToUpper()));
+                this.ListMemberMST.ItemsSource = list;  //Update
+            }
+
+        }
+
+
+        private void ListMemberMST_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            if (e.SelectedItem != null)
+            {
+                ClsMemberMst sm = (ClsMemberMst)e.SelectedItem;
+                _MemberID = (int)sm.memberid;
+
+                MembersSelection.IsVisible = false;
+                AddEdit_Data.IsVisible = true;
+
+                lblMemberName.Text = "( " + sm.blockno + " ) : " + sm.membername;
+
+            }
+            ListMemberMST.SelectedItem = null;
+        }
+
+
+        #endregion
+
+        // Picker Data
+        #region "Load Data"
+
+        private async void LoadPickerData()
+        {
+            overlay.IsVisible = true;
+            try
+            {
+                var x1 = "select * from vw_list_events";
+                var content = new FormUrlEncodedContent(new[]
+                {
+                    new KeyValuePair<string, string>("sql", x1)
+                });
+                var client = new System.Net.Http.HttpClient();
+                var response = await client.PostAsync(InitData.URL + "sql", content);
+                var responseString = await response.Content.ReadAsStringAsync();
+                var dt = JsonConvert.DeserializeObject<List<ClsEvents>>(responseString);
+                ObservableCollection<ClsEvents> dataList = new ObservableCollection<ClsEvents>(dt);
+
+                if (dataList.Count > 0)
+                {
+                    picEvents.ItemsSource = dataList;
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+            overlay.IsVisible = false;
+
+        }
+        #endregion
+
+        private void Cell_Appearing(object sender, EventArgs e)
+        {
+            var cell = (ViewCell)sender;
+            if (cell.View != null)
+            {
+                if (cell.View.BackgroundColor == Color.Default)
+                {
+                    if (isRowEven)
+                        cell.View.BackgroundColor = Color.LightGray;
+                    else
+                        cell.View.BackgroundColor = Color.White;
+                    isRowEven = !isRowEven;
+                }
+            }
+        }
+
+        // Action Save Records
+        #region "Save Data"
+
+
+        private void BtnSave_Clicked(object sender, EventArgs e)
+        {
+            SaveData();
+        }
+
+        private async void SaveData()
+        {
+            //Check hall availability
+            bool available = false;
+            overlay.IsVisible = true;
+
+            try
+            {
+                var x1 = "sp_chkhallavailability '" + picFrom.Date.ToString("dd-MMM-yyyy") +
+                    "','" + picTO.Date.ToString("dd-MMM-yyyy") + "'";
+
+                var content = new FormUrlEncodedContent(new[]
+                {
+                    new KeyValuePair<string, string>("sql", x1)
+                });
+                var client = new System.Net.Http.HttpClient();
+                var response = await client.PostAsync(InitData.URL + "sql", content);
+                var responseString = await response.Content.ReadAsStringAsync();
+                var dt = JsonConvert.DeserializeObject<List<ClsAvailability>>(responseString);
+                ObservableCollection<ClsAvailability> dataList = new ObservableCollection<ClsAvailability>(dt);
+
+                if (dataList.Count > 0)
+                {
+                    var availability = dataList.FirstOrDefault();
+                    if (availability.Counts <= 0)
+                    {
+                        available = true;
+                    }
+                }
+
+            }
+            catch (Exception)
+            {
+
+            }
+
+            overlay.IsVisible = false;
+            if (!available)
+            {
+                await DisplayAlert("Error", "Hall not Availble", "Ok");
+                return;
+            }
+            overlay.IsVisible = true;
+            try
+            {
+                //action code
+                var keyValues = new Dictionary<string, string>
+                {
+                    { "action", "blockhallbooking" },
+                    { "memberid", _MemberID.ToString() },
+                    { "eventstart", picFrom.Date.ToString("dd-MMM-yyyy") },
+                    { "eventend", picTO.Date.ToString("dd-MMM-yyyy") },
+                    { "event", picEvents.Items[picEvents.SelectedIndex] },
+                    { "bookedby", InitData.LoginID.ToString() },
+                };
+                var formContent = new FormUrlEncodedContent(keyValues);
+                var client = new System.Net.Http.HttpClient();
+                var response = await client.PostAsync(InitData.URL, formContent);
+                response.EnsureSuccessStatusCode();
+                var responseString = await response.Content.ReadAsStringAsync();
+            }
+            catch (Exception ex)
+            {
+                available = false;
+                await DisplayAlert("Error", ex.Message, "Ok");
+            }
+
+            overlay.IsVisible = false;
+
+            if (available)
+            {
+                AddEdit_Data.IsVisible = false;
+                await DisplayAlert("", "Hall Block Successfully", "Ok");
+            }
+
+        }
+
+
+        #endregion
+
+        private void BtnClose_Clicked(object sender, EventArgs e)
+        {
+
+            AddEdit_Data.IsVisible = false;
+        }
+
+        private void FloatingActionButton_Clicked(object sender, EventArgs e)
+        {
+            lblMemberName.Text = "";
+            mID = 0;
+            _MemberID = InitData.LoginID;
+            picEvents.SelectedIndex = 0;
+            SW_Agree.IsToggled = false;
+            picFrom.MinimumDate = DateTime.Now.AddDays(1);
+            picTO.MinimumDate = DateTime.Now.AddDays(1);
+            picFrom.Date = DateTime.Now.AddDays(1);
+            picTO.Date = DateTime.Now.AddDays(1);
+            picFrom.MaximumDate = DateTime.Now.AddMonths(18);
+
+            BtnSave.IsEnabled = SW_Agree.IsToggled;
+
+            if (InitData.UserType == 0 || InitData.UserType == 3)
+            {
+                MembersSelection.IsVisible = true;
+            }
+            else
+            {
+                AddEdit_Data.IsVisible = true;
+            }
+        }
+
+        private void SW_Agree_Toggled(object sender, ToggledEventArgs e)
+        {
+            BtnSave.IsEnabled = SW_Agree.IsToggled;
+        }
+
+        private void picFrom_DateSelected(object sender, DateChangedEventArgs e)
+        {
+            picTO.MinimumDate = picFrom.MinimumDate;
+            picTO.MaximumDate = picFrom.Date.AddDays(5);
+
+            picTO.Date = picFrom.Date;
+            picTO.MinimumDate = picFrom.Date;
+        }
+
+        private void BtnViewClose_Clicked(object sender, EventArgs e)
+        {
+
+            View_Data.IsVisible = false;
+
         }
     }
 }

@@ -1,13 +1,10 @@
-using Plugin.FirebasePushNotification;
-using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace MyResident.Views
 {
     public partial class HallBooking : ContentPage
     {
-        private DataTemplate CreateBookingItemTemplate()
+        private DataTemplate CreateMemberTemplate()
         {
             // The factory runs once per created cell, so each row gets its own grid and labels;
             // sharing views between rows would break binding.
@@ -23,7 +20,7 @@ namespace MyResident.Views
                 {
                     Margin = new Thickness(5, 0, 0, 0),
                     TextColor = Color.Black,
-                    Style = FindLabelStyle("LabelTextStyle1"),
+                    Style = FindStyle("LabelTextStyle1"),
                     VerticalOptions = LayoutOptions.Center
                 };
                 // Binding paths are names on each item; a misspelt name fails quietly and leaves
@@ -43,7 +40,7 @@ namespace MyResident.Views
                 var nameLabel = new Label
                 {
                     TextColor = Color.Black,
-                    Style = FindLabelStyle("LabelTextStyle1")
+                    Style = FindStyle("LabelTextStyle1")
                 };
                 nameLabel.SetBinding(Label.TextProperty, "namepersons");
                 details.Children.Add(nameLabel);
@@ -51,7 +48,7 @@ namespace MyResident.Views
                 var contactLabel = new Label
                 {
                     TextColor = Color.Black,
-                    Style = FindLabelStyle("LabelTextStyle1")
+                    Style = FindStyle("LabelTextStyle1")
                 };
                 // The format wraps only the bound value, so a contactno of 98765 shows as "Mo :
                 // 98765".
@@ -62,21 +59,6 @@ namespace MyResident.Views
 
                 return new ViewCell { View = grid };
             });
-        }
-
-        /// <summary>
-        /// Looks up a style by key, checking the page's own resources before the application's, so
-        /// a page-level style of the same key wins. Returns null when neither holds the key or the
-        /// entry is not a Style, and a null Style leaves the label with default styling.
-        /// </summary>
-        private Style FindLabelStyle(string key)
-        {
-            object value;
-            if (Resources != null && Resources.TryGetValue(key, out value))
-                return value as Style;
-            if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value as Style;
-            return null;
         }
     }
 }
