@@ -35,11 +35,11 @@ namespace MyResident
                 InitData.mLoginID = InitData.LoginID = (int)Current.Properties["MemberID"];
                 // Only iOS and Android go on to the version check; any other platform keeps the
                 // loading page.
-                if (Xamarin.Forms.Device.RuntimePlatform == "iOS")
+                if (Xamarin.Forms.Device.RuntimePlatform == Device.iOS)
                 {
                     GetIosStoreAppVersion();
                 }
-                if (Xamarin.Forms.Device.RuntimePlatform == "Android")
+                if (Xamarin.Forms.Device.RuntimePlatform == Device.Android)
                 {
                     GetAndroidStoreAppVersion();
                 }
@@ -136,7 +136,7 @@ namespace MyResident
                 using (var webClient = new System.Net.WebClient())
                 {
 
-                    var jsonData = await webClient.DownloadStringTaskAsync(String.Format(uri));
+                    var jsonData = await webClient.DownloadStringTaskAsync(uri);
                     var itunesResultObject = JsonConvert.DeserializeObject<Dictionary<string, object>>(jsonData);
                     // results is read only when resultCount is above zero.
                     if ((itunesResultObject != null) && (itunesResultObject.Count >= 1) && (itunesResultObject["resultCount"] != null) && (System.Convert.ToInt32(itunesResultObject["resultCount"].ToString()) > 0))
@@ -177,7 +177,7 @@ namespace MyResident
 
             // The download and regex run off the UI thread; MainPage is set after the await
             // returns.
-            version = (await Task<String>.Run(async () => {
+            version = await Task<String>.Run(async () => {
                 var url = new Uri("https://play.google.com/store/apps/details?id=com.zaldazo.evvemex&hl=en");
                 using (var client = new HttpClient()) // send request to view source
                 {
@@ -206,7 +206,7 @@ namespace MyResident
                         }
                     }
                 }
-            })).ToString();
+            });
 
             // "Error" comes from a failed request, status or read and, like no match, lets sign-in
             // proceed.

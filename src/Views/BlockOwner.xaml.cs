@@ -92,7 +92,6 @@ namespace MyResident.Views
                 {
                     this.Title = "";
 
-                    var item = e.SelectedItem;
                     InitData.mLoginID = (int)((MemberMaster)e.SelectedItem).MemberID;
                     Navigation.PushAsync(new DashBoardDetail());
                 }

@@ -28,12 +28,11 @@ namespace MyResident.Views
             {
                 return;
             }
-            var PageX = new Page();
-            PageX = (Page)Activator.CreateInstance(item.TargetType);
-            PageX.Title = item.Title;
+            var page = (Page)Activator.CreateInstance(item.TargetType);
+            page.Title = item.Title;
             // Wrapping in a new NavigationPage replaces the whole detail stack, so the picked page
             // shows a navigation bar titled from the menu entry.
-            Detail = new NavigationPage(PageX); 
+            Detail = new NavigationPage(page);
             // Closing the menu after swapping the detail leaves the new page in view.
             IsPresented = false;
             IsPresentedChanged += OnPresentedChanged;

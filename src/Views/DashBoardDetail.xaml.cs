@@ -62,7 +62,7 @@ namespace MyResident.Views
                 HttpClient hcNoticeBoard = new HttpClient();
                 // A null or empty notice list leaves nothing to show; a failed request or bad JSON
                 // ends in the catch, which shows the error text.
-                ObservableCollection<ClsNoticeBoard> ocNoticeBoard = new ObservableCollection<ClsNoticeBoard>((List<ClsNoticeBoard>)(JsonConvert.DeserializeObject<List<ClsNoticeBoard>>(await (await hcNoticeBoard.GetAsync(InitData.URL + "NoticeBoard")).Content.ReadAsStringAsync())));
+                ObservableCollection<ClsNoticeBoard> ocNoticeBoard = new ObservableCollection<ClsNoticeBoard>(JsonConvert.DeserializeObject<List<ClsNoticeBoard>>(await (await hcNoticeBoard.GetAsync(InitData.URL + "NoticeBoard")).Content.ReadAsStringAsync()));
                 if (ocNoticeBoard.Count > 0)
                 {
                     ClsNoticeBoard nclass = ocNoticeBoard.FirstOrDefault();
@@ -129,7 +129,7 @@ namespace MyResident.Views
             try
             {
                 HttpClient hc = new HttpClient();
-                ObservableCollection<JData> jd = new ObservableCollection<JData>((List<JData>)(JsonConvert.DeserializeObject<List<JData>>(await (await hc.GetAsync(InitData.URL + "login/GetMemberInfo?id=" + InitData.mLoginID.ToString())).Content.ReadAsStringAsync())));
+                ObservableCollection<JData> jd = new ObservableCollection<JData>(JsonConvert.DeserializeObject<List<JData>>(await (await hc.GetAsync(InitData.URL + "login/GetMemberInfo?id=" + InitData.mLoginID.ToString())).Content.ReadAsStringAsync()));
                 if (jd.Count > 0)
                 {
                     JData j = jd.FirstOrDefault();

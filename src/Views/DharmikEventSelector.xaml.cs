@@ -34,7 +34,6 @@ namespace MyResident.Views
 
 			if(e.SelectedItem != null)
 			{
-			    var item = e.SelectedItem;
 				var res = (ClsSelectionList)e.SelectedItem;
 				rID = (int)res.id;
 				this.Title="";
@@ -80,8 +79,7 @@ namespace MyResident.Views
 				String apiResponse = await response.Content.ReadAsStringAsync();
 
 
-				var modelQuery = new List<ClsSelectionList>();
-				modelQuery = JsonConvert.DeserializeObject<List<ClsSelectionList>>(apiResponse);
+				var modelQuery = JsonConvert.DeserializeObject<List<ClsSelectionList>>(apiResponse);
 
 
 				ListViewData = new ObservableCollection<ClsSelectionList>(modelQuery);

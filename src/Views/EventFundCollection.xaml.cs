@@ -32,7 +32,7 @@ namespace MyResident.Views
         {
             InitializeComponent();
             BindingContext = this;
-            if(Device.RuntimePlatform == "Android"){ SearchinListView.HeightRequest = 40; }
+            if(Device.RuntimePlatform == Device.Android){ SearchinListView.HeightRequest = 40; }
             _FundsFor = FundFor;
             _alias = alias;
             _permited_usertype = permited_usertype;
@@ -119,17 +119,16 @@ namespace MyResident.Views
                 HttpClient cnj1 = new HttpClient();
                 string Result1 = await (await cnj1.GetAsync(InitData.URL + "sql?query=" + query2)).Content.ReadAsStringAsync();
                 List<ClsPrograssBarCounts> obj1 = JsonConvert.DeserializeObject<List<ClsPrograssBarCounts>>(Result1);
-                ObservableCollection<ClsPrograssBarCounts> _results_primary_data = new ObservableCollection<ClsPrograssBarCounts>(obj1);
 
                 if (obj1.Count > 0)
                 {
-                    ClsPrograssBarCounts ph = _results_primary_data.FirstOrDefault();
+                    ClsPrograssBarCounts ph = obj1.FirstOrDefault();
                     decimal t1 = decimal.Divide(ListViewData.Count() * 100, ph.counts);
                     double t2 = (double)t1 / 100;
                     progressbar.Progress = t2;
                 }
             }
-            catch (Exception excp)
+            catch (Exception)
             { }
 
             
@@ -139,10 +138,9 @@ namespace MyResident.Views
             HttpClient cnj = new HttpClient();
             string Result = await (await cnj.GetAsync(InitData.URL + "sql?query=" + query1)).Content.ReadAsStringAsync();
             List<ClsDharmikNetReceived> obj = JsonConvert.DeserializeObject<List<ClsDharmikNetReceived>>(Result);
-            ObservableCollection<ClsDharmikNetReceived> results_primary_data = new ObservableCollection<ClsDharmikNetReceived>(obj);
-            if (obj.Count > 0) { ClsDharmikNetReceived ph = results_primary_data.FirstOrDefault(); TotalAmount.Text = string.Format("Total : {0:#######.#0}", ph.NetReceipt); }
+            if (obj.Count > 0) { ClsDharmikNetReceived ph = obj.FirstOrDefault(); TotalAmount.Text = string.Format("Total : {0:#######.#0}", ph.NetReceipt); }
             }
-            catch (Exception excp)
+            catch (Exception)
             { }
             overlay.IsVisible = false;
         }
@@ -180,13 +178,12 @@ namespace MyResident.Views
         {
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
-                ObservableCollection<ClsEventsCollectionList> advsearch1 = this.ListViewData;
-                this.ListDetail.ItemsSource = advsearch1;
+                this.ListDetail.ItemsSource = this.ListViewData;
             }
             else if (this.ListViewData != null)
             {
                 IEnumerable<ClsEventsCollectionList> advsearch2 = from x in this.ListViewData
-                                                               where x.blockno.Contains(e.NewTextValue.ToUpper()) || x.membername.ToUpper().Contains(e.NewTextValue.ToUpper()) || x.recno.ToString().Contains(e.NewTextValue.ToString())
+                                                               where x.blockno.Contains(e.NewTextValue.ToUpper()) || x.membername.ToUpper().Contains(e.NewTextValue.ToUpper()) || x.recno.ToString().Contains(e.NewTextValue)
                                                                select x;
                 this.ListDetail.ItemsSource = advsearch2;
             }
@@ -195,8 +192,7 @@ namespace MyResident.Views
         {
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
-                ObservableCollection<ClsMemberMst> advsearch1 = this.MemberMstData;
-                this.ListDetail0.ItemsSource = advsearch1;
+                this.ListDetail0.ItemsSource = this.MemberMstData;
             }
             else if (this.MemberMstData != null)
             {
@@ -255,7 +251,7 @@ namespace MyResident.Views
             {
                 overlay.IsVisible = true;
 
-                if (!string.IsNullOrEmpty(this.txtMobile.Text) && _contactno != this.txtMobile.Text.ToString())
+                if (!string.IsNullOrEmpty(this.txtMobile.Text) && _contactno != this.txtMobile.Text)
                 {
                     int hasExcp = 0;
                     try

@@ -45,12 +45,11 @@ namespace MyResident.Views
         {
             if (isEditRights == true && e.SelectedItem != null)
             {
-                var items = e.SelectedItem;
                 ClsExpCollectionList item = (ClsExpCollectionList)e.SelectedItem;
                 rID = (int)item.id;
                 Amount.Text = item.amount.ToString();
-                txtPayTo.Text = item.payto?.ToString();
-                txtRemarks.Text = item.remarks?.ToString();
+                txtPayTo.Text = item.payto;
+                txtRemarks.Text = item.remarks;
                 picExpDate.Date = item.expdate;
                 BtnDelete.IsVisible = true;
                 AddEdit_Data.IsVisible = true;
@@ -129,8 +128,7 @@ namespace MyResident.Views
         {
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
-                var filterData = ListViewData;
-                ListDetail.ItemsSource = filterData;
+                ListDetail.ItemsSource = ListViewData;
             }
             else if (ListViewData != null)
             {

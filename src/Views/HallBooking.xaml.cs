@@ -264,8 +264,7 @@ namespace MyResident.Views
 
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
-                ObservableCollection<ClsMemberMst> list = MemberMstData;
-                this.ListMemberMST.ItemsSource = list;
+                this.ListMemberMST.ItemsSource = MemberMstData;
             }
             else
             {

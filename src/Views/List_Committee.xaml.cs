@@ -66,7 +66,7 @@ namespace MyResident.Views
                 ListDetail.ItemsSource = ListViewData;
                 RecordCount.Text = string.Format("Record(s) {0}", ListViewData.Count());
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 

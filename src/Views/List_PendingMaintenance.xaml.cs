@@ -25,7 +25,7 @@ namespace MyResident.Views
             Title = title;
             _yearfromto = yearfromto;
 
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 SearchinListView.HeightRequest = 40;
             }
@@ -124,7 +124,7 @@ namespace MyResident.Views
                     PicRecType.ItemsSource = Data1;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -132,14 +132,11 @@ namespace MyResident.Views
         }
         private void SearchinListView_TextChanged(object sender, TextChangedEventArgs e)
         {
-            ObservableCollection<ClsPendingMaintenanceList> mCon;
-
             if (ListViewData == null) return;
             if (String.IsNullOrEmpty(e.NewTextValue))
             {
-                mCon = ListViewData;
-                ListDetail.ItemsSource = mCon;
-                RecordCount.Text = string.Format("Count {0}", mCon.Count());
+                ListDetail.ItemsSource = ListViewData;
+                RecordCount.Text = string.Format("Count {0}", ListViewData.Count());
             }
             else
             {

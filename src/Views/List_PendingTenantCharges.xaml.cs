@@ -26,7 +26,7 @@ namespace MyResident.Views
             BindingContext = this;
             Title = title;
             _yearfromto = yearfromto;
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 SearchinListView.HeightRequest = 40;
             }
@@ -40,7 +40,6 @@ namespace MyResident.Views
             {
                 if (InitData.UserType == 0 || InitData.UserType == 4)
                 {
-                    var item = e.SelectedItem;
                     ClsPendingTenantCharges itemAmount = (ClsPendingTenantCharges)e.SelectedItem;
                     memberID = (int)itemAmount.memberid;
                     mcharge_id = (int)itemAmount.id;
@@ -121,7 +120,7 @@ namespace MyResident.Views
                     PicRecType.ItemsSource = responseFromServer;
                 }
             }
-            catch (Exception er)
+            catch (Exception)
             {
 
             }
@@ -133,9 +132,8 @@ namespace MyResident.Views
             if (ListViewData == null) return;
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
-                var display_data = ListViewData;
-                ListDetail.ItemsSource = display_data;
-                RecordCount.Text = string.Format("Count {0}", display_data.Count());
+                ListDetail.ItemsSource = ListViewData;
+                RecordCount.Text = string.Format("Count {0}", ListViewData.Count());
             }
             else
             {
@@ -158,7 +156,6 @@ namespace MyResident.Views
 
             bool varTxtRecNo = false;
             bool varTxtAmount = false;
-            bool varBankName = false;
 
             if (TxtAmount.Text == null)
             {

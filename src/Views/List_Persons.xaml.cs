@@ -20,7 +20,7 @@ namespace MyResident.Views
         {
             InitializeComponent();
             BindingContext = this;
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 SearchinListView.HeightRequest = 40;
             }
@@ -29,8 +29,6 @@ namespace MyResident.Views
 
         void ListDetail_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var item = e.SelectedItem;
-            ClsPersonList itemAmount = (ClsPersonList)e.SelectedItem;
         }
 
         void ListDetail_Refreshing(object sender, EventArgs e)

@@ -38,7 +38,6 @@ namespace MyResident.Views
             {
                 if (InitData.UserType == 0 || InitData.UserType == 4)
                 {
-                    _ = e.SelectedItem;
                     ClsTenantReceipt item = (ClsTenantReceipt)e.SelectedItem;
                     memberID = (int)item.memberid;
                     mcharge_id=(int)item.charge_id;
@@ -107,20 +106,18 @@ namespace MyResident.Views
                     PicRecType.ItemsSource=post;
                 }
             }
-            catch (Exception exception)
+            catch (Exception)
             {
             }
             overlay.IsVisible = false;
         }
         void SearchinListView_TextChanged(object sender, TextChangedEventArgs e)
         {
-            ObservableCollection<ClsTenantReceipt> tenants;
             if (ListViewData == null) return;
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
-                tenants = ListViewData;
-                ListDetail.ItemsSource = tenants;
-                RecordCount.Text = string.Format("Count {0}", tenants.Count());
+                ListDetail.ItemsSource = ListViewData;
+                RecordCount.Text = string.Format("Count {0}", ListViewData.Count());
 
             }
             else

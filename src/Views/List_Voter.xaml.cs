@@ -28,7 +28,6 @@ namespace MyResident.Views
         {
             if (e.SelectedItem != null)
             {
-                _ = e.SelectedItem;
                 ClsVoterList item = (ClsVoterList)e.SelectedItem;
 				mSubID = (int)item.subid;
                 if(item.votersrno==0)
@@ -96,14 +95,11 @@ namespace MyResident.Views
 		
 		void SearchinListView_TextChanged(object sender, TextChangedEventArgs e)
 		{
-			ObservableCollection<ClsVoterList> tenants;
-			
 			if (ListViewData == null) return;
 			if (string.IsNullOrEmpty(e.NewTextValue))
 			{
-				tenants = ListViewData;
-				ListDetail.ItemsSource = tenants;
-				RecordCount.Text= string.Format("Record(s) {0}", tenants.Count());
+				ListDetail.ItemsSource = ListViewData;
+				RecordCount.Text= string.Format("Record(s) {0}", ListViewData.Count());
 				
 			}
 			else

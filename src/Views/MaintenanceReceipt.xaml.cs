@@ -20,7 +20,7 @@ namespace MyResident.Views
 
             Title = title;
             _yearfromto = yearfromto;
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 SearchinListView.HeightRequest = 40;
             }
@@ -143,9 +143,8 @@ namespace MyResident.Views
             if (ListViewData == null) return;
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
-                var v = ListViewData;
-                ListDetail.ItemsSource = v;
-                RecordCount.Text = string.Format("Count {0}", v.Count());
+                ListDetail.ItemsSource = ListViewData;
+                RecordCount.Text = string.Format("Count {0}", ListViewData.Count());
             }
             else
             {

@@ -51,8 +51,7 @@ namespace MyResident.Views
             overlay.IsVisible = true;
             try
             {
-                string q = "";
-                q = "select * from vw_list_yearwisemaintenance order by yearfromto";
+                string q = "select * from vw_list_yearwisemaintenance order by yearfromto";
 
                 // initiatlize the object
                 HttpClient client = new HttpClient();

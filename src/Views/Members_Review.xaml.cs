@@ -70,7 +70,7 @@ namespace MyResident.Views
                 ObservableCollection<ClsCompType> ListPickerData = new ObservableCollection<ClsCompType>(result);
                 if (ListPickerData.Count > 0) picFor.ItemsSource = ListPickerData;
             }
-            catch (Exception ex) { }
+            catch (Exception) { }
 
             overlay.IsVisible = false;
         }

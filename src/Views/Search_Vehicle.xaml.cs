@@ -43,7 +43,6 @@ namespace MyResident.Views
             {
                 if (InitData.UserType == 0 || InitData.UserType == 8 || InitData.UserType == 10)
                 {
-                    var x = e.SelectedItem;
                     var p = (ClsVehicleList)e.SelectedItem;
                     await Navigation.PushAsync(new TripEntry(p.tracktype, (int)p.vehicleid, p.vehicleno, p.blockno, p.membername, p.move_reason));
                 }

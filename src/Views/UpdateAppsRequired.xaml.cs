@@ -22,11 +22,11 @@ namespace MyResident.Views
             // Only iOS and Android are handled, matched by exact platform string; on any other
             // platform the button does nothing. iOS opens the store and stays on this page (an iOS
             // app must not end itself); Android opens the store and exits.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 await Launcher.OpenAsync(new System.Uri("https://itunes.apple.com/us/app/my-resident-app/id0000000000?ls=1&mt=8"));
             }
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 Launcher.OpenAsync(new System.Uri("https://play.google.com/store/apps/details?id=com.example.residentapp"));
                 System.Environment.Exit(0);

@@ -178,8 +178,7 @@ namespace MyResident.Views
         {
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
-                var x = MemberMstData;
-                ListDetail_MemberMst.ItemsSource = x;
+                ListDetail_MemberMst.ItemsSource = MemberMstData;
             }
             else if (MemberMstData != null)
             {

@@ -122,7 +122,7 @@ namespace MyResident.Views
                     picType.ItemsSource = ViewData;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             { }
             try
             {
@@ -140,7 +140,7 @@ namespace MyResident.Views
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             { }
             overlay.IsVisible = false;
         }

@@ -119,15 +119,13 @@ namespace MyResident.Views
         //Filter
         private void SearchinListView0_TextChanged(object sender, TextChangedEventArgs e)
         {
-            IEnumerable<ClsVehicleOwner> list;
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
-                list = MemberMstData;
-                ListVehicleOwner.ItemsSource = list;
+                ListVehicleOwner.ItemsSource = MemberMstData;
             }
             else if (MemberMstData != null)
             {
-                list = MemberMstData.Where(x => x.blockno.Contains(e.NewTextValue.ToUpper()) || (x.membername).ToUpper().Contains(e.NewTextValue.ToUpper()));
+                var list = MemberMstData.Where(x => x.blockno.Contains(e.NewTextValue.ToUpper()) || (x.membername).ToUpper().Contains(e.NewTextValue.ToUpper()));
                 ListVehicleOwner.ItemsSource = list;
             }
         }
@@ -315,7 +313,7 @@ namespace MyResident.Views
                     picType.ItemsSource = getdata;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             try
@@ -331,7 +329,7 @@ namespace MyResident.Views
                     picCompany.ItemsSource = getdata;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             //Hide View
