@@ -87,7 +87,7 @@ namespace MyResident
         {
         }
 
-        protected async void InitUser1()
+        protected async void InitUser()
         {
             // Any failure, such as no network or a bad reply, is shown, and the member goes back to
             // the sign-in page.
@@ -168,7 +168,7 @@ namespace MyResident
             }
             else
             {
-                InitUser1();
+                InitUser();
             }
         }
         public async void GetAndroidStoreAppVersion()
@@ -222,7 +222,7 @@ namespace MyResident
             }
             else
             {
-                InitUser1();
+                InitUser();
             }
         }
     }

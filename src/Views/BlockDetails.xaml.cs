@@ -166,52 +166,52 @@ namespace MyResident.Views
 
         void BtnSave_Clicked(object sender, EventArgs e)
         {
-            bool mOk;
-            mOk = false;
-            bool fname = false;
-            bool cname = false;
+            bool isError;
+            isError = false;
+            bool isRecNoError = false;
+            bool isAmountError = false;
 
             if (TxtAmount.Text == null)
             {
-                mOk = true;
-                cname = true;
+                isError = true;
+                isAmountError = true;
             }
             else
             {
                 if (TxtAmount.Text.Length < 3)
                 {
-                    mOk = true;
-                    cname = true;
+                    isError = true;
+                    isAmountError = true;
                 }
             }
 
             if (TxtRecNo.Text == null)
             {
-                mOk = true;
-                fname = true;
+                isError = true;
+                isRecNoError = true;
             }
             else
             {
                 if (TxtRecNo.Text.Length < 1)
                 {
-                    mOk = true;
-                    fname = true;
+                    isError = true;
+                    isRecNoError = true;
                 }
             }
 
-            if (mOk == false)
+            if (isError == false)
             {                
                 AddUpdateData();
             }
             else
             {
-                if (cname==true)
+                if (isAmountError==true)
                 {
                     TxtAmount.BackgroundColor = Color.Red;
                     TxtAmount.TextColor = Color.White;
                     TxtAmount.Focus();
                 }
-                if (fname==true)
+                if (isRecNoError==true)
                 {
                     TxtRecNo.BackgroundColor = Color.Red;
                     TxtRecNo.TextColor = Color.White;

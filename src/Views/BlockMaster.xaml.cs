@@ -111,12 +111,12 @@ namespace MyResident.Views
             {
                 if (InitData.UserType == 0 || InitData.UserType == 8)
                 {
-                    var menuSingOut = new MenuItem();
-                    menuSingOut.Clicked += MenuItem_Edit_Clicked;
-                    menuSingOut.Text = "Edit";
-                    menuSingOut.IsDestructive = true;
-                    menuSingOut.CommandParameter = viewCell.BindingContext;
-                    viewCell.ContextActions.Add(menuSingOut);
+                    var menuItem = new MenuItem();
+                    menuItem.Clicked += MenuItem_Edit_Clicked;
+                    menuItem.Text = "Edit";
+                    menuItem.IsDestructive = true;
+                    menuItem.CommandParameter = viewCell.BindingContext;
+                    viewCell.ContextActions.Add(menuItem);
                 }
             }
         }

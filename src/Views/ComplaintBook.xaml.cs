@@ -99,7 +99,7 @@ namespace MyResident.Views
                     mID = obj.ID;
                     if(obj.MemberID==InitData.mLoginID && obj.CompStatus=="")
                     {
-                        DeleteBlockRecord();
+                        DeleteRecord();
                     }
                     if(InitData.UserType==0 && obj.MemberID!=InitData.mLoginID && obj.CompStatus == "")
                     {
@@ -117,7 +117,7 @@ namespace MyResident.Views
             this.IsBusy = false;
         }
 
-        private async void DeleteBlockRecord()
+        private async void DeleteRecord()
         {
             bool answer = await DisplayAlert("Delete", "Are You Sure ?", "Yes", "No");
             if (answer == true)

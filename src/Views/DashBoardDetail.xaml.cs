@@ -65,8 +65,8 @@ namespace MyResident.Views
                 ObservableCollection<ClsNoticeBoard> ocNoticeBoard = new ObservableCollection<ClsNoticeBoard>(JsonConvert.DeserializeObject<List<ClsNoticeBoard>>(await (await hcNoticeBoard.GetAsync(InitData.URL + "NoticeBoard")).Content.ReadAsStringAsync()));
                 if (ocNoticeBoard.Count > 0)
                 {
-                    ClsNoticeBoard nclass = ocNoticeBoard.FirstOrDefault();
-                    await DisplayAlert("Information", nclass.onboard, "Close");
+                    ClsNoticeBoard notice = ocNoticeBoard.FirstOrDefault();
+                    await DisplayAlert("Information", notice.onboard, "Close");
                 }
                 
             }
@@ -83,8 +83,8 @@ namespace MyResident.Views
             Title = "";
             // The value comes from the tile's CommandParameter in the XAML, 1 to 9; any other
             // number does nothing.
-            int v = Convert.ToInt32(((TappedEventArgs)e).Parameter.ToString());
-            switch (v)
+            int tile = Convert.ToInt32(((TappedEventArgs)e).Parameter.ToString());
+            switch (tile)
             {
                 case 1:
                     Navigation.PushAsync(new BlockDetails());

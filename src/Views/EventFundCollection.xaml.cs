@@ -48,7 +48,7 @@ namespace MyResident.Views
                 PersonEntry3.IsVisible = true;
             }
             LoadData();
-            LoadData1();
+            LoadMembers();
             if (InitData.UserType == 0) { this.isEditRights = true; }
             if (InitData.UserType == _permited_usertype && _FundsFor==_eventsid) { this.isEditRights = true; }
             btnSummary.IsVisible = isEditRights;
@@ -103,8 +103,8 @@ namespace MyResident.Views
             try
             {
                 string query = string.Format("select * from vw_function_receipt where funcname like '{0}%' order by id", (_alias ?? "").Replace("'", "''"));
-                HttpClient cnj = new HttpClient();
-                string Result = await (await cnj.GetAsync(InitData.URL + "sql?query=" + query)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                HttpClient client = new HttpClient();
+                string Result = await (await client.GetAsync(InitData.URL + "sql?query=" + query)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
                 List<ClsEventsCollectionList> obj = JsonConvert.DeserializeObject<List<ClsEventsCollectionList>>(Result);
                 ListViewData = new ObservableCollection<ClsEventsCollectionList>(obj);
                 ListDetail.ItemsSource = ListViewData;
@@ -116,14 +116,14 @@ namespace MyResident.Views
             try
             {
                 string query2 = string.Format("select count(*) as counts from vw_membermst where active=1");
-                HttpClient cnj1 = new HttpClient();
-                string Result1 = await (await cnj1.GetAsync(InitData.URL + "sql?query=" + query2)).Content.ReadAsStringAsync();
+                HttpClient client = new HttpClient();
+                string Result1 = await (await client.GetAsync(InitData.URL + "sql?query=" + query2)).Content.ReadAsStringAsync();
                 List<ClsPrograssBarCounts> obj1 = JsonConvert.DeserializeObject<List<ClsPrograssBarCounts>>(Result1);
 
                 if (obj1.Count > 0)
                 {
-                    ClsPrograssBarCounts ph = obj1.FirstOrDefault();
-                    decimal t1 = decimal.Divide(ListViewData.Count() * 100, ph.counts);
+                    ClsPrograssBarCounts members = obj1.FirstOrDefault();
+                    decimal t1 = decimal.Divide(ListViewData.Count() * 100, members.counts);
                     double t2 = (double)t1 / 100;
                     progressbar.Progress = t2;
                 }
@@ -135,23 +135,23 @@ namespace MyResident.Views
             try
             {
             string query1 = string.Format("select sum(amount) as NetReceipt from vw_function_receipt where funcname like '{0}%'", (_alias ?? "").Replace("'", "''"));
-            HttpClient cnj = new HttpClient();
-            string Result = await (await cnj.GetAsync(InitData.URL + "sql?query=" + query1)).Content.ReadAsStringAsync();
+            HttpClient client = new HttpClient();
+            string Result = await (await client.GetAsync(InitData.URL + "sql?query=" + query1)).Content.ReadAsStringAsync();
             List<ClsDharmikNetReceived> obj = JsonConvert.DeserializeObject<List<ClsDharmikNetReceived>>(Result);
-            if (obj.Count > 0) { ClsDharmikNetReceived ph = obj.FirstOrDefault(); TotalAmount.Text = string.Format("Total : {0:#######.#0}", ph.NetReceipt); }
+            if (obj.Count > 0) { ClsDharmikNetReceived net = obj.FirstOrDefault(); TotalAmount.Text = string.Format("Total : {0:#######.#0}", net.NetReceipt); }
             }
             catch (Exception)
             { }
             overlay.IsVisible = false;
         }
 
-        protected async void LoadData1()
+        protected async void LoadMembers()
         {
             try
             {
                 string query = "select * from vw_membermst";
-                HttpClient cnj = new HttpClient();
-                string Result = await (await cnj.GetAsync(InitData.URL + "sql?query=" + query)).Content.ReadAsStringAsync();
+                HttpClient client = new HttpClient();
+                string Result = await (await client.GetAsync(InitData.URL + "sql?query=" + query)).Content.ReadAsStringAsync();
                 List<ClsMemberMst> obj = JsonConvert.DeserializeObject<List<ClsMemberMst>>(Result);
                 MemberMstData = new ObservableCollection<ClsMemberMst>(obj);
                 ListDetail0.ItemsSource = MemberMstData;
@@ -209,18 +209,18 @@ namespace MyResident.Views
 
             if (BindingContext == null) return;
             ViewCell vc = (ViewCell)sender;
-            var product = vc.BindingContext as ClsEventsCollectionList;
+            var receipt = vc.BindingContext as ClsEventsCollectionList;
             vc.ContextActions.Clear();
 
-            if (product != null)
+            if (receipt != null)
             {
-                var addToFavourites = new MenuItem();
-                addToFavourites.Clicked += MenuItem_RowList_Clicked;
+                var menuItem = new MenuItem();
+                menuItem.Clicked += MenuItem_RowList_Clicked;
 
-                addToFavourites.Text = "Row Detail";
-                addToFavourites.IsDestructive = true;
-                addToFavourites.CommandParameter = vc.BindingContext;
-                vc.ContextActions.Add(addToFavourites);
+                menuItem.Text = "Row Detail";
+                menuItem.IsDestructive = true;
+                menuItem.CommandParameter = vc.BindingContext;
+                vc.ContextActions.Add(menuItem);
             }
         }
 
@@ -257,8 +257,8 @@ namespace MyResident.Views
                     try
                     {
                         string UpdateQuery = "update membermst set contactno='" + txtMobile.Text.Replace("'", "''") + "' where memberid=" + mID.ToString();
-                        HttpClient bj = new HttpClient();
-                        await bj.GetAsync(InitData.URL + "sql?query=" + UpdateQuery);
+                        HttpClient client = new HttpClient();
+                        await client.GetAsync(InitData.URL + "sql?query=" + UpdateQuery);
                     }
                     catch (Exception excpContact)
                     {

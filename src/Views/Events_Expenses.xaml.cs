@@ -155,15 +155,15 @@ namespace MyResident.Views
                 overlay.IsVisible = true;
                 try
                 {
-                    var sqlcmd = new List<KeyValuePair<string, string>>();
-                    sqlcmd.Add(new KeyValuePair<string, string>("id", rID.ToString()));
-                    sqlcmd.Add(new KeyValuePair<string, string>("fundfor", this._FundsFor.ToString()));
-                    sqlcmd.Add(new KeyValuePair<string, string>("expdate", picExpDate.Date.ToString("dd-MMM-yyyy")));
-                    sqlcmd.Add(new KeyValuePair<string, string>("payto", txtPayTo.Text));
-                    sqlcmd.Add(new KeyValuePair<string, string>("remarks", txtRemarks.Text));
-                    sqlcmd.Add(new KeyValuePair<string, string>("amount", Amount.Text));
-                    sqlcmd.Add(new KeyValuePair<string, string>("paidby", InitData.LoginID.ToString()));
-                    HttpContent content = new FormUrlEncodedContent(sqlcmd);
+                    var postData = new List<KeyValuePair<string, string>>();
+                    postData.Add(new KeyValuePair<string, string>("id", rID.ToString()));
+                    postData.Add(new KeyValuePair<string, string>("fundfor", this._FundsFor.ToString()));
+                    postData.Add(new KeyValuePair<string, string>("expdate", picExpDate.Date.ToString("dd-MMM-yyyy")));
+                    postData.Add(new KeyValuePair<string, string>("payto", txtPayTo.Text));
+                    postData.Add(new KeyValuePair<string, string>("remarks", txtRemarks.Text));
+                    postData.Add(new KeyValuePair<string, string>("amount", Amount.Text));
+                    postData.Add(new KeyValuePair<string, string>("paidby", InitData.LoginID.ToString()));
+                    HttpContent content = new FormUrlEncodedContent(postData);
                     var _client = new HttpClient();
 
 
@@ -188,15 +188,15 @@ namespace MyResident.Views
             overlay.IsVisible = true;
             try
             {
-                var sqlcmd = new List<KeyValuePair<string, string>>();
-                sqlcmd.Add(new KeyValuePair<string, string>("id", rID.ToString()));
-                sqlcmd.Add(new KeyValuePair<string, string>("fundfor", this._FundsFor.ToString()));
-                sqlcmd.Add(new KeyValuePair<string, string>("expdate", picExpDate.Date.ToString("dd-MMM-yyyy")));
-                sqlcmd.Add(new KeyValuePair<string, string>("payto", txtPayTo.Text));
-                sqlcmd.Add(new KeyValuePair<string, string>("remarks", txtRemarks.Text));
-                sqlcmd.Add(new KeyValuePair<string, string>("amount", "0"));
-                sqlcmd.Add(new KeyValuePair<string, string>("paidby", InitData.LoginID.ToString()));
-                HttpContent content = new FormUrlEncodedContent(sqlcmd);
+                var postData = new List<KeyValuePair<string, string>>();
+                postData.Add(new KeyValuePair<string, string>("id", rID.ToString()));
+                postData.Add(new KeyValuePair<string, string>("fundfor", this._FundsFor.ToString()));
+                postData.Add(new KeyValuePair<string, string>("expdate", picExpDate.Date.ToString("dd-MMM-yyyy")));
+                postData.Add(new KeyValuePair<string, string>("payto", txtPayTo.Text));
+                postData.Add(new KeyValuePair<string, string>("remarks", txtRemarks.Text));
+                postData.Add(new KeyValuePair<string, string>("amount", "0"));
+                postData.Add(new KeyValuePair<string, string>("paidby", InitData.LoginID.ToString()));
+                HttpContent content = new FormUrlEncodedContent(postData);
                 var _client = new HttpClient();
 
 
@@ -214,7 +214,7 @@ namespace MyResident.Views
             AddEdit_Data.IsVisible = false;
         }
 
-        void Onboard_TextChanged(System.Object sender, Xamarin.Forms.TextChangedEventArgs e)
+        void TxtRemarks_TextChanged(System.Object sender, Xamarin.Forms.TextChangedEventArgs e)
         {
             var element = (Editor)sender;
             element.BackgroundColor = Color.Transparent;

@@ -45,9 +45,9 @@ namespace MyResident.Views
                 HttpClient client = new HttpClient();
 
                 string output = await (await client.GetAsync(InitData.URL + "sql?query=select subid, sm.membername, gender, relation, occupation, bloodgroup, isnull(birthdate,getdate()) as birthdate, isnull(votersrno,0) as votersrno, voterid from submember sm inner join membermst mm on mm.memberid=sm.memberid and mm.memberid=" + InitData.mLoginID.ToString())).Content.ReadAsStringAsync();
-                var testPosts = JsonConvert.DeserializeObject<List<SubMembers>>(output);
+                var rows = JsonConvert.DeserializeObject<List<SubMembers>>(output);
 
-                ListViewData = new ObservableCollection<SubMembers>(testPosts);
+                ListViewData = new ObservableCollection<SubMembers>(rows);
 
                 listDetail.ItemsSource = ListViewData;
             }
@@ -67,13 +67,13 @@ namespace MyResident.Views
                 HttpClient client = new HttpClient();
 
                 string output = await (await client.GetAsync(InitData.URL + "sql?query=select distinct relation from submember order by relation")).Content.ReadAsStringAsync();
-                var testPosts = JsonConvert.DeserializeObject<List<ClsRelation>>(output);
+                var rows = JsonConvert.DeserializeObject<List<ClsRelation>>(output);
 
-                ObservableCollection<ClsRelation> allColumns = new ObservableCollection<ClsRelation>(testPosts);
+                ObservableCollection<ClsRelation> items = new ObservableCollection<ClsRelation>(rows);
 
-                if (allColumns.Count > 0)
+                if (items.Count > 0)
                 {
-                    picRelation.ItemsSource = allColumns;
+                    picRelation.ItemsSource = items;
                 }
             }
             catch (Exception)
@@ -85,13 +85,13 @@ namespace MyResident.Views
                 HttpClient client = new HttpClient();
 
                 string output = await (await client.GetAsync(InitData.URL + "sql?query=select distinct occupation from submember order by occupation")).Content.ReadAsStringAsync();
-                var testPosts = JsonConvert.DeserializeObject<List<ClsOccupation>>(output);
+                var rows = JsonConvert.DeserializeObject<List<ClsOccupation>>(output);
 
-                ObservableCollection<ClsOccupation> allColumns = new ObservableCollection<ClsOccupation>(testPosts);
+                ObservableCollection<ClsOccupation> items = new ObservableCollection<ClsOccupation>(rows);
 
-                if (allColumns.Count > 0)
+                if (items.Count > 0)
                 {
-                    picOccupation.ItemsSource = allColumns;
+                    picOccupation.ItemsSource = items;
                 }
             }
             catch (Exception)
@@ -103,13 +103,13 @@ namespace MyResident.Views
                 HttpClient client = new HttpClient();
 
                 string output = await (await client.GetAsync(InitData.URL + "sql?query=select distinct bloodgroup from submember order by bloodgroup")).Content.ReadAsStringAsync();
-                var testPosts = JsonConvert.DeserializeObject<List<ClsBloodGroup>>(output);
+                var rows = JsonConvert.DeserializeObject<List<ClsBloodGroup>>(output);
 
-                ObservableCollection<ClsBloodGroup> allColumns = new ObservableCollection<ClsBloodGroup>(testPosts);
+                ObservableCollection<ClsBloodGroup> items = new ObservableCollection<ClsBloodGroup>(rows);
 
-                if (allColumns.Count > 0)
+                if (items.Count > 0)
                 {
-                    picBloodGroup.ItemsSource = allColumns;
+                    picBloodGroup.ItemsSource = items;
                 }
             }
             catch (Exception)
@@ -121,13 +121,13 @@ namespace MyResident.Views
                 HttpClient client = new HttpClient();
 
                 string output = await (await client.GetAsync(InitData.URL + "sql?query=select distinct gender from submember order by gender")).Content.ReadAsStringAsync();
-                var testPosts = JsonConvert.DeserializeObject<List<ClsGender>>(output);
+                var rows = JsonConvert.DeserializeObject<List<ClsGender>>(output);
 
-                ObservableCollection<ClsGender> allColumns = new ObservableCollection<ClsGender>(testPosts);
+                ObservableCollection<ClsGender> items = new ObservableCollection<ClsGender>(rows);
 
-                if (allColumns.Count > 0)
+                if (items.Count > 0)
                 {
-                    picGender.ItemsSource = allColumns;
+                    picGender.ItemsSource = items;
                 }
             }
             catch (Exception)
@@ -253,18 +253,18 @@ namespace MyResident.Views
 
                 if (e.SelectedItem != null)
                 {
-                    SubMembers testData1 = (SubMembers)e.SelectedItem;
+                    SubMembers member = (SubMembers)e.SelectedItem;
 
-                    MemberName.Text = testData1.membername;
-                    picRelation.SelectedIndex = picRelation.Items.IndexOf(testData1.relation);
-                    picOccupation.SelectedIndex = picOccupation.Items.IndexOf(testData1.occupation);
-                    picBloodGroup.SelectedIndex = picBloodGroup.Items.IndexOf(testData1.bloodgroup);
-                    picGender.SelectedIndex = picGender.Items.IndexOf(testData1.gender);
-                    picDOB.Date = testData1.birthdate;
+                    MemberName.Text = member.membername;
+                    picRelation.SelectedIndex = picRelation.Items.IndexOf(member.relation);
+                    picOccupation.SelectedIndex = picOccupation.Items.IndexOf(member.occupation);
+                    picBloodGroup.SelectedIndex = picBloodGroup.Items.IndexOf(member.bloodgroup);
+                    picGender.SelectedIndex = picGender.Items.IndexOf(member.gender);
+                    picDOB.Date = member.birthdate;
 
-                    mSUBID = (int)testData1.subid;
-                    VoterSrno.Text = testData1.votersrno.ToString();
-                    VoterID.Text = testData1.voterid;
+                    mSUBID = (int)member.subid;
+                    VoterSrno.Text = member.votersrno.ToString();
+                    VoterID.Text = member.voterid;
 
                     if (InitData.UserType == 0)
                     {

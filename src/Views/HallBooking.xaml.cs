@@ -114,9 +114,9 @@ namespace MyResident.Views
         private async void DeleteBlockRecord()
         {
 
-            var response = await DisplayAlert("Delete", "Are You Sure ?", "Yes", "No");
+            var answer = await DisplayAlert("Delete", "Are You Sure ?", "Yes", "No");
 
-            if (response)
+            if (answer)
             {
                 overlay.IsVisible = true;
                 try
@@ -129,9 +129,9 @@ namespace MyResident.Views
                         new KeyValuePair<string, string>("sql", sql)
                     });
                     var client = new System.Net.Http.HttpClient();
-                    var response1 = await client.PostAsync(InitData.URL + "sql", content);
-                    response1.EnsureSuccessStatusCode();
-                    var responseString = await response1.Content.ReadAsStringAsync();
+                    var response = await client.PostAsync(InitData.URL + "sql", content);
+                    response.EnsureSuccessStatusCode();
+                    var responseString = await response.Content.ReadAsStringAsync();
 
 
                 }
@@ -149,11 +149,11 @@ namespace MyResident.Views
         private async void ConfirmBlockRecord(string BlockNo, string MemberName)
         {
 
-            var response = await DisplayAlert("Booking Confirmation", "\nBlock No. " + BlockNo + "\n" +
+            var answer = await DisplayAlert("Booking Confirmation", "\nBlock No. " + BlockNo + "\n" +
                 "Name : " + MemberName + " \n"
                 + "\n" + "Are You Sure you want to Confirm this ?", "Yes", "No");
 
-            if (response)
+            if (answer)
             {
                 overlay.IsVisible = true;
                 try
@@ -167,9 +167,9 @@ namespace MyResident.Views
                         new KeyValuePair<string, string>("sql", sql)
                     });
                     var client = new System.Net.Http.HttpClient();
-                    var response1 = await client.PostAsync(InitData.URL + "sql", content);
-                    response1.EnsureSuccessStatusCode();
-                    var responseString = await response1.Content.ReadAsStringAsync();
+                    var response = await client.PostAsync(InitData.URL + "sql", content);
+                    response.EnsureSuccessStatusCode();
+                    var responseString = await response.Content.ReadAsStringAsync();
 
 
                 }
@@ -206,18 +206,18 @@ namespace MyResident.Views
         {
             try
             {
-                var x1 = "select *, (datediff(day,eventstart,eventend)+1) as EventDays from vw_HallBooking where eventstart>=getdate() order by eventstart";
+                var sql = "select *, (datediff(day,eventstart,eventend)+1) as EventDays from vw_HallBooking where eventstart>=getdate() order by eventstart";
 
 
                 var content = new FormUrlEncodedContent(new[]
                 {
-                    new KeyValuePair<string, string>("sql", x1)
+                    new KeyValuePair<string, string>("sql", sql)
                 });
                 var client = new System.Net.Http.HttpClient();
                 var response = await client.PostAsync(InitData.URL + "sql", content);
                 var responseString = await response.Content.ReadAsStringAsync();
-                var dt = JsonConvert.DeserializeObject<List<ClsHallBooking>>(responseString);
-                ListViewData = new ObservableCollection<ClsHallBooking>(dt);
+                var rows = JsonConvert.DeserializeObject<List<ClsHallBooking>>(responseString);
+                ListViewData = new ObservableCollection<ClsHallBooking>(rows);
                 ListDetail.ItemsSource = ListViewData;
             }
             catch (Exception ex)
@@ -232,18 +232,18 @@ namespace MyResident.Views
         {
             try
             {
-                var x1 = "select * from vw_membermst";
+                var sql = "select * from vw_membermst";
 
 
                 var content = new FormUrlEncodedContent(new[]
                 {
-                    new KeyValuePair<string, string>("sql", x1)
+                    new KeyValuePair<string, string>("sql", sql)
                 });
                 var client = new System.Net.Http.HttpClient();
                 var response = await client.PostAsync(InitData.URL + "sql", content);
                 var responseString = await response.Content.ReadAsStringAsync();
-                var dt = JsonConvert.DeserializeObject<List<ClsMemberMst>>(responseString);
-                MemberMstData = new ObservableCollection<ClsMemberMst>(dt);
+                var rows = JsonConvert.DeserializeObject<List<ClsMemberMst>>(responseString);
+                MemberMstData = new ObservableCollection<ClsMemberMst>(rows);
 
                 ListMemberMST.ItemsSource = MemberMstData;
 
@@ -303,16 +303,16 @@ namespace MyResident.Views
             overlay.IsVisible = true;
             try
             {
-                var x1 = "select * from vw_list_events";
+                var sql = "select * from vw_list_events";
                 var content = new FormUrlEncodedContent(new[]
                 {
-                    new KeyValuePair<string, string>("sql", x1)
+                    new KeyValuePair<string, string>("sql", sql)
                 });
                 var client = new System.Net.Http.HttpClient();
                 var response = await client.PostAsync(InitData.URL + "sql", content);
                 var responseString = await response.Content.ReadAsStringAsync();
-                var dt = JsonConvert.DeserializeObject<List<ClsEvents>>(responseString);
-                ObservableCollection<ClsEvents> dataList = new ObservableCollection<ClsEvents>(dt);
+                var rows = JsonConvert.DeserializeObject<List<ClsEvents>>(responseString);
+                ObservableCollection<ClsEvents> dataList = new ObservableCollection<ClsEvents>(rows);
 
                 if (dataList.Count > 0)
                 {
@@ -361,18 +361,18 @@ namespace MyResident.Views
 
             try
             {
-                var x1 = "sp_chkhallavailability '" + picFrom.Date.ToString("dd-MMM-yyyy") +
+                var sql = "sp_chkhallavailability '" + picFrom.Date.ToString("dd-MMM-yyyy") +
                     "','" + picTO.Date.ToString("dd-MMM-yyyy") + "'";
 
                 var content = new FormUrlEncodedContent(new[]
                 {
-                    new KeyValuePair<string, string>("sql", x1)
+                    new KeyValuePair<string, string>("sql", sql)
                 });
                 var client = new System.Net.Http.HttpClient();
                 var response = await client.PostAsync(InitData.URL + "sql", content);
                 var responseString = await response.Content.ReadAsStringAsync();
-                var dt = JsonConvert.DeserializeObject<List<ClsAvailability>>(responseString);
-                ObservableCollection<ClsAvailability> dataList = new ObservableCollection<ClsAvailability>(dt);
+                var rows = JsonConvert.DeserializeObject<List<ClsAvailability>>(responseString);
+                ObservableCollection<ClsAvailability> dataList = new ObservableCollection<ClsAvailability>(rows);
 
                 if (dataList.Count > 0)
                 {

@@ -54,15 +54,15 @@ namespace MyResident.Views
 
             try
             {
-                string cmsd = "select * from vw_Committee";
+                string sql = "select * from vw_Committee";
 
                 HttpClient hc = new HttpClient();
-                HttpResponseMessage res = await hc.GetAsync(InitData.URL + "sql?query=" + cmsd);
-                string jsonPRoducts = await res.Content.ReadAsStringAsync();
+                HttpResponseMessage res = await hc.GetAsync(InitData.URL + "sql?query=" + sql);
+                string json = await res.Content.ReadAsStringAsync();
 
-                List<ClsCommittee> yourPRoducts = JsonConvert.DeserializeObject<List<ClsCommittee>>(jsonPRoducts);
+                List<ClsCommittee> rows = JsonConvert.DeserializeObject<List<ClsCommittee>>(json);
 
-                ListViewData = new ObservableCollection<ClsCommittee>(yourPRoducts);
+                ListViewData = new ObservableCollection<ClsCommittee>(rows);
                 ListDetail.ItemsSource = ListViewData;
                 RecordCount.Text = string.Format("Record(s) {0}", ListViewData.Count());
             }

@@ -68,15 +68,15 @@ namespace MyResident.Views
         {
             try
             {
-                string cmsd = "select * from vw_list_pendingmaintenanceyearwise where yearfromto='" + (_yearfromto ?? "").Replace("'", "''") + "'";
+                string sql = "select * from vw_list_pendingmaintenanceyearwise where yearfromto='" + (_yearfromto ?? "").Replace("'", "''") + "'";
                 HttpClient hc = new HttpClient();
-                HttpResponseMessage res = await hc.GetAsync(InitData.URL + "sql?query=" + cmsd);
+                HttpResponseMessage res = await hc.GetAsync(InitData.URL + "sql?query=" + sql);
                 res.EnsureSuccessStatusCode();
-                string jsonPRoducts = await res.Content.ReadAsStringAsync();
+                string json = await res.Content.ReadAsStringAsync();
 
-                List<ClsPendingMaintenanceList> yourPRoducts = JsonConvert.DeserializeObject <List<ClsPendingMaintenanceList>> (jsonPRoducts);
+                List<ClsPendingMaintenanceList> rows = JsonConvert.DeserializeObject <List<ClsPendingMaintenanceList>> (json);
 
-                ListViewData = new ObservableCollection<ClsPendingMaintenanceList>(yourPRoducts);
+                ListViewData = new ObservableCollection<ClsPendingMaintenanceList>(rows);
 
                 ListDetail.ItemsSource = ListViewData;
                 RecordCount.Text = string.Format("Count : {0}", ListViewData.Count());
@@ -113,11 +113,11 @@ namespace MyResident.Views
 
             try
             {
-                string cmsd = "select 'CA' as TranType union all select 'CH'";
+                string sql = "select 'CA' as TranType union all select 'CH'";
                 HttpClient hc = new HttpClient();
-                HttpResponseMessage res = await hc.GetAsync(InitData.URL + "sql?query=" + cmsd);
-                string jsonPRoducts = await res.Content.ReadAsStringAsync();
-                ObservableCollection<ClsTranType> Data1 = new ObservableCollection<ClsTranType>(JsonConvert.DeserializeObject<List<ClsTranType>>(jsonPRoducts));
+                HttpResponseMessage res = await hc.GetAsync(InitData.URL + "sql?query=" + sql);
+                string json = await res.Content.ReadAsStringAsync();
+                ObservableCollection<ClsTranType> Data1 = new ObservableCollection<ClsTranType>(JsonConvert.DeserializeObject<List<ClsTranType>>(json));
 
                 if (Data1.Count > 0)
                 {

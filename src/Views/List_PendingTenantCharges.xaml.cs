@@ -40,16 +40,16 @@ namespace MyResident.Views
             {
                 if (InitData.UserType == 0 || InitData.UserType == 4)
                 {
-                    ClsPendingTenantCharges itemAmount = (ClsPendingTenantCharges)e.SelectedItem;
-                    memberID = (int)itemAmount.memberid;
-                    mcharge_id = (int)itemAmount.id;
+                    ClsPendingTenantCharges charge = (ClsPendingTenantCharges)e.SelectedItem;
+                    memberID = (int)charge.memberid;
+                    mcharge_id = (int)charge.id;
 
                     TxtRecNo.Text = "";
                     mID = 0;
                     PicRecDate.Date = DateTime.Today;
                     PicRecType.SelectedIndex = 0;
-                    TxtAmount.Text = itemAmount.pendingamount.ToString();
-                    lblMemberName.Text = String.Format("( {0} ) : {1}",itemAmount.blockno, itemAmount.membername)  ;
+                    TxtAmount.Text = charge.pendingamount.ToString();
+                    lblMemberName.Text = String.Format("( {0} ) : {1}",charge.blockno, charge.membername)  ;
                     AddEdit_Data.IsVisible = true;
                 }
                 ListDetail.SelectedItem = null;
@@ -152,34 +152,34 @@ namespace MyResident.Views
 
         private void BtnSave_Clicked(object sender, EventArgs e)
         {
-            bool IsValid = false;
+            bool hasError = false;
 
             bool varTxtRecNo = false;
             bool varTxtAmount = false;
 
             if (TxtAmount.Text == null)
             {
-                IsValid = true;
+                hasError = true;
                 varTxtAmount = true;
             }
             else if (TxtAmount.Text.Length < 3)
             {
-                IsValid = true;
+                hasError = true;
                 varTxtAmount = true;
             }
 
             if (TxtRecNo.Text == null)
             {
-                IsValid = true;
+                hasError = true;
                 varTxtRecNo = true;
             }
             else if (TxtRecNo.Text.Length < 1)
             {
-                IsValid = true;
+                hasError = true;
                 varTxtRecNo = true;
             }
 
-            if (!IsValid)
+            if (!hasError)
             {
                 AddUpdateData();
             }

@@ -64,9 +64,9 @@ namespace MyResident.Views
             try
             {
                 HttpClient client = new HttpClient();
-                var html = await client.GetAsync(InitData.URL+ "Tenant/Receipts?yearfromto=" + _yearfromto);
-                html.EnsureSuccessStatusCode();
-                var res = await html.Content.ReadAsStringAsync();
+                var response = await client.GetAsync(InitData.URL+ "Tenant/Receipts?yearfromto=" + _yearfromto);
+                response.EnsureSuccessStatusCode();
+                var res = await response.Content.ReadAsStringAsync();
                 List<ClsTenantReceipt> post = JsonConvert.DeserializeObject<List<ClsTenantReceipt>>(res);
                 ListViewData = new ObservableCollection<ClsTenantReceipt>(post);
                 if (ListViewData.Count > 0)
@@ -98,8 +98,8 @@ namespace MyResident.Views
             {
                 var sql="select 'CA' as TranType union all select 'CH'";
                 HttpClient client = new HttpClient();
-                var html = await client.GetAsync(InitData.URL+ "sql?query=" + sql);
-                var res = await html.Content.ReadAsStringAsync();
+                var response = await client.GetAsync(InitData.URL+ "sql?query=" + sql);
+                var res = await response.Content.ReadAsStringAsync();
                 ObservableCollection<ClsTranType> post = new ObservableCollection<ClsTranType>(JsonConvert.DeserializeObject<List<ClsTranType>>(res));
                 if (post.Count > 0)
                 {
@@ -213,9 +213,9 @@ namespace MyResident.Views
                     new KeyValuePair<string, string>("recdby", InitData.LoginID.ToString())
                 });
                 HttpClient client = new HttpClient();
-                var html = await client.PostAsync(InitData.URL + "Tenant/Receipts", values);
-                html.EnsureSuccessStatusCode();
-                var res = await html.Content.ReadAsStringAsync();
+                var response = await client.PostAsync(InitData.URL + "Tenant/Receipts", values);
+                response.EnsureSuccessStatusCode();
+                var res = await response.Content.ReadAsStringAsync();
                 AddEdit_Data.IsVisible = false;
                 LoadData();
                 await DisplayAlert("Message", res, "Ok");

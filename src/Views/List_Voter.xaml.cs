@@ -69,8 +69,8 @@ namespace MyResident.Views
             {
 				string sql=@"sp_getVoterList";
                 HttpClient client = new HttpClient();
-                var html = await client.GetAsync(InitData.URL+ "sql?query=" + sql);
-                var res = await html.Content.ReadAsStringAsync();
+                var response = await client.GetAsync(InitData.URL+ "sql?query=" + sql);
+                var res = await response.Content.ReadAsStringAsync();
 				List<ClsVoterList> post = JsonConvert.DeserializeObject<List<ClsVoterList>>(res);
 				
 				ListViewData = new ObservableCollection<ClsVoterList>(post);
@@ -121,9 +121,9 @@ namespace MyResident.Views
 			}
 			var viewCell = (ViewCell)sender;
 				
-			var tenantData = viewCell.BindingContext as ClsVoterList;
+			var voter = viewCell.BindingContext as ClsVoterList;
 			viewCell.ContextActions.Clear();
-			if (tenantData != null && InitData.UserType==0)
+			if (voter != null && InitData.UserType==0)
 			{
 				var menuItem = new MenuItem { Text = "Voter Info", IsDestructive = true };
 				menuItem.Clicked += MenuItem_VoterInfo_Clicked;
@@ -160,8 +160,8 @@ namespace MyResident.Views
 					string sql=@"Update SubMember set VoterSrno=" + srNo.ToString()
 									+" where subid=" + mSubID.ToString();
 					HttpClient client = new HttpClient();
-					var html = await client.GetAsync(InitData.URL+ "sql?query=" + sql);
-					html.EnsureSuccessStatusCode();
+					var response = await client.GetAsync(InitData.URL+ "sql?query=" + sql);
+					response.EnsureSuccessStatusCode();
 					LoadData();
 
 					AddEdit_Voter_Data.IsVisible = false;
@@ -194,8 +194,8 @@ namespace MyResident.Views
 							+ mSubID.ToString() + "," + srNo.ToString() + ","
 							+ InitData.LoginID.ToString() + ")" ;
 						HttpClient client = new HttpClient();
-						var html = await client.GetAsync(InitData.URL+ "sql?query=" + sql);
-						html.EnsureSuccessStatusCode();
+						var response = await client.GetAsync(InitData.URL+ "sql?query=" + sql);
+						response.EnsureSuccessStatusCode();
 						LoadData();
 
 						Voting.IsVisible = false;

@@ -159,20 +159,20 @@ namespace MyResident.Views
         }
         private void BtnSave_Clicked(object sender, EventArgs e)
         {
-            bool AllOK = false, isAmtOK = false, isRecNoOK = false;
-            if (TxtAmount.Text == null) { AllOK = true; isAmtOK = true; } else { if (TxtAmount.Text.Length < 3) { AllOK = true; isAmtOK = true; } }
-            if (TxtRecNo.Text == null) { AllOK = true; isRecNoOK = true; } else { if (TxtRecNo.Text.Length < 1) { AllOK = true; isRecNoOK = true; } }
-            if (!AllOK)
+            bool isError = false, isAmountError = false, isRecNoError = false;
+            if (TxtAmount.Text == null) { isError = true; isAmountError = true; } else { if (TxtAmount.Text.Length < 3) { isError = true; isAmountError = true; } }
+            if (TxtRecNo.Text == null) { isError = true; isRecNoError = true; } else { if (TxtRecNo.Text.Length < 1) { isError = true; isRecNoError = true; } }
+            if (!isError)
             {
                 AddUpdateData();
             }
             else
             {
-                if (isAmtOK)
+                if (isAmountError)
                 {
                     TxtAmount.BackgroundColor = Color.Red; TxtAmount.TextColor = Color.White; TxtAmount.Focus();
                 }
-                if (isRecNoOK)
+                if (isRecNoError)
                 {
                     TxtRecNo.BackgroundColor = Color.Red; TxtRecNo.TextColor = Color.White; TxtRecNo.Focus();
                 }

@@ -64,8 +64,8 @@ namespace MyResident.Views
                     await responseMessage.Content.ReadAsStringAsync();
 
                 // Deserialize those JSON results
-                List<ClsMaintenanceSelectionList> listreceipt = JsonConvert.DeserializeObject<List<ClsMaintenanceSelectionList>>(jsonData);
-                ListViewData = new ObservableCollection<ClsMaintenanceSelectionList>(listreceipt);
+                List<ClsMaintenanceSelectionList> rows = JsonConvert.DeserializeObject<List<ClsMaintenanceSelectionList>>(jsonData);
+                ListViewData = new ObservableCollection<ClsMaintenanceSelectionList>(rows);
                 ListDetail.ItemsSource = ListViewData;
             }
             catch (Exception ex)

@@ -90,9 +90,9 @@ namespace MyResident.Views
             }
             else
             {
-                var auto = ListViewData.Where(x => x.blockno.ToUpper().Contains(e.NewTextValue.ToUpper()) || x.membername.ToUpper().Contains(e.NewTextValue.ToUpper()));
-                ListDetail.ItemsSource = auto;
-                iCount = auto.Count();
+                var filterData = ListViewData.Where(x => x.blockno.ToUpper().Contains(e.NewTextValue.ToUpper()) || x.membername.ToUpper().Contains(e.NewTextValue.ToUpper()));
+                ListDetail.ItemsSource = filterData;
+                iCount = filterData.Count();
             }
             RecordCount.Text = $"Record(s) {iCount}";
         }

@@ -68,10 +68,10 @@ namespace MyResident.Views
                 var Posturi = InitData.URL + "sql?query=GetSearchVehicle" ;
                 var response = await httpclient.GetAsync(Posturi);
                 response.EnsureSuccessStatusCode();
-                string Textout = await response.Content.ReadAsStringAsync();
+                string json = await response.Content.ReadAsStringAsync();
 
-                List<ClsVehicleList> poststodo = JsonConvert.DeserializeObject<List<ClsVehicleList>>(Textout);
-                ListViewData = new ObservableCollection<ClsVehicleList>(poststodo);
+                List<ClsVehicleList> rows = JsonConvert.DeserializeObject<List<ClsVehicleList>>(json);
+                ListViewData = new ObservableCollection<ClsVehicleList>(rows);
                 ListDetail.ItemsSource = null;
             }
             catch (Exception ex)

@@ -40,12 +40,12 @@ namespace MyResident.Views
             overlay.IsVisible = true;
             try
             {
-                var Posturi = "select * from vw_summary";
+                var sql = "select * from vw_summary";
                 HttpClient httpclient = new HttpClient();
-                var response = await httpclient.GetAsync(InitData.URL + "sql?query=" + Posturi);
-                string Textout = await response.Content.ReadAsStringAsync();
-                List<ClsSummary> poststodo = JsonConvert.DeserializeObject<List<ClsSummary>>(Textout);
-                ListViewData = new ObservableCollection<ClsSummary>(poststodo);
+                var response = await httpclient.GetAsync(InitData.URL + "sql?query=" + sql);
+                string json = await response.Content.ReadAsStringAsync();
+                List<ClsSummary> rows = JsonConvert.DeserializeObject<List<ClsSummary>>(json);
+                ListViewData = new ObservableCollection<ClsSummary>(rows);
                 ListDetail.ItemsSource = ListViewData;
             }
             catch (Exception ex)

@@ -47,13 +47,13 @@ namespace MyResident.Views
             overlay.IsVisible = true;
             try
             {
-                var urlreading = "select * from vw_VehicleTrackingReasons order by reasonname";
+                var sql = "select * from vw_VehicleTrackingReasons order by reasonname";
                 var httpClient = new System.Net.Http.HttpClient();
 
-                var response = await httpClient.GetAsync(InitData.URL + "sql?query=" + urlreading);
-                var contentReading = await response.Content.ReadAsStringAsync();
-                var itemsreading = JsonConvert.DeserializeObject<List<ClsVehicleReason>>(contentReading);
-                PickerReason = new ObservableCollection<ClsVehicleReason>(itemsreading);
+                var response = await httpClient.GetAsync(InitData.URL + "sql?query=" + sql);
+                var json = await response.Content.ReadAsStringAsync();
+                var rows = JsonConvert.DeserializeObject<List<ClsVehicleReason>>(json);
+                PickerReason = new ObservableCollection<ClsVehicleReason>(rows);
                 if (PickerReason.Count > 0)
                 {
                     reason.ItemsSource = PickerReason;
@@ -69,18 +69,18 @@ namespace MyResident.Views
         private async void TrackIn()
         {
             string msg = string.Format("{0} move to INSIDE", lblVehicleNo.Text);
-            var action = await DisplayAlert("Question?", msg, "Yes", "No");
-            if (action)
+            var answer = await DisplayAlert("Question?", msg, "Yes", "No");
+            if (answer)
             {
                 overlay.IsVisible = true;
                 try
                 {
-                    var urlreading = "Update membervehicle set tracktype='IN' where id=" + mID.ToString();
+                    var sql = "Update membervehicle set tracktype='IN' where id=" + mID.ToString();
                     var httpClient = new System.Net.Http.HttpClient();
 
-                    var response = await httpClient.GetAsync(InitData.URL + "sql?query=" + urlreading);
+                    var response = await httpClient.GetAsync(InitData.URL + "sql?query=" + sql);
                     response.EnsureSuccessStatusCode();
-                    var contentReading = await response.Content.ReadAsStringAsync();
+                    var json = await response.Content.ReadAsStringAsync();
                 }
                 catch (Exception ex)
                 {
@@ -102,12 +102,12 @@ namespace MyResident.Views
                     try
                     {
                         var reasonText = reason.Items[reason.SelectedIndex].ToString().Replace("'", "''");
-                        var urlreading = "Update membervehicle set tracktype='OUT', persons=" + persons.ToString() + ",move_reason='" + reasonText + "' where id=" + mID.ToString();
+                        var sql = "Update membervehicle set tracktype='OUT', persons=" + persons.ToString() + ",move_reason='" + reasonText + "' where id=" + mID.ToString();
                         var httpClient = new System.Net.Http.HttpClient();
 
-                        var response = await httpClient.GetAsync(InitData.URL + "sql?query=" + urlreading);
+                        var response = await httpClient.GetAsync(InitData.URL + "sql?query=" + sql);
                         response.EnsureSuccessStatusCode();
-                        var contentReading = await response.Content.ReadAsStringAsync();
+                        var json = await response.Content.ReadAsStringAsync();
                         await Navigation.PopAsync();
                     }
                     catch (Exception ex)

@@ -91,8 +91,8 @@ namespace MyResident.Views
                 HttpClient client = new HttpClient();
                 var uri = new Uri(InitData.URL + "sql?query=" + rQry);
                 var response = await client.GetAsync(uri);
-                string items = await response.Content.ReadAsStringAsync();
-                var APIData = JsonConvert.DeserializeObject<List<ClsRights>>(items);
+                string json = await response.Content.ReadAsStringAsync();
+                var APIData = JsonConvert.DeserializeObject<List<ClsRights>>(json);
                 ListViewData = new ObservableCollection<ClsRights>(APIData);
                 if (ListViewData.Count > 0)
                 {
@@ -113,8 +113,8 @@ namespace MyResident.Views
                 HttpClient client = new HttpClient();
                 var uri = new Uri(InitData.URL + "sql?query=" + rQry);
                 var response = await client.GetAsync(uri);
-                string items = await response.Content.ReadAsStringAsync();
-                var APIData = JsonConvert.DeserializeObject<List<ClsUserType>>(items);
+                string json = await response.Content.ReadAsStringAsync();
+                var APIData = JsonConvert.DeserializeObject<List<ClsUserType>>(json);
                 PickerUserType = new ObservableCollection<ClsUserType>(APIData);
                 if (PickerUserType.Count > 0) { picType.ItemsSource = PickerUserType; }
                 #endregion
@@ -127,8 +127,8 @@ namespace MyResident.Views
                 HttpClient client = new HttpClient();
                 var uri = new Uri(InitData.URL + "sql?query=" + rQry);
                 var response = await client.GetAsync(uri);
-                string items = await response.Content.ReadAsStringAsync();
-                var APIData = JsonConvert.DeserializeObject<List<ClsMemberMstRights>>(items);
+                string json = await response.Content.ReadAsStringAsync();
+                var APIData = JsonConvert.DeserializeObject<List<ClsMemberMstRights>>(json);
                 MemberMstData = new ObservableCollection<ClsMemberMstRights>(APIData);
                 ListDetail_MemberMst.ItemsSource = MemberMstData;
             }

@@ -88,9 +88,9 @@ namespace MyResident.Views
                 var uri = new System.Uri(InitData.URL + "vehicle" + "?id=" + InitData.mLoginID.ToString());
                 var response = await client.GetAsync(uri);
                 var content = await response.Content.ReadAsStringAsync();
-                List<MemberVehicle> _getUsers = JsonConvert.DeserializeObject<List<MemberVehicle>>(content);
+                List<MemberVehicle> vehicles = JsonConvert.DeserializeObject<List<MemberVehicle>>(content);
 
-                ListViewData = new ObservableCollection<MemberVehicle>(_getUsers);
+                ListViewData = new ObservableCollection<MemberVehicle>(vehicles);
                 
                 if (ListViewData.Count > 0)
                 {
@@ -155,43 +155,43 @@ namespace MyResident.Views
         }
         private void BtnSave_Clicked(object sender, EventArgs e)
         {
-            bool isvalid = false;
-            bool isvalid2 = false;
-            bool isvalid3 = false;
+            bool isError = false;
+            bool isNumberError = false;
+            bool isNameError = false;
 
             if (Number.Text == null)
             {
-                isvalid = true;
-                isvalid2 = true;
+                isError = true;
+                isNumberError = true;
             }
             else if (Number.Text.Length < 8)
             {
-                isvalid = true;
-                isvalid2 = true;
+                isError = true;
+                isNumberError = true;
             }
             if (Name.Text == null)
             {
-                isvalid = true;
-                isvalid3 = true;
+                isError = true;
+                isNameError = true;
             }
             else if (Name.Text.Length < 3)
             {
-                isvalid = true;
-                isvalid3 = true;
+                isError = true;
+                isNameError = true;
             }
-            if (isvalid == false)
+            if (isError == false)
             {
                 AddUpdateData();
             }
             else
             {
-                if (isvalid2)
+                if (isNumberError)
                 {
                     Number.BackgroundColor = Xamarin.Forms.Color.Red;
                     Number.TextColor = Xamarin.Forms.Color.White;
                     Number.Focus();
                 }
-                if (isvalid3)
+                if (isNameError)
                 {
                     Name.BackgroundColor = Xamarin.Forms.Color.Red;
                     Name.TextColor = Xamarin.Forms.Color.White;

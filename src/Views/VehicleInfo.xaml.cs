@@ -134,51 +134,51 @@ namespace MyResident.Views
         //*******************************************************
         private void BtnSave_Vehicle_Clicked(object sender, EventArgs e)
         {
-            bool valid = false;
-            bool valid1 = false;
-            bool valid2 = false;
+            bool isError = false;
+            bool isNumberError = false;
+            bool isNameError = false;
 
             if (Number.Text == null)
             {
-                valid = true;
-                valid1 = true;
+                isError = true;
+                isNumberError = true;
             }
             else
             {
                 if (Number.Text.Length < 8)
                 {
-                    valid = true;
-                    valid1 = true;
+                    isError = true;
+                    isNumberError = true;
                 }
             }
 
             if (Name.Text == null)
             {
-                valid = true;
-                valid2 = true;
+                isError = true;
+                isNameError = true;
             }
             else
             {
                 if (Name.Text.Length < 3)
                 {
-                    valid = true;
-                    valid2 = true;
+                    isError = true;
+                    isNameError = true;
                 }
             }
 
-            if (!valid)
+            if (!isError)
             {
                 AddUpdateData();
             }
             else
             {
-                if (valid1)
+                if (isNumberError)
                 {
                     Number.BackgroundColor = Color.Red;
                     Number.TextColor = Color.White;
                     Number.Focus();
                 }
-                if (valid2)
+                if (isNameError)
                 {
                     Name.BackgroundColor = Color.Red;
                     Name.TextColor = Color.White;
@@ -249,8 +249,8 @@ namespace MyResident.Views
                 var uri = new Uri(InitData.URL + "sql?query=GetSearchVehicle " + memberid.ToString());
                 var response = await client.GetAsync(uri);
                 string responseString = await response.Content.ReadAsStringAsync();
-                List<ClsVehicleList> getMemberData = JsonConvert.DeserializeObject<List<ClsVehicleList>>(responseString);
-                ListMemberVehicleData = new ObservableCollection<ClsVehicleList>(getMemberData);
+                List<ClsVehicleList> vehicles = JsonConvert.DeserializeObject<List<ClsVehicleList>>(responseString);
+                ListMemberVehicleData = new ObservableCollection<ClsVehicleList>(vehicles);
                 if (ListMemberVehicleData.Count > 0)
                 {
                     ListMemberVehicle.ItemsSource = ListMemberVehicleData;

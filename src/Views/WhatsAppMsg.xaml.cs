@@ -71,21 +71,21 @@ namespace MyResident.Views
         }
         private void SearchinListView_TextChanged(object sender, TextChangedEventArgs e)
         {
-            int k = 0;
+            int count = 0;
             if (ListViewData == null) return;
             if (string.IsNullOrEmpty(e.NewTextValue))
             {
                 ListDetail.ItemsSource = ListViewData;
-                k = ListViewData.Count();
+                count = ListViewData.Count();
             }
             else
             {
                 IEnumerable<ClsPhoneBook> list;
                 list = ListViewData.Where(x => x.blockno.Contains(e.NewTextValue.ToUpper()) || (x.membername).ToUpper().Contains(e.NewTextValue.ToUpper()));
                 ListDetail.ItemsSource = list;
-                k = list.Count();
+                count = list.Count();
             }
-            RecordCount.Text = String.Format("Record(s) {0}", k);
+            RecordCount.Text = String.Format("Record(s) {0}", count);
         }
         //Set row background color
         private void Cell_Appearing(object sender, EventArgs e)
