@@ -4,7 +4,6 @@ using System.Linq;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MyResident;
 using System.Collections.ObjectModel;
 using System.Net.Http;
 using Newtonsoft.Json;

@@ -3,11 +3,9 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.CodeDom.Compiler;
 using System.Linq;
 using System.Net.Http;
 using Xamarin.Forms;
-using System.Runtime.CompilerServices;
 using Xamarin.Forms.Xaml;
 
 namespace MyResident.Views

@@ -1,4 +1,3 @@
-using MyResident;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

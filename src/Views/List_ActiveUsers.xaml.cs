@@ -1,7 +1,6 @@
 using System;
 using System.Net.Http;
 using System.Linq;
-using MyResident.Views;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
-using MyResident.Views;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System.Linq;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using MyResident.Views;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Plugin.FirebasePushNotification;

@@ -4,10 +4,8 @@ using Xamarin.Forms;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;
-using MyResident;
 using Plugin.FirebasePushNotification;
 using Xamarin.Essentials;
-using Plugin.FirebasePushNotification.Abstractions;
 using System.Globalization;
 using Xamarin.Forms.Xaml;
 

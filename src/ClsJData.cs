@@ -1,8 +1,4 @@
 using System;
-using System.Net.Http;
-using Xamarin.Forms;
-
-using Xamarin.Forms.Xaml;
 
 namespace MyResident
 {
